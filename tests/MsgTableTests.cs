@@ -33,7 +33,7 @@ namespace MiteNia.Tests
         [Fact]
         public void EveryKeyTheCodeReadsIsInAllTables()
         {
-            DirectoryInfo root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            DirectoryInfo root = new FileInfo(typeof(MsgTableTests).Assembly.Location).Directory;
             while (!Directory.Exists(Path.Combine(root.FullName, "001_MiteNia"))) root = root.Parent;
             Regex read = new Regex("MsgHash\\[[^\\]]*\"(MSG_[A-Z0-9_]+)\"");
             string[] keys = new[] { "001_MiteNia", "002_ObbeTorUpdater" }
