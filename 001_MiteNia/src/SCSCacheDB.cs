@@ -170,7 +170,7 @@ namespace MiteNia
             {
                 // A failed init leaves isInited false, and Close then does nothing.
                 isInited = false;
-                Logger.Error(String.Format("{0} INIT ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ReturnCode));
+                Logger.Error(String.Format("{0} INIT ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -191,7 +191,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} BEGIN TRANSACTION ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ReturnCode));
+                Logger.Error(String.Format("{0} BEGIN TRANSACTION ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -207,7 +207,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} COMMIT TRANSACTION ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ReturnCode));
+                Logger.Error(String.Format("{0} COMMIT TRANSACTION ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -285,7 +285,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} UPDATE ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ReturnCode));
+                Logger.Error(String.Format("{0} UPDATE ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -348,7 +348,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} UPDATE REMOTE ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ReturnCode));
+                Logger.Error(String.Format("{0} UPDATE REMOTE ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -441,7 +441,7 @@ namespace MiteNia
             catch (SQLiteException ex)
             {
                 Logger.Error(String.Format("{0} RENAME ERROR - {1}, path:{2}, opath:{3}, filename:{4}, errCode:{5}", DEF_LOG_PREFIX,
-                    ex.Message, path, opath, file_name, ex.ReturnCode));
+                    ex.Message, path, opath, file_name, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -478,7 +478,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} DELETE ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ReturnCode));
+                Logger.Error(String.Format("{0} DELETE ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -504,7 +504,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} RESET REMOTE ID ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ReturnCode));
+                Logger.Error(String.Format("{0} RESET REMOTE ID ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -527,7 +527,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} CLEAN REMOTE ID ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ReturnCode));
+                Logger.Error(String.Format("{0} CLEAN REMOTE ID ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -560,7 +560,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} GET PATH TYPE ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, path, ex.ReturnCode));
+                Logger.Error(String.Format("{0} GET PATH TYPE ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, path, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -603,7 +603,7 @@ namespace MiteNia
             catch (SQLiteException ex)
             {
                 Logger.Error(String.Format("{0} CHECK IF FILE UPDATED ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX,
-                    ex.Message, path, ex.ReturnCode));
+                    ex.Message, path, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -643,7 +643,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} QUERY PATH ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ReturnCode));
+                Logger.Error(String.Format("{0} QUERY PATH ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -698,7 +698,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} GET REMOTE ID ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ReturnCode));
+                Logger.Error(String.Format("{0} GET REMOTE ID ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ResultCode));
                 return "DEFAULT";
             }
             catch (Exception ex)
@@ -746,7 +746,7 @@ namespace MiteNia
             catch (SQLiteException ex)
             {
                 Logger.Error(String.Format("{0} GET PATH FROM DIRID ERROR - {1}, remote_dirid:{2}, fname:{3}, errCode:{4}", DEF_LOG_PREFIX,
-                    ex.Message, remote_dirid, fname, ex.ReturnCode));
+                    ex.Message, remote_dirid, fname, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -783,7 +783,7 @@ namespace MiteNia
             catch (SQLiteException ex)
             {
                 Logger.Error(String.Format("{0} GET PATH FROM ID ERROR - {1}, remote_id:{2}, errCode:{3}", DEF_LOG_PREFIX,
-                    ex.Message, remote_id, ex.ReturnCode));
+                    ex.Message, remote_id, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -850,7 +850,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} GET RECENT FILE LIST ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ReturnCode));
+                Logger.Error(String.Format("{0} GET RECENT FILE LIST ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -921,7 +921,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} UPDATE LOCAL ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ReturnCode));
+                Logger.Error(String.Format("{0} UPDATE LOCAL ERROR - {1}, errCode:{2}", DEF_LOG_PREFIX, ex.Message, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -1067,7 +1067,7 @@ namespace MiteNia
             catch (SQLiteException ex)
             {
                 Logger.Error(String.Format("{0} UPDATE REMOTE ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX,
-                    ex.Message, path, ex.ReturnCode));
+                    ex.Message, path, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -1138,7 +1138,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} CHECK CONFLICT ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, path, ex.ReturnCode));
+                Logger.Error(String.Format("{0} CHECK CONFLICT ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, path, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -1248,7 +1248,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} BEGIN CHUNK ERROR - {1}, id:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, id, ex.ReturnCode));
+                Logger.Error(String.Format("{0} BEGIN CHUNK ERROR - {1}, id:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, id, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -1295,7 +1295,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} UPDATE CHUNK ERROR - {1}, id:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, id, ex.ReturnCode));
+                Logger.Error(String.Format("{0} UPDATE CHUNK ERROR - {1}, id:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, id, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -1329,7 +1329,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} DELETE CHUNK ERROR - {1}, id:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, id, ex.ReturnCode));
+                Logger.Error(String.Format("{0} DELETE CHUNK ERROR - {1}, id:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, id, ex.ResultCode));
             }
             catch (Exception ex)
             {
@@ -1383,7 +1383,7 @@ namespace MiteNia
             }
             catch (SQLiteException ex)
             {
-                Logger.Error(String.Format("{0} GET UPLOAD TOKEN ERROR - {1}, id:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, id, ex.ReturnCode));
+                Logger.Error(String.Format("{0} GET UPLOAD TOKEN ERROR - {1}, id:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, id, ex.ResultCode));
             }
             catch (Exception ex)
             {

@@ -164,4 +164,13 @@ namespace MiteNia
         OK = 1,
         UPLOADING = 2
     }
+
+    public static class SCSEnums
+    {
+        // SCSC_LANG_TYPE: LANG_TYPE_SRV follows the system language, any other value is a MsgTable.LangType value
+        public enum LangType
+        {
+            LANG_TYPE_SRV = -1
+        }
+    }
 }

@@ -110,7 +110,7 @@ namespace MiteNia
             catch (System.Data.SQLite.SQLiteException e)
             {
                 this.isInited = false;
-                Logger.Error(string.Format("Failed to Init NoSyncDB - {0}, errCode:{1}", e.Message, e.ReturnCode));
+                Logger.Error(string.Format("Failed to Init NoSyncDB - {0}, errCode:{1}", e.Message, e.ResultCode));
             }
             catch (Exception e)
             {
@@ -132,7 +132,7 @@ namespace MiteNia
             catch (System.Data.SQLite.SQLiteException e)
             {
                 Logger.Error(string.Format("{0} BEGIN TRANSACTION ERROR - {1}, errCode:{2}",
-                    DEF_LOG_PREFIX, e.Message, e.ReturnCode));
+                    DEF_LOG_PREFIX, e.Message, e.ResultCode));
             }
             catch (Exception e)
             {
@@ -149,7 +149,7 @@ namespace MiteNia
             catch (System.Data.SQLite.SQLiteException e)
             {
                 Logger.Error(string.Format("{0} COMMIT TRANSACTION ERROR - {1}, errCode:{2}",
-                    DEF_LOG_PREFIX, e.Message, e.ReturnCode));
+                    DEF_LOG_PREFIX, e.Message, e.ResultCode));
             }
             catch (Exception e)
             {
@@ -178,7 +178,7 @@ namespace MiteNia
             }
             catch (System.Data.SQLite.SQLiteException e)
             {
-                Logger.Error(string.Format("Failed to Add NoSyncDB - {0}, path:{1}, errCode:{2}", e.Message, path, e.ReturnCode));
+                Logger.Error(string.Format("Failed to Add NoSyncDB - {0}, path:{1}, errCode:{2}", e.Message, path, e.ResultCode));
             }
             catch (Exception e)
             {
@@ -203,7 +203,7 @@ namespace MiteNia
             }
             catch (System.Data.SQLite.SQLiteException e)
             {
-                Logger.Error(string.Format("Failed to Reset NoSyncTable - {0}, errCode:{1}", e.Message, e.ReturnCode));
+                Logger.Error(string.Format("Failed to Reset NoSyncTable - {0}, errCode:{1}", e.Message, e.ResultCode));
             }
             catch (Exception e)
             {
@@ -248,7 +248,7 @@ namespace MiteNia
             }
             catch (System.Data.SQLite.SQLiteException e)
             {
-                Logger.Error(string.Format("Failed to Refresh NoSyncTable - {0}, errCode:{1}", e.Message, e.ReturnCode));
+                Logger.Error(string.Format("Failed to Refresh NoSyncTable - {0}, errCode:{1}", e.Message, e.ResultCode));
             }
             catch (Exception e)
             {

@@ -133,7 +133,7 @@ namespace MiteNia
         public static SCSPathType GetLocalPathType(string localPath) {
         	if (File.Exists(localPath) || Directory.Exists(localPath)) {
 	            FileAttributes fileAttr = File.GetAttributes(localPath);
-	            return (fileAttr & FileAttributes.Directory) == FileAttributes.Directory ? SCSPathType.DIRECTORY : SCSPathType.FILE;
+	            return (fileAttr & FileAttributes.Directory) == FileAttributes.Directory ? SCSPathType.FOLDER : SCSPathType.FILE;
         	} else
 	        	return SCSPathType.UNKNOWN;
         }

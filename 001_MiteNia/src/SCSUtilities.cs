@@ -20,9 +20,6 @@ using System.Security.Policy;
 using Amib.Threading;
 using System.Runtime.ConstrainedExecution;
 using System.Security.Permissions;
-using MiteNia.Utility.String;
-using MiteNia.Utility.Crypt;
-using MiteNia.Utility.Xml;
 
 namespace MiteNia
 {       
@@ -253,7 +250,7 @@ namespace MiteNia
                 }
             }
 
-            if (MiteNia.Properties.Settings.Default.SCSC_PROXY == (int)SCSEnums.ProxyConf.PROXY_MANUAL)
+            if (MiteNia.Properties.Settings.Default.SCSC_PROXY == (int)SCSProxySetupType.MANUAL)
             {
                 request.Proxy = WebRequest.DefaultWebProxy;
 
@@ -281,7 +278,7 @@ namespace MiteNia
                     Logger.Warn(String.Format("Invalid Proxy Settings - addr:{0}", proxyUrlString));
                 }
             }
-            else if (MiteNia.Properties.Settings.Default.SCSC_PROXY == (int)SCSEnums.ProxyConf.PROXY_NOT)
+            else if (MiteNia.Properties.Settings.Default.SCSC_PROXY == (int)SCSProxySetupType.NONE)
             {
                 request.Proxy = new WebProxy();
             }

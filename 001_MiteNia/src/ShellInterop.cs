@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using SCSJavaScriptGUI;
 using MiteNia;
 using System.Security.Cryptography;
 using System.IO;
