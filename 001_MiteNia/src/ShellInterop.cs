@@ -50,10 +50,34 @@ namespace MiteNia
         {
         }
 
+        /// <summary>
+        /// Tells Explorer to redraw the Sync and Shared folders (overlay icons follow the sync
+        /// state), at most once every RefreshInterval seconds.
+        /// </summary>
         public static void RefreshIcon()
         {
             try
             {
+                long now = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
+                if (now - LastRefreshTime < RefreshInterval)
+                    return;
+                LastRefreshTime = now;
+
+                foreach (string localPath in new string[] { SCSApplicationContext.fPathSync, SCSApplicationContext.fPathShared })
+                {
+                    IntPtr pidl;
+                    uint attrs;
+                    if (string.IsNullOrEmpty(localPath) || SHParseDisplayName(localPath, IntPtr.Zero, out pidl, 0, out attrs) != 0)
+                        continue;
+                    try
+                    {
+                        SHChangeNotify(HChangeNotifyEventID.SHCNE_UPDATEDIR, HChangeNotifyFlags.SHCNF_IDLIST | HChangeNotifyFlags.SHCNF_FLUSH, pidl, IntPtr.Zero);
+                    }
+                    finally
+                    {
+                        Marshal.FreeCoTaskMem(pidl);
+                    }
+                }
             }
             catch (Exception e)
             {
@@ -157,5 +181,21 @@ namespace MiteNia
                 Logger.Error(string.Format("Failed to Refresh ICON - {0}, localPath: {1}", e.Message, localPath));
             }
         }
+    }
+
+    /// <summary>Events for SHChangeNotify (shlobj.h)</summary>
+    public enum HChangeNotifyEventID : int
+    {
+        SHCNE_UPDATEDIR = 0x00001000,
+        SHCNE_UPDATEITEM = 0x00002000,
+    }
+
+    /// <summary>Item types and flags for SHChangeNotify (shlobj.h)</summary>
+    [Flags]
+    public enum HChangeNotifyFlags : uint
+    {
+        SHCNF_IDLIST = 0x0000,
+        SHCNF_PATHW = 0x0005,
+        SHCNF_FLUSH = 0x1000,
     }
 }
