@@ -40,6 +40,13 @@ namespace MiteNia
 			public uint FileIndexLow;
 		}
 
+		[StructLayoutAttribute(LayoutKind.Sequential)]
+		public struct IO_STATUS_BLOCK
+		{
+			public IntPtr Status;
+			public IntPtr Information;
+		}
+
 		[DllImport("ntdll.dll", SetLastError = true)]
 		public static extern IntPtr NtQueryInformationFile(IntPtr fileHandle, ref IO_STATUS_BLOCK IoStatusBlock,
 			IntPtr pInfoBlock, uint length, FILE_INFORMATION_CLASS fileInformation);
