@@ -53,6 +53,9 @@ namespace MiteNia
 
         public SCSApplicationContext()
         {
+            // The sync and shared long polls each hold a connection to the server; two per host,
+            // the default, would leave none for the other requests.
+            ServicePointManager.DefaultConnectionLimit = 16;
 
             // Ignore SSL Certificate
             if (Properties.Settings.Default.SCSC_SSL_ALL_TRUST == true)

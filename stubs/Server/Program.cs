@@ -110,7 +110,7 @@ static class Server
 
     static Node NewNode(Node dir, string name, int type)
     {
-        Node n = new() { Id = NewId(), Name = name, Type = type, Parent = dir.Id, Top = dir.Top, Mtime = Now(), Ctime = Now() };
+        Node n = new() { Id = NewId(), Name = name, Type = type, Parent = dir.Id, Top = dir.Top, Ctime = Now() };   // Log sets its mtime
         return S.Nodes[n.Id] = n;
     }
 
@@ -292,7 +292,7 @@ static class Server
                     {
                         Node n = Resolve(v, p == "" ? "/" : p);
                         if (isMeta && req.HttpMethod == "PUT") reply = Rename(v, n, form);
-                        else if (req.HttpMethod == "DELETE") reply = Delete(v, n);
+                        else if (!isMeta && req.HttpMethod == "DELETE") reply = Delete(v, n);
                         else if (n == null) reply = Err(ERR_NOT_EXIST);
                         else if (!isMeta) file = n.Type == 1 && n.Status == 1 ? Blob(n.CheckSum) : "";
                         else if (isList) reply = n.Type == 2 ? List(v, Children(n, v)) : Err(ERR_PARAM);
