@@ -262,6 +262,7 @@ static class Server
             else if (path.StartsWith("/pub/")) lock (L) file = Public(path[5..]);
             else if (path == "/update/check") reply = UpdateCheck(req);
             else if (path == "/update/package") file = Path.Combine(Data, "update", "package.zip");
+            else if (path.StartsWith("/web/") || path == "/scs/") lock (L) reply = WebPage(query);
             else if (account == null) reply = Err(ERR_SESSION);
             else if (path == "/api/user/session") reply = new { retCode = OK, account };
             else if (path == "/api/user/usage") lock (L)
@@ -304,8 +305,8 @@ static class Server
             if (file != null || reply == null) Send(ctx, file);
             else
             {
-                byte[] json = JsonSerializer.SerializeToUtf8Bytes(reply, reply.GetType(), Json);
-                ctx.Response.ContentType = "application/json; charset=utf-8";
+                byte[] json = reply is string html ? Encoding.UTF8.GetBytes(html) : JsonSerializer.SerializeToUtf8Bytes(reply, reply.GetType(), Json);
+                ctx.Response.ContentType = reply is string ? "text/html; charset=utf-8" : "application/json; charset=utf-8";
                 ctx.Response.ContentLength64 = json.Length;
                 ctx.Response.OutputStream.Write(json);
                 ctx.Response.Close();
@@ -395,6 +396,14 @@ static class Server
         foreach (Node n in gone.Where(n => n.Type == 1 && !used.Contains(n.CheckSum))) File.Delete(Blob(n.CheckSum));
         Save();
         return Err(OK);
+    }
+
+    // The web site the client opens (SCSC_WEB_PATH with ?u=account&s=session, its help page, and
+    // /scs/?p=folder): a page that tells whether the account is signed in with that session.
+    static string WebPage(Dictionary<string, string> q)
+    {
+        bool signedIn = S.Sessions.TryGetValue(Get(q, "s") ?? "", out string account) && account == Get(q, "u");
+        return "<html><body><p>" + (signedIn ? "Signed in as " + WebUtility.HtmlEncode(account) : "Not signed in") + "</p></body></html>";
     }
 
     // A public link is the server URL + /pub/<file id>; it serves the file while the file lies
