@@ -37,7 +37,7 @@ namespace MiteNia.Tests
             DirectoryInfo root = new FileInfo(typeof(ServerStandIn).Assembly.Location).Directory;
             while (!Directory.Exists(Path.Combine(root.FullName, "stubs", "Server"))) root = root.Parent;
             string output = Path.Combine(Path.GetTempPath(), "standin-build-" + Guid.NewGuid().ToString("N"));
-            Process build = Process.Start(new ProcessStartInfo("dotnet", string.Format("build \"{0}\" -o \"{1}\"", Path.Combine(root.FullName, "stubs", "Server"), output)) { UseShellExecute = false });
+            Process build = Process.Start(new ProcessStartInfo("dotnet", string.Format("build \"{0}\" -v q -nologo -o \"{1}\"", Path.Combine(root.FullName, "stubs", "Server"), output)) { UseShellExecute = false });
             build.WaitForExit();
             if (build.ExitCode != 0) throw new Exception("server stand-in does not build");
             return sServerDll = Path.Combine(output, "Server.dll");

@@ -28,7 +28,7 @@ class Account { public string Password, SyncRoot, SharedRoot; public long Quota;
 
 class Change { public string id, space, fileId, name, oldDirId, newDirId, sessionId; public int type, action; public long mtime; }
 
-class Upload { public string Account, Dir, Name, FileId, CheckSum; public long Size; }
+class Upload { public string Dir, Name, FileId, CheckSum; public long Size; }
 
 class State
 {
@@ -492,7 +492,7 @@ static class Server
         if (OverQuota(dir, n, size)) return Err(QUOTA);
         if (n == null) { n = NewNode(dir, f["fileName"], 1); n.Status = 2; }
         string id = NewId();
-        S.Uploads[id] = new Upload { Account = v.Account, Dir = dir.Id, Name = f["fileName"], FileId = n.Id, Size = size, CheckSum = f["checkSum"] };
+        S.Uploads[id] = new Upload { Dir = dir.Id, Name = f["fileName"], FileId = n.Id, Size = size, CheckSum = f["checkSum"] };
         Directory.CreateDirectory(Path.Combine(Data, "uploads", id));
         Save();
         return new { retCode = OK, token = Convert.ToBase64String(Encoding.ASCII.GetBytes(id + "\t" + n.Id)), chunkPrefix = "" };
