@@ -137,7 +137,7 @@ namespace MiteNia
 				Logger.Debug(string.Format("DOWNLOAD BEGIN, path:{0}, point:{1}, threads:{2}", downFile.servPath, downFile.startPoint, nThread));
 
 				// create request object with ranges
-				httpRequest = SCSUtilities.SetRequest(downFile.reqUrl, "GET", downFile.startPoint);
+				httpRequest = (HttpWebRequest)SCSUtilities.SetRequest(downFile.reqUrl, "GET", downFile.startPoint, true);
 
 				// create file stream 
 				using (FileStream fileStream = new FileStream(downFile.cachePath, (downFile.startPoint > 0) ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.None))

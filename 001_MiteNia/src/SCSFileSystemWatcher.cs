@@ -1,6 +1,6 @@
 namespace MiteNia {
     using System;
-    using System.Windows;
+    using System.Windows.Forms;
     using System.IO;
 
     /// <summary>
@@ -34,8 +34,7 @@ namespace MiteNia {
                 FSWatcher.NotifyFilter =
                     NotifyFilters.FileName |
                     NotifyFilters.DirectoryName |
-                    NotifyFilters.LastWrite |
-                    NotifyFilters.LastAccess;
+                    NotifyFilters.LastWrite;
                 FSWatcher.Filter = "*";
                 FSWatcher.IncludeSubdirectories = true;
                 // Buffer setting is in kilobytes and applied only within 4 to 64; outside that

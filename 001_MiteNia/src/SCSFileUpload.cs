@@ -72,7 +72,7 @@ namespace MiteNia
                     upFile.fileId = metaFile.file.id;
 
                     // cloud disk exists, version item
-                    if (metaFile.file.type == (int)SCSEventItem.EntryType.DIR)
+                    if (metaFile.file.type == (int)SCSPathType.FOLDER)
                     {
                         Logger.Debug(string.Format("INIT UPLOAD - TYPE CONFLICT TO RENAME: path:{0}", servPath));
                         SCSApplicationContext.sQueueDB.ResolveConflict(servPath, localPath, SCSPathType.FOLDER, SCSPathType.FILE, synctype);
@@ -80,7 +80,7 @@ namespace MiteNia
                     }
                     else if (metaFile.file.checkSum == upFile.checkSum &&
                         metaFile.file.size == upFile.size &&
-                        metaFile.file.status == (short)SCSEventItem.Status.DONE)
+                        metaFile.file.status == (short)SCSFileStatusType.NORMAL)
                     {
                         isSameFile = true;
                     }

@@ -374,7 +374,7 @@ namespace MiteNia
                     Logger.Debug(string.Format("NOSYNC - DELETE opath INSTEAD, path:{0}, opath:{1}", path, opath));
                     path = opath;
                     opath = "";
-                    actionType = actionType == SCSActionType.RENAME_TOS ? SCSActionType.DELETE_FROMS : SCSActionType.DELETE_TOS;
+                    actionType = actionType == SCSActionType.RENAME_TOS ? SCSActionType.DELETE_TOS : SCSActionType.DELETE_FROMS;
                     return false;
                 }
                 else

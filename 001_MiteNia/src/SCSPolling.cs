@@ -366,7 +366,7 @@ namespace MiteNia
                             // A rename in the same directory stays a rename. A move across
                             // directories becomes MOVE_FROMS, which is later split into a delete
                             // and an update.
-                            actionType = (updtm.newDirId == updtm.oldDirId) ? SCSActionType.MOVE_FILE_FROMS : SCSActionType.MOVE_FROMS;
+                            actionType = (updtm.newDirId == updtm.oldDirId) ? SCSActionType.RENAME_FROMS : SCSActionType.MOVE_FROMS;
                             break;
                     }
 

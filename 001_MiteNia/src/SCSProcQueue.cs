@@ -373,7 +373,7 @@ namespace MiteNia
 				FileMeta fileMeta = SCSFileMeta.GetFileMeta(path, synctype);
 				// Without server metadata the cache has no remote id. The job is treated as failed
 				// and a rescan follows.
-				if (fileMeta.retCode != (int)SCSWebResponse.RetCode.OK)
+				if (fileMeta.retCode != (int)SCSWebAPI.RetCode.OK)
 				{
 					throw new Exception(string.Format("CANNOT GET META. retCode:{0}, retMsg:{1}",
 						fileMeta.retCode, fileMeta.retMsg));
@@ -437,7 +437,7 @@ namespace MiteNia
 				FileMeta fileMeta = SCSFileMeta.GetFileMeta(path, synctype);
 				// A path that already exists on the server is never created again. Either its ids
 				// are cached, or a type clash is sent for resolution.
-				if (fileMeta.retCode == (int)SCSWebResponse.RetCode.OK)
+				if (fileMeta.retCode == (int)SCSWebAPI.RetCode.OK)
 				{
 					// check if type is same
 					if (fileMeta.file.type == (int)SCSPathType.FOLDER)
@@ -492,9 +492,9 @@ namespace MiteNia
 					reqUrl, postDataString, path, resp.resData));
 
 				FileMeta retMeta = SCSFileMeta.GetFileMeta(resp.resData);
-				if (retMeta.retCode != (int)SCSWebResponse.RetCode.OK)
+				if (retMeta.retCode != (int)SCSWebAPI.RetCode.OK)
 				{
-					if (retMeta.retCode == (int)SCSWebResponse.RetCode.ERR_PERM)
+					if (retMeta.retCode == (int)SCSWebAPI.RetCode.ERR_PERM)
 					{
 						// Permission errors are also added to the shown-error list, so the tray
 						// reports them.
@@ -653,9 +653,9 @@ namespace MiteNia
 
 				// get file meta (type check)
 				FileMeta fileMeta = SCSFileMeta.GetFileMeta(opath, synctype);
-				if (fileMeta.retCode != (int)SCSWebResponse.RetCode.OK)
+				if (fileMeta.retCode != (int)SCSWebAPI.RetCode.OK)
 				{
-					if (fileMeta.retCode == (int)SCSWebResponse.RetCode.ERR_FILE_NOT_EXIST)
+					if (fileMeta.retCode == (int)SCSWebAPI.RetCode.ERR_FILE_NOT_EXIST)
 					{
 						Logger.Debug(string.Format("RENAME REMOTE NOT EXISTS, path:{0}, opath:{1}", path, opath));
 
@@ -705,10 +705,10 @@ namespace MiteNia
 					reqUrl, postDataString, path, opath, resp.resData));
 
 				FileMeta retMeta = SCSFileMeta.GetFileMeta(resp.resData);
-				if (retMeta.retCode != (int)SCSWebResponse.RetCode.OK)
+				if (retMeta.retCode != (int)SCSWebAPI.RetCode.OK)
 				{
 					// add processing info - it will be retried @ error routine
-					if (retMeta.retCode == (int)SCSWebResponse.RetCode.ERR_PERM)
+					if (retMeta.retCode == (int)SCSWebAPI.RetCode.ERR_PERM)
 					{
 						Logger.Error(string.Format("RENAME REMOTE ERROR - NO PERMISSION, path:{0}, opath:{1}",
 							path, opath));
@@ -832,10 +832,10 @@ namespace MiteNia
 
 				// get file meta (type check)
 				FileMeta fileMeta = SCSFileMeta.GetFileMeta(path, synctype);
-                if (fileMeta.retCode != (Int32)SCSWebResponse.RetCode.OK)
+                if (fileMeta.retCode != (Int32)SCSWebAPI.RetCode.OK)
 				{
 					// if no exists - delete cache only.
-					if (fileMeta.retCode == (Int32)SCSWebResponse.RetCode.ERR_FILE_NOT_EXIST)
+					if (fileMeta.retCode == (Int32)SCSWebAPI.RetCode.ERR_FILE_NOT_EXIST)
 					{
 						Logger.Debug(string.Format("DELETE REMOTE NOT EXISTS, path:{0}", path));
 						// Already gone on the server, so the cache removal is all that is needed.
@@ -864,9 +864,9 @@ namespace MiteNia
 					reqUrl, path, resp.resData));
 
 				FileMeta retMeta = SCSFileMeta.GetFileMeta(resp.resData);
-				if (retMeta.retCode != (int)SCSWebResponse.RetCode.OK)
+				if (retMeta.retCode != (int)SCSWebAPI.RetCode.OK)
 				{
-					if (retMeta.retCode == (int)SCSWebResponse.RetCode.ERR_PERM)
+					if (retMeta.retCode == (int)SCSWebAPI.RetCode.ERR_PERM)
 					{
 						Logger.Error(string.Format("DELETE REMOTE ERROR - NO PERMISSION, path:{0}", path));
 						SCSFileHashList.AddToErrorList(path, SCSEventItem.RetCode.ERR_PERM);
