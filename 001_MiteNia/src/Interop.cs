@@ -128,3 +128,52 @@ namespace IWshRuntimeLibrary
         void Save();
     }
 }
+
+namespace IWshRuntimeLibrary
+{
+    /// <summary>
+    /// The Windows Script Host shell object ("WScript.Shell"). Declared in source because the SDK
+    /// cannot build a COM reference; `new WshShell()` creates the WshShellClass coclass.
+    /// Members are reached through IDispatch by name.
+    /// </summary>
+    [ComImport, Guid("41904400-BE18-11D3-A28B-00104BD35090"), CoClass(typeof(WshShellClass))]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface WshShell
+    {
+        /// <summary>Opens or creates a .lnk file; the result is an IWshShortcut.</summary>
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object CreateShortcut([In, MarshalAs(UnmanagedType.BStr)] string PathLink);
+    }
+
+    [ComImport, Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"), ClassInterface(ClassInterfaceType.None)]
+    public class WshShellClass
+    {
+    }
+}
+
+namespace Shell32
+{
+    /// <summary>Shell folder of "Shell.Application".NameSpace (Microsoft Shell Controls And Automation).</summary>
+    [ComImport, Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface Folder
+    {
+        FolderItem ParseName([In, MarshalAs(UnmanagedType.BStr)] string bName);
+    }
+
+    [ComImport, Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface FolderItem
+    {
+        /// <summary>The ShellLinkObject of a shortcut item.</summary>
+        object GetLink { [return: MarshalAs(UnmanagedType.IDispatch)] get; }
+    }
+
+    [ComImport, Guid("88A05C00-F000-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface ShellLinkObject
+    {
+        /// <summary>Target path of the shortcut.</summary>
+        string Path { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+}
