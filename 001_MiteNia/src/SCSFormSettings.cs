@@ -149,7 +149,11 @@ namespace MiteNia
                     isLogined = true;
                     SCSApplicationMenu.sUsageInfo.UpdateUsageInfo();
 
-                    SCSFolderViewModel.InitFolderTree();
+                    try {
+                        InitFolderTree();
+                    } catch (Exception ex) {
+                        Logger.Warn(string.Format("Failed to init folder tree - {0}", ex.Message));
+                    }
                 } else {
                     isLogined = false;
                 }
@@ -157,6 +161,14 @@ namespace MiteNia
                 isLogined = false;
                 Logger.Warn(string.Format("Failed to check login - {0}", ex.Message));
             }
+        }
+
+        // The folder tree is WPF; in a method of its own, a runtime without WPF (Mono) fails
+        // only this call and not the whole sign-in check.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void InitFolderTree()
+        {
+            SCSFolderViewModel.InitFolderTree();
         }
 
         private void checkLogin_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -234,7 +246,8 @@ namespace MiteNia
             string[] items = {
                                  MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LANG_ZHTW"].ToString(),
                                  MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LANG_ZHCN"].ToString(),
-                                 MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LANG_EN"].ToString() 
+                                 MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LANG_EN"].ToString(),
+                                 MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LANG_JP"].ToString()
                              };
             comboBoxLang.Items.Clear();
             comboBoxLang.Items.AddRange(items);
