@@ -142,8 +142,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            pipeServer.WaitForPipeDrain();
                             if (pipeServer.IsConnected) {
+                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
                                 pipeServer.Disconnect();
                             }
                         }
@@ -163,8 +163,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            pipeServer.WaitForPipeDrain();
                             if (pipeServer.IsConnected) {
+                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
                                 pipeServer.Disconnect();
                             }
                         }
@@ -184,8 +184,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            pipeServer.WaitForPipeDrain();
                             if (pipeServer.IsConnected) {
+                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
                                 pipeServer.Disconnect();
                             }
                         }
@@ -205,8 +205,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            pipeServer.WaitForPipeDrain();
                             if (pipeServer.IsConnected) {
+                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
                                 pipeServer.Disconnect();
                             }
                         }
@@ -225,8 +225,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            pipeServer.WaitForPipeDrain();
                             if (pipeServer.IsConnected) {
+                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
                                 pipeServer.Disconnect();
                             }
                         }
@@ -246,8 +246,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            pipeServer.WaitForPipeDrain();
                             if (pipeServer.IsConnected) {
+                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
                                 pipeServer.Disconnect();
                             }
                         }
