@@ -19,7 +19,7 @@ namespace ObbeTorUpdater
 			try
 			{
 				String lang = MsgTable.GetSystemDefaultLang().ToString();
-				String url = MiteNia.Properties.DefaultSettings.Default.SCSC_UPDATE_SERVER;
+				String url = MiteNia.Properties.Settings.Default.SCSC_UPDATE_SERVER;
 				String ver = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 				String pipeinfo = GetSCSInfo();
 				if (!String.IsNullOrEmpty(pipeinfo))
@@ -43,7 +43,7 @@ namespace ObbeTorUpdater
 				textBlockInfo.Text = MsgTable.MsgHash["MSG_SCSC_UPDATER_INIT"].ToString();
 
 				SCSUpdater updater = new SCSUpdater();
-				updater.RunUpdater(new SCSUpdaterInfo(SCSUpdaterType.SCSC,
+				updater.RunUpdater(new SCSUpdaterInfo(SCSUpdaterType.FULL,
 					                                  url,
 					                                  DEF_APP_NAME,
 					                                  ver,
@@ -130,7 +130,7 @@ namespace ObbeTorUpdater
             string msg = MsgTable.MsgHash["MSG_SCSC_UPDATER_ERR"].ToString();
             string btnMsg = MsgTable.MsgHash["MSG_SCSC_UPDATER_BTN_FINISH"].ToString();
 
-            if (retCode == SCSUpdaterRetCode.OK)
+            if (retCode == SCSUpdaterRetCode.DONE)
             {
                 msg = MsgTable.MsgHash["MSG_SCSC_UPDATER_DONE"].ToString();
             }
@@ -169,7 +169,7 @@ namespace ObbeTorUpdater
             }
 
             textBlockInfo.Dispatcher.Invoke(new UpdateTextCallback(this.UpdateText), new object[] { msg });
-            progressBarUpdate.Dispatcher.Invoke(new UpdateProgressBarValueCallback(this.UpdateProgressBarValue), new object[] { SCSUpdaterPercent.OK });
+            progressBarUpdate.Dispatcher.Invoke(new UpdateProgressBarValueCallback(this.UpdateProgressBarValue), new object[] { (double)SCSUpdaterPercent.DONE });
             buttonUpdater.Dispatcher.Invoke(new UpdateButtonTextCallback(this.UpdateButtonText), new object[] { btnMsg });
         }
 
