@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
@@ -13,6 +14,8 @@ namespace MiteNia
         {
             base.OnSourceInitialized(e);
             this.HideMinimizeAndMaximizeButtons();
+            // Filled when the window is shown, not when InitFolderTree builds it ahead of time.
+            tree.ItemsSource = SCSFolderViewModel.CreateFolderView();
         }
 
         public SCSFolderTreeWPF()
@@ -42,11 +45,11 @@ namespace MiteNia
             this.tree.Focus();
         }
 
-        private void CheckNodeIsChecked(ItemsControl parent, List<string> noSyncPaths)
+        private void CheckNodeIsChecked(IEnumerable items, List<string> noSyncPaths)
         {
-            if (parent == null)
+            if (items == null)
                 return;
-            foreach (var item in parent.Items)
+            foreach (var item in items)
             {
                 SCSFolderViewModel folder = item as SCSFolderViewModel;
                 // An unchecked folder is recorded but not descended into, so its subfolders are
@@ -57,9 +60,8 @@ namespace MiteNia
                 }
                 else
                 {
-                    // ContainerFromItem returns null when no container has been generated for the
-                    // item, and the null check above ends the walk there.
-                    CheckNodeIsChecked(parent.ItemContainerGenerator.ContainerFromItem(item) as ItemsControl, noSyncPaths);
+                    // The model's children are walked, so branches never expanded are kept too.
+                    CheckNodeIsChecked(folder.Children, noSyncPaths);
                 }
             }
         }
@@ -69,7 +71,7 @@ namespace MiteNia
             try
             {
                 List<string> noSyncPaths = new List<string>();
-                CheckNodeIsChecked(this.tree, noSyncPaths);
+                CheckNodeIsChecked(this.tree.Items, noSyncPaths);
 
                 SCSNoSync NoSync = new SCSNoSync();
                 NoSync.BeginTransaction();
