@@ -607,8 +607,7 @@ namespace MiteNia
             try {
                 buttonCustomSync.Enabled = false;
                
-                SCSFolderTreeWPF scsft = new SCSFolderTreeWPF();
-                scsft.ShowDialog();
+                ShowFolderTree();
 
                 buttonCustomSync.Enabled = true;
             }
@@ -616,6 +615,15 @@ namespace MiteNia
                 Logger.Error(string.Format("Failed to open Custom Sync folder tree - {0}", ex.Message));
             }
             
+        }
+
+        // Like InitFolderTree: where WPF does not load (Mono), only this call fails and the catch
+        // above takes it, instead of the click ending the message loop.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowFolderTree()
+        {
+            SCSFolderTreeWPF scsft = new SCSFolderTreeWPF();
+            scsft.ShowDialog();
         }
 
         private void radioButton_CheckedChanged(object sender, EventArgs e)
