@@ -9,8 +9,10 @@ namespace MiteNia.Tests
     // SCSFolderTreeWPF.buttonSave_Click through the code it calls: a node's local path (the
     // roots, or SCSUtilIO.ConvertToLocalPath of a server folder as SCSFolderViewModel.AddNode
     // builds it) -> SCSUtilIO.ConvertToServerPath -> SCSNoSync -> SCSNoSync.IsNoSync.
-    public class FolderTreeTests
+    public class FolderTreeTests : IDisposable
     {
+        private readonly int syncMode = Properties.Settings.Default.SCSC_SYNC_MODE;
+
         public FolderTreeTests()
         {
             string home = Path.Combine(Path.GetTempPath(), "mitenia-test-" + Guid.NewGuid().ToString("N"));
@@ -22,6 +24,13 @@ namespace MiteNia.Tests
             SCSSharedPath.sSharedPathHash.Clear();
             SCSSharedPath.sSharedPathHash.Add("/Shared/A", "");
             SCSSharedPath.sSharedPathHash.Add("/Shared/B", "");
+        }
+
+        public void Dispose()
+        {
+            Properties.Settings.Default.SCSC_SYNC_MODE = syncMode;
+            SCSNoSync.noSyncDirTable.Clear();
+            SCSSharedPath.sSharedPathHash.Clear();
         }
 
         // What Save does with the unticked nodes' paths; returns the server paths it wrote.
