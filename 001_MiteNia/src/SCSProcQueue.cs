@@ -293,7 +293,7 @@ namespace MiteNia
 				SCSStatus.RefreshStatus();
 				// Refreshes the icon of the parent folder, because the target itself may have been
 				// renamed or deleted.
-				ShellInterop.RefreshIcon(localPPath, syncType);
+				ShellInterop.RefreshIcon(localPPath);
 			}
 			catch (PathTooLongException e)
 			{
