@@ -223,7 +223,8 @@ namespace MiteNia
             if (synctype == SCSSyncType.SYNC) {
                 basePath = SCSApplicationContext.fPathSync;
             } else {
-                basePath = SCSApplicationContext.fPathShared;
+                // the Shared folder is the server's "/Shared"
+                return (SERVER_PATH_SHARED + ConvertToServerPath(path, SCSApplicationContext.fPathShared)).TrimEnd('/');
             }
 
             return ConvertToServerPath(path, basePath);
@@ -256,6 +257,8 @@ namespace MiteNia
                 basePath = SCSApplicationContext.fPathSync;
             } else if (synctype == SCSSyncType.SHARED) {
                 basePath = SCSApplicationContext.fPathShared;
+                // the server's "/Shared" is the Shared folder
+                if (path == SERVER_PATH_SHARED || IsParentPath(path, SERVER_PATH_SHARED)) path = path.Substring(SERVER_PATH_SHARED.Length);
             }
 
             return ConvertToLocalPath(path, basePath);
