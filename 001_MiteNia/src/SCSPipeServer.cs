@@ -142,10 +142,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            if (pipeServer.IsConnected) {
-                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
-                                pipeServer.Disconnect();
-                            }
+                            try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
+                            try { pipeServer.Disconnect(); } catch (Exception) { }        // also a pipe its client broke, so it can wait again
                         }
                     }
                     // Sync status
@@ -163,10 +161,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            if (pipeServer.IsConnected) {
-                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
-                                pipeServer.Disconnect();
-                            }
+                            try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
+                            try { pipeServer.Disconnect(); } catch (Exception) { }        // also a pipe its client broke, so it can wait again
                         }
                     }
                     // 공유파일 링크 URL 생성
@@ -184,10 +180,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            if (pipeServer.IsConnected) {
-                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
-                                pipeServer.Disconnect();
-                            }
+                            try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
+                            try { pipeServer.Disconnect(); } catch (Exception) { }        // also a pipe its client broke, so it can wait again
                         }
                     }
                     // 서버링크 URL
@@ -205,10 +199,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            if (pipeServer.IsConnected) {
-                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
-                                pipeServer.Disconnect();
-                            }
+                            try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
+                            try { pipeServer.Disconnect(); } catch (Exception) { }        // also a pipe its client broke, so it can wait again
                         }
                     }
                     // Msg Table
@@ -225,10 +217,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            if (pipeServer.IsConnected) {
-                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
-                                pipeServer.Disconnect();
-                            }
+                            try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
+                            try { pipeServer.Disconnect(); } catch (Exception) { }        // also a pipe its client broke, so it can wait again
                         }
                     }
                     // Updater
@@ -246,10 +236,8 @@ namespace MiteNia {
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
-                            if (pipeServer.IsConnected) {
-                                try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
-                                pipeServer.Disconnect();
-                            }
+                            try { pipeServer.WaitForPipeDrain(); } catch (Exception) { }  // Unix(Mono): PlatformNotSupportedException
+                            try { pipeServer.Disconnect(); } catch (Exception) { }        // also a pipe its client broke, so it can wait again
                         }
                     }
                 }
