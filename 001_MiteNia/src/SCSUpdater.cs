@@ -23,7 +23,7 @@ namespace MiteNia
         private const string DEF_CHECK_URL = "{0}/update/check?product={1}&version={2}";
         private const string DEF_OLD_EXT = ".old";
         private const int DEF_CLOSE_WAIT_PERIOD = 1000;
-        private const int DEF_CLOSE_WAIT_TIMES = 30;
+        private const int DEF_CLOSE_WAIT_TIMES = 10;
 
         /// <summary>
         /// The check reply: the newest version (APIResponse.version) and the URL of its package.
