@@ -1603,7 +1603,7 @@ namespace MiteNia
         /// </summary>
         public void ResetAccount()
         {
-            this.textBoxFolderPath.Text = SCSSettingControl.GetSyncFolderPath();
+            this.textBoxFolderPath.Text = Path.GetDirectoryName(SCSSettingControl.GetSyncFolderPath());
             this.textBoxAdvSyncPath.Text = SCSApplicationContext.fPathSync;
             this.textBoxAdvSharePath.Text = SCSApplicationContext.fPathShared;
             this.textBoxAccount.Text = "";

@@ -126,9 +126,12 @@ namespace MiteNia
             return true;
         }
 
+        /// <summary>
+        /// The wizard's folder box holds the folder the sync folder is in.
+        /// </summary>
         public static void SetTextBoxFolderPath(TextBox folderPath)
         {
-            folderPath.Text = GetSyncFolderPath();
+            folderPath.Text = Path.GetDirectoryName(GetSyncFolderPath());
         }
 
         /// <summary>

@@ -521,9 +521,12 @@ namespace MiteNia
         /// <exception cref="System.MissingMemberException">Property could not be found. Make sure you do not mistype the name.</exception>
         public static void SetControlPropertyThreadSafe(Control control, string propertyName, object propertyValue)
         {
-            if (control.InvokeRequired)
+            // Asked of the form: under Mono a control whose handle is not made yet needs no Invoke,
+            // and the set would make its handle on this thread.
+            Control owner = control.TopLevelControl ?? control;
+            if (owner.InvokeRequired)
             {
-                control.Invoke(new SetControlPropertyThreadSafeDelegate(SetControlPropertyThreadSafe), new object[] { control, propertyName, propertyValue });
+                owner.Invoke(new SetControlPropertyThreadSafeDelegate(SetControlPropertyThreadSafe), new object[] { control, propertyName, propertyValue });
             }
             else
             {
