@@ -181,8 +181,12 @@ namespace MiteNia.Tests
         }
 
         [Fact]
-        public void WizardProxyPageSavesTheProxyAndReturnsToTheServerPage()
+        public void WizardProxyPageSavesTheProxyKeepingItsAuthenticationAndReturnsToTheServerPage()
         {
+            app.Ui(() => {
+                Settings.Default.SCSC_PROXY_AUTH = true;
+                Settings.Default.Save();
+            });
             SCSFormSettings settings = app.OpenSettings();
             app.Ui(() => settings.SetTabIndex(SCSFormSettings.TabPageIndex.ACCOUNT));
             app.Click(app.Ui(() => F<Button>(settings, "buttonLogin")));
@@ -198,11 +202,137 @@ namespace MiteNia.Tests
             });
             Assert.Equal(SCSFormLogin.WizardPage.SERVER_URL, app.Page(wizard));
             Assert.Equal("0", app.SavedSetting("SCSC_PROXY"));
+            Assert.Equal("True", app.SavedSetting("SCSC_PROXY_AUTH"));
 
             app.SignIn(wizard, app.Server.Url, ClientApp.Account, ClientApp.Password);
+            // "End" leaves sync paused; OK then offers to start it.
             app.Ui(() => F<Button>(wizard, "button4End").PerformClick());
             ClientApp.WaitFor(() => app.Ui(() => wizard.IsDisposed || !wizard.Visible));
+            Assert.True(SCSStatus.IsPaused());
+            app.Ui(() => F<CheckBox>(settings, "checkBoxProxyAuth").Checked = false);
+            app.Click(() => Press(settings, SCSFormSettings.TabPageIndex.NETWORK, "buttonNetworkOK"));
+            Assert.Equal(Msg("MSG_SCSC_START_SYNC_YESNO"), app.AnswerMessageBox("Yes"));
+            ClientApp.WaitFor(() => !SCSStatus.IsPaused());
+        }
+
+        [Fact]
+        public void EmptyingTheRecycleBinAsksAndShowsItEmpty()
+        {
+            string file = Path.Combine(SCSApplicationContext.fPathSync, "to-bin.txt");
+            File.WriteAllText(file, "into the recycle bin");
+            ClientApp.WaitFor(() => SCSUtilIO.IsServPathExists("/to-bin.txt", SCSSyncType.SYNC), 60000);
+            File.Delete(file);
+            ClientApp.WaitFor(() => !SCSUtilIO.IsServPathExists("/to-bin.txt", SCSSyncType.SYNC), 60000);
+
+            SCSFormSettings settings = app.OpenSettings();
+            app.Ui(() => settings.SetTabIndex(SCSFormSettings.TabPageIndex.ACCOUNT));
+            string empty = string.Format(Msg("MSG_SCSC_USAGE_STATUS_RECBIN"), ExtensionMethods.ToFileSize(0, 1024));
+            ClientApp.WaitFor(() => app.Ui(() => F<GroupBox>(settings, "groupBoxUsage").Visible && F<Label>(settings, "labelRecBin").Text != empty));
+
+            LinkLabel link = F<LinkLabel>(settings, "linkLabelCleanRecBin");
+            app.Click(() => typeof(SCSFormSettings).GetMethod("cleanRecBin_click", BindingFlags.Instance | BindingFlags.NonPublic)
+                                                   .Invoke(settings, new object[] { link, null }));
+            Assert.Equal(Msg("MSG_SCSC_SETTINGS_CLEAN_RECBIN_CONFIRM"), app.AnswerMessageBox("Yes"));
+            ClientApp.WaitFor(() => app.Ui(() => F<Label>(settings, "labelRecBin").Text) == empty);
             Press(settings, SCSFormSettings.TabPageIndex.ACCOUNT, "buttonServerCancel");
+        }
+
+        [Fact]
+        public void HintTextShowsUntilTypedComesBackWhenLeftEmptyAndMasksNoPassword()
+        {
+            app.Ui(() => {
+                TextBox box = new TextBox();
+                SCSSettingControl.SetTextBox(box, "", "hint", false);
+                Assert.Equal("hint", box.Text);
+                Assert.False(SCSSettingControl.IsTextBoxEdited(box));
+                SCSSettingControl.EnterTextBox(box);
+                Assert.Equal("hint", box.Text);
+                SCSSettingControl.ResetTextBox(box);       // first key press
+                box.Text = "typed";
+                Assert.True(SCSSettingControl.IsTextBoxEdited(box));
+                SCSSettingControl.ResetTextBox(box);
+                Assert.Equal("typed", box.Text);
+                box.Text = "";
+                SCSSettingControl.LeaveTextBox(box);
+                Assert.Equal("hint", box.Text);
+                Assert.False(SCSSettingControl.IsTextBoxEdited(box));
+
+                TextBox password = new TextBox();
+                SCSSettingControl.SetTextBox(password, "", "Password", true);
+                Assert.False(password.UseSystemPasswordChar);
+                SCSSettingControl.EnterPasswordTextBox(password);
+                Assert.Equal("", password.Text);
+                Assert.True(password.UseSystemPasswordChar);
+                SCSSettingControl.LeaveTextBox(password);
+                Assert.Equal("Password", password.Text);
+                Assert.False(password.UseSystemPasswordChar);
+            });
+        }
+
+        [Fact]
+        public void ManualProxyWithoutAPortTakesTheDefaultOneAndAPortAboveTheRangeIsRefused()
+        {
+            SCSFormSettings settings = app.OpenSettings();
+            ComboBox setup = F<ComboBox>(settings, "comboBoxProxySetup");
+            TextBox port = F<TextBox>(settings, "textBoxProxyPort");
+            Func<bool> save = () => SCSSettingControl.SaveProxySettings(setup, F<ComboBox>(settings, "comboBoxProxyType"), F<CheckBox>(settings, "checkBoxProxyAuth"),
+                F<TextBox>(settings, "textBoxProxyAddress"), port, F<TextBox>(settings, "textBoxProxyUsername"), F<TextBox>(settings, "textBoxProxyPassword"));
+            try {
+                app.Ui(() => {
+                    setup.SelectedIndex = (int)SCSProxySetupType.MANUAL;
+                    port.Text = "";
+                    SCSSettingControl.LeaveTextBox(port);
+                    Assert.True(save());
+                });
+                Assert.Equal(SCSUtilities.DEF_PROXY_PORT.ToString(), app.SavedSetting("SCSC_PROXY_PORT"));
+
+                app.Type(port, "65536");
+                bool saved = true;
+                app.Click(() => saved = save());
+                Assert.Equal(Msg("MSG_SCSC_SETTINGS_ERR_PROXY_PORT"), app.AnswerMessageBox("OK"));
+                ClientApp.WaitFor(() => !app.Ui(() => saved));
+                Assert.Equal(SCSUtilities.DEF_PROXY_PORT.ToString(), app.SavedSetting("SCSC_PROXY_PORT"));
+            }
+            finally {
+                app.Ui(() => {
+                    setup.SelectedIndex = (int)SCSProxySetupType.NONE;
+                    save();
+                });
+                Press(settings, SCSFormSettings.TabPageIndex.NETWORK, "buttonNetworkCancel");
+            }
+        }
+
+        [Fact]
+        public void SharedPathBesideTheSyncPathIsTakenEvenWithTheSameBeginningButTheSamePathIsNot()
+        {
+            SCSFormSettings settings = app.OpenSettings();
+            app.Ui(() => settings.SetTabIndex(SCSFormSettings.TabPageIndex.SYNC));
+            app.Click(app.Ui(() => F<Button>(settings, "buttonSetupPath")));
+            SCSFormPathSetting dialog = app.Form<SCSFormPathSetting>();
+            TextBox shared = F<TextBox>(dialog, "textBoxAdvSharePath");
+            string beside = SCSApplicationContext.fPathSync + "Shared";
+
+            app.Ui(() => {
+                F<Button>(dialog, "advSyncNextButton").PerformClick();
+                shared.Text = SCSApplicationContext.fPathSync + Path.DirectorySeparatorChar;
+                F<Button>(dialog, "advShareNextButton").PerformClick();
+            });
+            Assert.True(app.Ui(() => dialog.Visible));
+            app.Ui(() => {
+                shared.Text = beside;
+                F<Button>(dialog, "advShareNextButton").PerformClick();
+            });
+            ClientApp.WaitFor(() => app.Ui(() => dialog.IsDisposed || !dialog.Visible));
+            Assert.Equal(beside, app.Ui(() => F<TextBox>(settings, "textBoxSharedPath").Text));
+            Press(settings, SCSFormSettings.TabPageIndex.SYNC, "buttonLocalCancel");
+        }
+
+        [Fact]
+        public void ChosenFolderGetsItsOwnObbeTorFolderUnlessItIsOne()
+        {
+            string chosen = Path.Combine(app.Home, "Data");
+            Assert.Equal(Path.Combine(chosen, SCSUtilIO.DEF_PATH_ROOT), SCSSettingControl.GetFolderPath(chosen));
+            Assert.Equal(Path.Combine(chosen, SCSUtilIO.DEF_PATH_ROOT), SCSSettingControl.GetFolderPath(Path.Combine(chosen, SCSUtilIO.DEF_PATH_ROOT)));
         }
 
         [Fact]

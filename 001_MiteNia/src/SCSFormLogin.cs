@@ -1175,6 +1175,7 @@ namespace MiteNia
                 SCSUtilities.SetAllControlsFont(this);
 
                 SCSSettingControl.SetProxySettings(this.comboBoxProxySetup, this.comboBoxProxyType, this.textBoxProxyAddress, this.textBoxProxyPort, this.textBoxProxyUsername, this.textBoxProxyPassword);
+                this.checkBoxProxyAuth.Checked = MiteNia.Properties.Settings.Default.SCSC_PROXY_AUTH;
                 SCSSettingControl.SetTextBox(this.textBoxURL, MiteNia.Properties.Settings.Default.SCSC_SERVURL, MsgTable.MsgHash["MSG_SCSC_LOGIN_SERVURL_TEXT"].ToString(),false);
                 List<string> servurls = SCSUserAuthSetting.LoadSettings<string>(SCSUserAuthSetting.DataType.SERVURL_LIST);
                 // LoadSettings may return null when no list is saved; autocomplete is then left

@@ -15,7 +15,8 @@ namespace MiteNia
     {
         public static SCSCopyFolder sCopyFolder = new SCSCopyFolder();
 
-        private static CustomToolTip sToolTip = new CustomToolTip();
+        // Made by the first ShowToolTip, on the thread of the forms.
+        private static CustomToolTip sToolTip;
 
         #region FOLDER
         /// <summary>
@@ -325,6 +326,7 @@ namespace MiteNia
         /// </summary>
         public static void ShowToolTip(TextBox textBox, string text)
         {
+            if (sToolTip == null) sToolTip = new CustomToolTip();
             sToolTip.SetToolTip(textBox, text);
             sToolTip.Show(text, textBox, 0, textBox.Height);
         }
@@ -332,7 +334,7 @@ namespace MiteNia
         public static void HideToolTip(object control)
         {
             Control c = control as Control;
-            if (c != null) {
+            if (c != null && sToolTip != null) {
                 sToolTip.Hide(c);
                 sToolTip.SetToolTip(c, null);
             }
