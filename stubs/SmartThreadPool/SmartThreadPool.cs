@@ -28,6 +28,9 @@ namespace Amib.Threading
 
         private readonly STPStartInfo _info;
         private readonly Queue<WorkItem> _queue = new Queue<WorkItem>();
+        // one count per queued item; a kernel semaphore, as Mono's Environment.Exit hangs while two
+        // threads sit in Monitor.Wait on one object
+        private readonly Semaphore _signal = new Semaphore(0, int.MaxValue);
         private int _threads, _idleThreads;
 
         public SmartThreadPool(STPStartInfo stpStartInfo)
@@ -48,9 +51,8 @@ namespace Amib.Threading
                 _queue.Enqueue(item);
                 if (_idleThreads == 0 && _threads < _info.MaxWorkerThreads)
                     StartThread();
-                else
-                    Monitor.Pulse(_queue);
             }
+            _signal.Release();
             return item;
         }
 
@@ -70,23 +72,24 @@ namespace Amib.Threading
         {
             while (true)
             {
-                WorkItem item;
+                WorkItem item = null;
+                lock (_queue)
+                    _idleThreads++;
+                bool isSignalled = _signal.WaitOne(_info.IdleTimeout);
                 lock (_queue)
                 {
-                    while (_queue.Count == 0)
+                    _idleThreads--;
+                    if (_queue.Count > 0)
+                        item = _queue.Dequeue();
+                    // workers above the minimum end after IdleTimeout without work
+                    else if (!isSignalled && _threads > _info.MinWorkerThreads)
                     {
-                        _idleThreads++;
-                        bool isSignalled = Monitor.Wait(_queue, _info.IdleTimeout);
-                        _idleThreads--;
-                        // workers above the minimum end after IdleTimeout without work
-                        if (!isSignalled && _queue.Count == 0 && _threads > _info.MinWorkerThreads)
-                        {
-                            _threads--;
-                            return;
-                        }
+                        _threads--;
+                        return;
                     }
-                    item = _queue.Dequeue();
                 }
+                if (item == null)
+                    continue;
                 try
                 {
                     item.Run();
