@@ -75,18 +75,18 @@ namespace MiteNia
             this.listViewEvents.FullRowSelect = true;
             this.listViewEvents.Location = new Point(12, 12);
             this.listViewEvents.Name = "listViewEvents";
-            this.listViewEvents.Size = new Size(560, 300);
+            this.listViewEvents.Size = new Size(660, 300);
             this.listViewEvents.TabIndex = 0;
             this.listViewEvents.View = View.Details;
-            this.columnTime.Width = 130;
-            this.columnPath.Width = 280;
-            this.columnError.Width = 140;
+            this.columnTime.Width = 150;
+            this.columnPath.Width = 300;
+            this.columnError.Width = 180;
             // 
             // closeButton
             // 
             this.closeButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.closeButton.DialogResult = DialogResult.OK;
-            this.closeButton.Location = new Point(472, 322);
+            this.closeButton.Location = new Point(572, 322);
             this.closeButton.Name = "closeButton";
             this.closeButton.Size = new Size(100, 27);
             this.closeButton.TabIndex = 1;
@@ -95,7 +95,7 @@ namespace MiteNia
             // 
             this.AcceptButton = this.closeButton;
             this.CancelButton = this.closeButton;
-            this.ClientSize = new Size(584, 361);
+            this.ClientSize = new Size(684, 361);
             this.Controls.Add(this.listViewEvents);
             this.Controls.Add(this.closeButton);
             this.MinimizeBox = false;
