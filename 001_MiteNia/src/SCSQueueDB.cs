@@ -136,19 +136,10 @@ namespace MiteNia
                         while (_dbQueue.Count > 0)
                         {
                             SCSQueueItem item = _dbQueue.Dequeue();
-                            // A new event that repeats the newest item of its path (the watcher
-                            // raises several for one write) only refreshes that item's mtime.
-                            if (item.status != SCSQueueStatusType.NEW ||
-                                Execute(@"UPDATE SCS_QUEUE_TBL SET mtime = @p_mtime WHERE id = (SELECT MAX(id) FROM SCS_QUEUE_TBL WHERE path = @p_path)
-                                          AND opath = @p_opath AND action = @p_action AND status = @p_status",
-                                        "@p_mtime", item.mtime, "@p_path", item.path, "@p_opath", item.opath ?? "",
-                                        "@p_action", (int)item.action, "@p_status", (int)SCSQueueStatusType.NEW) == 0)
-                            {
-                                Execute(@"INSERT INTO SCS_QUEUE_TBL (path, opath, mtime, action, status, pathtype, synctype)
-                                          VALUES (@p_path, @p_opath, @p_mtime, @p_action, @p_status, @p_pathtype, @p_synctype)",
-                                        "@p_path", item.path, "@p_opath", item.opath ?? "", "@p_mtime", item.mtime, "@p_action", (int)item.action,
-                                        "@p_status", (int)item.status, "@p_pathtype", (int)item.pathtype, "@p_synctype", (int)item.synctype);
-                            }
+                            Execute(@"INSERT INTO SCS_QUEUE_TBL (path, opath, mtime, action, status, pathtype, synctype)
+                                      VALUES (@p_path, @p_opath, @p_mtime, @p_action, @p_status, @p_pathtype, @p_synctype)",
+                                    "@p_path", item.path, "@p_opath", item.opath ?? "", "@p_mtime", item.mtime, "@p_action", (int)item.action,
+                                    "@p_status", (int)item.status, "@p_pathtype", (int)item.pathtype, "@p_synctype", (int)item.synctype);
                         }
                         trac.Commit();
                     }
