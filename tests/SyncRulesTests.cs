@@ -64,6 +64,23 @@ namespace MiteNia.Tests
         }
 
         [Fact]
+        public void BothEventsOfAnOverwriteAreTakenForTheClientsOwnInEitherOrder()
+        {
+            SCSCacheDB cache = SCSApplicationContext.sCacheDB = new SCSCacheDB();
+            cache.Update("/x", "/", "x", 1, 1, 1, SCSPathType.FILE, "id", "dirid", 1, 1, "", SCSSyncType.SYNC);
+            // a download overwrites /x: the old file is moved out, the new one in
+            queue.InsertQueue(Item("/x", SCSActionType.DELETE_FROMS, SCSQueueStatusType.PEND));
+            queue.InsertQueue(Item("/x", SCSActionType.UPDATE_FROMS, SCSQueueStatusType.PEND));
+            queue.InsertQueue(Item("/x", SCSActionType.UPDATE_TOS, SCSQueueStatusType.NEW));
+            queue.InsertQueue(Item("/x", SCSActionType.DELETE_TOS, SCSQueueStatusType.NEW));
+            long lastJobId = 0;
+            Assert.True(queue.Traverse(ref lastJobId));
+            Assert.True(queue.Traverse(ref lastJobId));
+            // no delete was sent (it would first drop the cache row)
+            Assert.Equal(SCSPathType.FILE, cache.GetPathType("/x"));
+        }
+
+        [Fact]
         public void NoSyncNamesStayLocalAndRenamesAcrossTheRuleBecomeDeletesOrUploads()
         {
             SCSNoSync noSync = new SCSNoSync();

@@ -163,6 +163,7 @@ namespace MiteNia
         public bool Traverse(ref long lastJobId)
         {
             SCSActionJob job = null;
+            bool isNew = false;
 
             try
             {
@@ -173,7 +174,7 @@ namespace MiteNia
                     using (SQLiteCommand cmd = _dbConnection.CreateCommand())
                     {
                         cmd.CommandText =
-                            @"SELECT id, path, opath, mtime, action, pathtype, synctype FROM SCS_QUEUE_TBL q
+                            @"SELECT id, path, opath, mtime, action, pathtype, synctype, status FROM SCS_QUEUE_TBL q
                               WHERE id > @p_id AND status IN (@p_new, @p_retry)
                               AND NOT EXISTS (SELECT 1 FROM SCS_QUEUE_TBL w WHERE w.path = q.path AND w.status = @p_working)
                               ORDER BY id LIMIT 1";
@@ -187,6 +188,7 @@ namespace MiteNia
                             {
                                 job = new SCSActionJob(rdr.GetInt64(0), rdr.GetString(1), rdr.GetString(2), rdr.GetInt64(3),
                                     (SCSActionType)rdr.GetInt32(4), (SCSPathType)rdr.GetInt32(5), (SCSSyncType)rdr.GetInt32(6));
+                                isNew = rdr.GetInt32(7) == (int)SCSQueueStatusType.NEW;
                             }
                         }
                     }
@@ -203,7 +205,7 @@ namespace MiteNia
 
                 string path = job.path, opath = job.opath;
                 SCSActionType action = job.action;
-                if (IsOwnChange(job) || SCSNoSync.GetNoSyncAction(job.pathtype, ref path, ref opath, ref action))
+                if ((isNew && IsOwnChange(job)) || SCSNoSync.GetNoSyncAction(job.pathtype, ref path, ref opath, ref action))
                 {
                     SetStatus(job.jobid, SCSQueueStatusType.DONE);
                     return true;
@@ -241,19 +243,23 @@ namespace MiteNia
         }
 
         /// <summary>
-        /// True when a local event (UPDATE_TOS, DELETE_TOS, RENAME_TOS) was raised by a change the
-        /// client made itself: a PEND item on the same path or old path. Those marks are used up.
+        /// True when a watcher event (a NEW UPDATE_TOS, DELETE_TOS, RENAME_TOS) was raised by a change
+        /// the client made itself: a PEND item that made an item where the event sees one made, or
+        /// removed one where it sees one removed. Those marks are used up.
         /// </summary>
         private bool IsOwnChange(SCSActionJob job)
         {
             if (job.action != SCSActionType.UPDATE_TOS && job.action != SCSActionType.DELETE_TOS && job.action != SCSActionType.RENAME_TOS)
                 return false;
 
-            string opath = String.IsNullOrEmpty(job.opath) ? job.path : job.opath;
-            if (Execute(@"UPDATE SCS_QUEUE_TBL SET status = @p_done WHERE status = @p_pend
-                          AND (path IN (@p_path, @p_opath) OR opath IN (@p_path, @p_opath))",
+            string created = job.action == SCSActionType.DELETE_TOS ? "" : job.path;
+            string removed = job.action == SCSActionType.DELETE_TOS ? job.path : job.opath;
+            if (Execute(@"UPDATE SCS_QUEUE_TBL SET status = @p_done WHERE status = @p_pend AND (
+                            (path = @p_created AND action <> @p_delete) OR
+                            (path = @p_removed AND action = @p_delete) OR (opath = @p_removed AND action IN (@p_rename, @p_move)))",
                         "@p_done", (int)SCSQueueStatusType.DONE, "@p_pend", (int)SCSQueueStatusType.PEND,
-                        "@p_path", job.path, "@p_opath", opath) > 0)
+                        "@p_created", created, "@p_removed", removed ?? "", "@p_delete", (int)SCSActionType.DELETE_FROMS,
+                        "@p_rename", (int)SCSActionType.RENAME_FROMS, "@p_move", (int)SCSActionType.MOVE_FROMS) > 0)
             {
                 Logger.Debug(String.Format("{0} OWN CHANGE, path:{1}, opath:{2}, action:{3}", DEF_LOG_PREFIX, job.path, job.opath, job.action));
                 return true;
@@ -415,7 +421,7 @@ namespace MiteNia
                 }
                 SCSApplicationContext.sCacheDB.Delete(servPath);
 
-                InsertQueue(new SCSQueueItem(servDuplPath, mtime, SCSActionType.UPDATE_TOS, localType, synctype));
+                InsertQueue(new SCSQueueItem(servDuplPath, "", mtime, SCSActionType.UPDATE_TOS, SCSQueueStatusType.RETRY, localType, synctype));
                 InsertQueue(new SCSQueueItem(servPath, mtime, SCSActionType.UPDATE_FROMS, remoteType, synctype));
             }
             catch (Exception ex)
