@@ -28,6 +28,9 @@ namespace Amib.Threading
 
         private readonly STPStartInfo _info;
         private readonly Queue<WorkItem> _queue = new Queue<WorkItem>();
+        // Idle workers wait on a semaphore, not Monitor.Wait: under Mono 6.8 Environment.Exit hangs
+        // while two threads Monitor.Wait on one object, and the client could never exit.
+        private readonly Semaphore _signal = new Semaphore(0, int.MaxValue);
         private int _threads, _idleThreads;
 
         public SmartThreadPool(STPStartInfo stpStartInfo)
@@ -49,7 +52,7 @@ namespace Amib.Threading
                 if (_idleThreads == 0 && _threads < _info.MaxWorkerThreads)
                     StartThread();
                 else
-                    Monitor.Pulse(_queue);
+                    _signal.Release();
             }
             return item;
         }
@@ -76,7 +79,9 @@ namespace Amib.Threading
                     while (_queue.Count == 0)
                     {
                         _idleThreads++;
-                        bool isSignalled = Monitor.Wait(_queue, _info.IdleTimeout);
+                        Monitor.Exit(_queue);
+                        bool isSignalled = _signal.WaitOne(_info.IdleTimeout);
+                        Monitor.Enter(_queue);
                         _idleThreads--;
                         // workers above the minimum end after IdleTimeout without work
                         if (!isSignalled && _queue.Count == 0 && _threads > _info.MinWorkerThreads)
