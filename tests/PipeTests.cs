@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -51,7 +53,9 @@ namespace MiteNia.Tests
         public void PathTypeTellsSyncSharedPublicAndRoot()
         {
             Assert.Equal("SYNC", Ask(SCSPipeServer.GetPathType, NewFile(SCSApplicationContext.fPathSync, "a.txt")));
-            Assert.Equal("SHARED", Ask(SCSPipeServer.GetPathType, NewFile(SCSApplicationContext.fPathShared, "b.txt")));
+            string team = Directory.CreateDirectory(Path.Combine(SCSApplicationContext.fPathShared, "Team")).FullName;
+            SCSSharedPath.sSharedPathHash["/Shared/Team"] = team;
+            Assert.Equal("SHARED", Ask(SCSPipeServer.GetPathType, NewFile(team, "b.txt")));
             Assert.Equal("PUBLIC", Ask(SCSPipeServer.GetPathType, NewFile(SCSApplicationContext.fPathPublic, "c.txt")));
             Assert.Equal("ROOT", Ask(SCSPipeServer.GetPathType, SCSApplicationContext.fPathSync));
         }
@@ -113,6 +117,37 @@ namespace MiteNia.Tests
         {
             Assert.Equal(new[] { Properties.Settings.Default.SCSC_LANG, Properties.Settings.Default.SCSC_UPDATE_SERVER,
                 typeof(SCSPipeServer).Assembly.GetName().Version.ToString() }, Ask(SCSPipeServer.Updater, PipeUpdater.DEF_ACT_GETINFO).Split('\t'));
+        }
+
+        // Under Mono a tray icon can be hidden only on its own thread: with the icon in a tray, "close" hung the client.
+        [Fact]
+        public void CloseEndsAClientWhoseIconSitsInATray()
+        {
+            string dir = Path.GetDirectoryName(typeof(PipeTests).Assembly.Location);
+            string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pipes-" + Guid.NewGuid().ToString("N"))).FullName;
+            string tmp = Directory.CreateDirectory(Path.Combine(home, "tmp")).FullName;
+            Func<string, string, ProcessStartInfo> run = (file, args) => {
+                ProcessStartInfo psi = new ProcessStartInfo(file, args) { UseShellExecute = false };
+                psi.EnvironmentVariables["HOME"] = home;
+                psi.EnvironmentVariables["TMPDIR"] = tmp;
+                return psi;
+            };
+            using (Process tray = Process.Start(run("trayer", "")))
+            using (Process client = Process.Start(run("mono", "\"" + Path.Combine(dir, "MiteNia.exe") + "\"")))
+            {
+                try
+                {
+                    for (int i = 0; i < 600 && !File.Exists(Path.Combine(tmp, "CoreFxPipe_Updater")); i++) Thread.Sleep(100);
+                    Thread.Sleep(1000);
+                    Process.Start(run("mono", "\"" + Path.Combine(dir, "ShellExt.exe") + "\" Updater close")).WaitForExit(20000);
+                    Assert.True(client.WaitForExit(20000));
+                }
+                finally
+                {
+                    if (!client.HasExited) client.Kill();
+                    tray.Kill();
+                }
+            }
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace MiteNia
             // reply.
             if (actionType == DEF_ACT_CLOSE)
             {
-                SCSApplicationContext.ExitProgram();
+                (SCSPipeServer.sUIContext ?? new System.Threading.SynchronizationContext()).Send(state => SCSApplicationContext.ExitProgram(), null);
             }
             else if (actionType == DEF_ACT_GETINFO)
             {

@@ -44,8 +44,10 @@ namespace MiteNia {
         private const int DEF_MAX_THREAD_NUM = 8;         // MAX_THREAD 개수
         private const int DEF_PIPE_WAIT_TIMEOUT = 500;    // milliseconds
         private static string msgString;
+        public static SynchronizationContext sUIContext;  // 트레이 아이콘 쓰레드 (Mono: 아이콘은 이 쓰레드에서만 숨길 수 있음)
 
         public SCSPipeServer() {
+            sUIContext = SynchronizationContext.Current;
             Thread pipeServer = new Thread(new ThreadStart(InitPipeServer));
             pipeServer.Start();
         }
