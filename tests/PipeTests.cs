@@ -51,7 +51,9 @@ namespace MiteNia.Tests
         public void PathTypeTellsSyncSharedPublicAndRoot()
         {
             Assert.Equal("SYNC", Ask(SCSPipeServer.GetPathType, NewFile(SCSApplicationContext.fPathSync, "a.txt")));
-            Assert.Equal("SHARED", Ask(SCSPipeServer.GetPathType, NewFile(SCSApplicationContext.fPathShared, "b.txt")));
+            // a file in a shared folder (the Shared folder itself is the server's /Shared)
+            SCSSharedPath.sSharedPathHash["/Shared/Team"] = "";
+            Assert.Equal("SHARED", Ask(SCSPipeServer.GetPathType, NewFile(Directory.CreateDirectory(Path.Combine(SCSApplicationContext.fPathShared, "Team")).FullName, "b.txt")));
             Assert.Equal("PUBLIC", Ask(SCSPipeServer.GetPathType, NewFile(SCSApplicationContext.fPathPublic, "c.txt")));
             Assert.Equal("ROOT", Ask(SCSPipeServer.GetPathType, SCSApplicationContext.fPathSync));
         }
