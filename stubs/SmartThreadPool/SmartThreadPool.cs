@@ -28,8 +28,8 @@ namespace Amib.Threading
 
         private readonly STPStartInfo _info;
         private readonly Queue<WorkItem> _queue = new Queue<WorkItem>();
-        // Idle workers wait on a semaphore, not Monitor.Wait: under Mono 6.8 Environment.Exit hangs
-        // while two threads Monitor.Wait on one object, and the client could never exit.
+        // one count per queued item; a kernel semaphore, as Mono's Environment.Exit hangs while two
+        // threads sit in Monitor.Wait on one object
         private readonly Semaphore _signal = new Semaphore(0, int.MaxValue);
         private int _threads, _idleThreads;
 
@@ -51,9 +51,8 @@ namespace Amib.Threading
                 _queue.Enqueue(item);
                 if (_idleThreads == 0 && _threads < _info.MaxWorkerThreads)
                     StartThread();
-                else
-                    _signal.Release();
             }
+            _signal.Release();
             return item;
         }
 
@@ -73,25 +72,24 @@ namespace Amib.Threading
         {
             while (true)
             {
-                WorkItem item;
+                WorkItem item = null;
+                lock (_queue)
+                    _idleThreads++;
+                bool isSignalled = _signal.WaitOne(_info.IdleTimeout);
                 lock (_queue)
                 {
-                    while (_queue.Count == 0)
+                    _idleThreads--;
+                    if (_queue.Count > 0)
+                        item = _queue.Dequeue();
+                    // workers above the minimum end after IdleTimeout without work
+                    else if (!isSignalled && _threads > _info.MinWorkerThreads)
                     {
-                        _idleThreads++;
-                        Monitor.Exit(_queue);
-                        bool isSignalled = _signal.WaitOne(_info.IdleTimeout);
-                        Monitor.Enter(_queue);
-                        _idleThreads--;
-                        // workers above the minimum end after IdleTimeout without work
-                        if (!isSignalled && _queue.Count == 0 && _threads > _info.MinWorkerThreads)
-                        {
-                            _threads--;
-                            return;
-                        }
+                        _threads--;
+                        return;
                     }
-                    item = _queue.Dequeue();
                 }
+                if (item == null)
+                    continue;
                 try
                 {
                     item.Run();
