@@ -204,7 +204,9 @@ namespace MiteNia.Tests
                 try
                 {
                     // the client's own pipe is up once the socket is bound anew
-                    for (int i = 0; i < 300 && !(File.Exists(socket) && File.GetLastWriteTimeUtc(socket) != bound); i++) Thread.Sleep(100);
+                    Func<bool> up = () => File.Exists(socket) && File.GetLastWriteTimeUtc(socket) != bound;
+                    for (int i = 0; i < 300 && !up(); i++) Thread.Sleep(100);
+                    Assert.True(up());
                     string[] info = new SCSPipeClient(PipeUpdater.DEF_ACT_GETINFO, SCSPipeServer.Updater).output.Split('\t');
                     Assert.Equal(ClientVersion.ToString(), info[2]);
 
