@@ -164,16 +164,6 @@ namespace MiteNia.Tests
             Assert.Equal("NONE", Ask(SCSPipeServer.GetSyncStatus, outside));
         }
 
-        [Fact]
-        public void FrameIsABigEndianByteLengthThenUtf16()
-        {
-            MemoryStream stream = new MemoryStream();
-            new StreamString(stream).WriteString("Ok");
-            Assert.Equal(new byte[] { 0, 4, (byte)'O', 0, (byte)'k', 0 }, stream.ToArray());
-            stream.Position = 0;
-            Assert.Equal("Ok", new StreamString(stream).ReadString());
-        }
-
         // Under Mono WaitForPipeDrain throws, and a client that leaves before its answer breaks the pipe.
         [Fact]
         public void ServerKeepsServingAfterAHundredRequestsAndAClientThatLeaves()

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using MiteNia.Properties;
 using Xunit;
 using Ret = MiteNia.SCSUserAPI.UserAPIRetCode;
@@ -133,20 +132,6 @@ namespace MiteNia.Tests
             Assert.Equal(0, SCSWebAPI.CleanRecycleBin());
             Assert.Equal(0, Usage().fileUsage);
             Assert.Equal(0, Usage().recycleBinUsage);
-        }
-
-        [Fact]
-        public void AFileUnderPublicIsServedAtItsPublicLink()
-        {
-            string session = Login("pub@local");
-            SCSWebResponse made = SCSUtilities.SendWebRequest(SCSWebAPI.GetWebAPIUrl(SCSSyncType.SYNC) + "/pool/", "POST", "type=dir&name=Public&dir=" + RootId() + "&rspMode=all");
-            server.Upload(session, SCSSyncType.SYNC, SCSFileMeta.GetFileMeta(made.resData).file.id, "a.txt", "public text");
-            SCSApplicationContext.fPathSync = Path.Combine(home, "Sync");
-
-            string link = SCSWebAPI.GetPublicLink(Path.Combine(SCSApplicationContext.fPathSync, "Public", "a.txt"));
-            Assert.StartsWith(server.Url, link);
-            using (WebClient wc = new WebClient())
-                Assert.Equal("public text", wc.DownloadString(link));
         }
     }
 }

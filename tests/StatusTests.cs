@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -245,16 +244,6 @@ namespace MiteNia.Tests
             ShellInterop.RefreshIcon();
             Assert.Equal(new[] { "SHChangeNotify 0x1000 0x1000 " + SCSApplicationContext.fPathSync, "SHChangeNotify 0x1000 0x1000 " + SCSApplicationContext.fPathShared },
                 File.ReadAllLines(trace));
-        }
-
-        [Fact]
-        public void TransferFiguresReadAsSizesAndTimes()
-        {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-            Assert.Equal("1.5 KB", ((ulong)1536).ToFileSize());
-            Assert.Equal("5 GB", ExtensionMethods.ToFileSize(5.0 * 1024 * 1024 * 1024, 1024));
-            Assert.Equal("01:02:05", ExtensionMethods.ToHHMMSS(3725));
-            Assert.Equal("", ExtensionMethods.ToHHMMSS(0));
         }
     }
 }

@@ -57,7 +57,7 @@ namespace MiteNia
         public static String TextDownloadBPS = "";
         public static String TextUploadBPS = "";
 
-        private static readonly object sLockObject = new object();
+        internal static readonly object sLockObject = new object();
         private static BackgroundWorker sDisplayWorker;
         #endregion
 

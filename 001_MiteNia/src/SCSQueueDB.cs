@@ -331,7 +331,13 @@ namespace MiteNia
             {
                 using (SQLiteCommand cmd = _dbConnection.CreateCommand())
                 {
-                    cmd.CommandText = "SELECT path FROM SCS_QUEUE_TBL WHERE status IN (" + String.Join(",", Array.ConvertAll(states, s => (int)s)) + ")" +
+                    string[] names = new string[states.Length];
+                    for (int i = 0; i < states.Length; i++)
+                    {
+                        names[i] = "@p_status" + i;
+                        cmd.Parameters.AddWithValue(names[i], (int)states[i]);
+                    }
+                    cmd.CommandText = "SELECT path FROM SCS_QUEUE_TBL WHERE status IN (" + String.Join(",", names) + ")" +
                         (isTransfer ? " AND action IN (@p_update_tos, @p_update_froms)" : "") +
                         (pathType == SCSPathType.FOLDER ? " AND (path = @p_path OR path LIKE @p_path_like)" : " AND path = @p_path");
                     cmd.Parameters.AddWithValue("@p_update_tos", (int)SCSActionType.UPDATE_TOS);
@@ -365,7 +371,7 @@ namespace MiteNia
                 for (int retry = 0; workingList.Count > 0 && retry < DEF_STOP_WAIT_TIMES &&
                      GetPaths(path, pathType, true, SCSQueueStatusType.WORKING).Count > 0; retry++)
                 {
-                    Thread.Sleep(1000);
+                    Thread.Sleep(SCSFileTransfer.DEF_ONE_SECOND);
                 }
                 SCSFileHashList.ClearStopFileList(SCSFileHashList.StopType.QUEUE);
                 return workingList.Count > 0;

@@ -78,7 +78,7 @@ namespace MiteNia
                 if (webRes.retCode != SCSWebResponse.RetCode.OK)
                     throw new WebException(webRes.retMsg);
                 UpdateCheckResponse checkRes = SCSUtilities.SerializeData<UpdateCheckResponse>(webRes.resData, false);
-                if (checkRes.retCode != 0)
+                if (checkRes.retCode != (int)SCSWebAPI.RetCode.OK)
                     throw new InvalidDataException(String.Format("check retCode:{0}", checkRes.retCode));
                 ret = (new Version(checkRes.version) > new Version(info.productVersion)) ? SCSUpdaterRetCode.NEW : SCSUpdaterRetCode.NONE;
                 Report(SCSUpdaterStatus.CHECK, (double)SCSUpdaterPercent.CHECK_DONE);

@@ -231,12 +231,12 @@ namespace MiteNia
         }
 
         /// <summary>
-        /// The Shared folder itself is "/Shared"; a path under it takes the Shared base. Every
-        /// other path is treated as Sync.
+        /// Chooses the Shared base when the path is the Shared folder or lies under it. Every other
+        /// path is treated as Sync.
         /// </summary>
         public static string ConvertToServerPath(string path) {
-            return path == SCSApplicationContext.fPathShared ? SERVER_PATH_SHARED : ConvertToServerPath(path,
-                IsParentLocalPath(path, SCSApplicationContext.fPathShared) ? SCSSyncType.SHARED : SCSSyncType.SYNC
+            return ConvertToServerPath(path,
+                IsParentLocalPath(path, SCSApplicationContext.fPathShared) || path == SCSApplicationContext.fPathShared ? SCSSyncType.SHARED : SCSSyncType.SYNC
                 );
         }
 

@@ -12,7 +12,6 @@ namespace MiteNia
     /// </summary>
     public class ThrottledStream : Stream
     {
-        private static readonly object sLockObject = new object();
         // bytes per second of each direction (index = TransType), 0 when unlimited
         private static long[] sMaxBPS = new long[3];
         private static long[] sWindowBytes = new long[3];
@@ -37,8 +36,8 @@ namespace MiteNia
         /// </summary>
         public static void SetMaxBPS()
         {
-            sMaxBPS[(int)TransType.DOWNLOAD] = Properties.Settings.Default.SCSC_BANDW_DOWN ? Properties.Settings.Default.SCSC_BANDW_DOWN_LIMIT * 1024L : 0;
-            sMaxBPS[(int)TransType.UPLOAD] = Properties.Settings.Default.SCSC_BANDW_UP ? Properties.Settings.Default.SCSC_BANDW_UP_LIMIT * 1024L : 0;
+            sMaxBPS[(int)TransType.DOWNLOAD] = Properties.Settings.Default.SCSC_BANDW_DOWN ? Properties.Settings.Default.SCSC_BANDW_DOWN_LIMIT * (long)SCSFileTransfer.DEF_ONE_K : 0;
+            sMaxBPS[(int)TransType.UPLOAD] = Properties.Settings.Default.SCSC_BANDW_UP ? Properties.Settings.Default.SCSC_BANDW_UP_LIMIT * (long)SCSFileTransfer.DEF_ONE_K : 0;
         }
 
         public override bool CanRead { get { return _baseStream.CanRead; } }
@@ -72,7 +71,7 @@ namespace MiteNia
         private void Throttle(int bytes)
         {
             long wait = 0;
-            lock (sLockObject)
+            lock (SCSFileTransfer.sLockObject)
             {
                 if (_direction == (int)TransType.DOWNLOAD)
                 {
@@ -92,13 +91,13 @@ namespace MiteNia
                 {
                     // one-second windows: the bytes of a window may not arrive before their share
                     // of the second has passed
-                    if (sWindow[_direction].ElapsedMilliseconds >= 1000)
+                    if (sWindow[_direction].ElapsedMilliseconds >= SCSFileTransfer.DEF_ONE_SECOND)
                     {
                         sWindow[_direction].Restart();
                         sWindowBytes[_direction] = 0;
                     }
                     sWindowBytes[_direction] += bytes;
-                    wait = sWindowBytes[_direction] * 1000 / maxBPS - sWindow[_direction].ElapsedMilliseconds;
+                    wait = sWindowBytes[_direction] * SCSFileTransfer.DEF_ONE_SECOND / maxBPS - sWindow[_direction].ElapsedMilliseconds;
                 }
             }
             if (wait > 0) Thread.Sleep((int)wait);
