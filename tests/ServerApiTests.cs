@@ -133,5 +133,20 @@ namespace MiteNia.Tests
             Assert.Equal(0, Usage().fileUsage);
             Assert.Equal(0, Usage().recycleBinUsage);
         }
+
+        [Fact]
+        public void RetCodesOfAnExpiredSessionAndAServerWaitTurnIntoTheStatusFlags()
+        {
+            SCSStatus.isNeedRescan = false;
+            SCSWebAPI.CheckRetCode((int)SCSWebAPI.RetCode.ERR_SESSION);
+            Assert.True(SCSStatus.isNeedRescan);
+
+            SCSStatus.isNeedRescan = false;
+            SCSWebAPI.CheckRetCode((int)SCSWebAPI.RetCode.ERR_SERVER_WAITING);
+            Assert.Equal(SCSStatus.MKType.WAITING, SCSStatus.mkType);
+            SCSWebAPI.CheckRetCode((int)SCSWebAPI.RetCode.OK);
+            Assert.Equal(SCSStatus.MKType.NONE, SCSStatus.mkType);
+            Assert.True(SCSStatus.isNeedRescan);
+        }
     }
 }
