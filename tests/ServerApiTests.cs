@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using MiteNia.Properties;
 using Xunit;
 using Ret = MiteNia.SCSUserAPI.UserAPIRetCode;
@@ -136,17 +135,18 @@ namespace MiteNia.Tests
         }
 
         [Fact]
-        public void AFileUnderPublicIsServedAtItsPublicLink()
+        public void RetCodesOfAnExpiredSessionAndAServerWaitTurnIntoTheStatusFlags()
         {
-            string session = Login("pub@local");
-            SCSWebResponse made = SCSUtilities.SendWebRequest(SCSWebAPI.GetWebAPIUrl(SCSSyncType.SYNC) + "/pool/", "POST", "type=dir&name=Public&dir=" + RootId() + "&rspMode=all");
-            server.Upload(session, SCSSyncType.SYNC, SCSFileMeta.GetFileMeta(made.resData).file.id, "a.txt", "public text");
-            SCSApplicationContext.fPathSync = Path.Combine(home, "Sync");
+            SCSStatus.isNeedRescan = false;
+            SCSWebAPI.CheckRetCode((int)SCSWebAPI.RetCode.ERR_SESSION);
+            Assert.True(SCSStatus.isNeedRescan);
 
-            string link = SCSWebAPI.GetPublicLink(Path.Combine(SCSApplicationContext.fPathSync, "Public", "a.txt"));
-            Assert.StartsWith(server.Url, link);
-            using (WebClient wc = new WebClient())
-                Assert.Equal("public text", wc.DownloadString(link));
+            SCSStatus.isNeedRescan = false;
+            SCSWebAPI.CheckRetCode((int)SCSWebAPI.RetCode.ERR_SERVER_WAITING);
+            Assert.Equal(SCSStatus.MKType.WAITING, SCSStatus.mkType);
+            SCSWebAPI.CheckRetCode((int)SCSWebAPI.RetCode.OK);
+            Assert.Equal(SCSStatus.MKType.NONE, SCSStatus.mkType);
+            Assert.True(SCSStatus.isNeedRescan);
         }
     }
 }

@@ -136,19 +136,10 @@ namespace MiteNia
                         while (_dbQueue.Count > 0)
                         {
                             SCSQueueItem item = _dbQueue.Dequeue();
-                            // A new event that repeats the newest item of its path (the watcher
-                            // raises several for one write) only refreshes that item's mtime.
-                            if (item.status != SCSQueueStatusType.NEW ||
-                                Execute(@"UPDATE SCS_QUEUE_TBL SET mtime = @p_mtime WHERE id = (SELECT MAX(id) FROM SCS_QUEUE_TBL WHERE path = @p_path)
-                                          AND opath = @p_opath AND action = @p_action AND status = @p_status",
-                                        "@p_mtime", item.mtime, "@p_path", item.path, "@p_opath", item.opath ?? "",
-                                        "@p_action", (int)item.action, "@p_status", (int)SCSQueueStatusType.NEW) == 0)
-                            {
-                                Execute(@"INSERT INTO SCS_QUEUE_TBL (path, opath, mtime, action, status, pathtype, synctype)
-                                          VALUES (@p_path, @p_opath, @p_mtime, @p_action, @p_status, @p_pathtype, @p_synctype)",
-                                        "@p_path", item.path, "@p_opath", item.opath ?? "", "@p_mtime", item.mtime, "@p_action", (int)item.action,
-                                        "@p_status", (int)item.status, "@p_pathtype", (int)item.pathtype, "@p_synctype", (int)item.synctype);
-                            }
+                            Execute(@"INSERT INTO SCS_QUEUE_TBL (path, opath, mtime, action, status, pathtype, synctype)
+                                      VALUES (@p_path, @p_opath, @p_mtime, @p_action, @p_status, @p_pathtype, @p_synctype)",
+                                    "@p_path", item.path, "@p_opath", item.opath ?? "", "@p_mtime", item.mtime, "@p_action", (int)item.action,
+                                    "@p_status", (int)item.status, "@p_pathtype", (int)item.pathtype, "@p_synctype", (int)item.synctype);
                         }
                         trac.Commit();
                     }
@@ -172,6 +163,7 @@ namespace MiteNia
         public bool Traverse(ref long lastJobId)
         {
             SCSActionJob job = null;
+            bool isNew = false;
 
             try
             {
@@ -182,7 +174,7 @@ namespace MiteNia
                     using (SQLiteCommand cmd = _dbConnection.CreateCommand())
                     {
                         cmd.CommandText =
-                            @"SELECT id, path, opath, mtime, action, pathtype, synctype FROM SCS_QUEUE_TBL q
+                            @"SELECT id, path, opath, mtime, action, pathtype, synctype, status FROM SCS_QUEUE_TBL q
                               WHERE id > @p_id AND status IN (@p_new, @p_retry)
                               AND NOT EXISTS (SELECT 1 FROM SCS_QUEUE_TBL w WHERE w.path = q.path AND w.status = @p_working)
                               ORDER BY id LIMIT 1";
@@ -196,6 +188,7 @@ namespace MiteNia
                             {
                                 job = new SCSActionJob(rdr.GetInt64(0), rdr.GetString(1), rdr.GetString(2), rdr.GetInt64(3),
                                     (SCSActionType)rdr.GetInt32(4), (SCSPathType)rdr.GetInt32(5), (SCSSyncType)rdr.GetInt32(6));
+                                isNew = rdr.GetInt32(7) == (int)SCSQueueStatusType.NEW;
                             }
                         }
                     }
@@ -212,7 +205,7 @@ namespace MiteNia
 
                 string path = job.path, opath = job.opath;
                 SCSActionType action = job.action;
-                if (IsOwnChange(job) || SCSNoSync.GetNoSyncAction(job.pathtype, ref path, ref opath, ref action))
+                if ((isNew && IsOwnChange(job)) || SCSNoSync.GetNoSyncAction(job.pathtype, ref path, ref opath, ref action))
                 {
                     SetStatus(job.jobid, SCSQueueStatusType.DONE);
                     return true;
@@ -250,19 +243,23 @@ namespace MiteNia
         }
 
         /// <summary>
-        /// True when a local event (UPDATE_TOS, DELETE_TOS, RENAME_TOS) was raised by a change the
-        /// client made itself: a PEND item on the same path or old path. Those marks are used up.
+        /// True when a watcher event (a NEW UPDATE_TOS, DELETE_TOS, RENAME_TOS) was raised by a change
+        /// the client made itself: a PEND item that made an item where the event sees one made, or
+        /// removed one where it sees one removed. Those marks are used up.
         /// </summary>
         private bool IsOwnChange(SCSActionJob job)
         {
             if (job.action != SCSActionType.UPDATE_TOS && job.action != SCSActionType.DELETE_TOS && job.action != SCSActionType.RENAME_TOS)
                 return false;
 
-            string opath = String.IsNullOrEmpty(job.opath) ? job.path : job.opath;
-            if (Execute(@"UPDATE SCS_QUEUE_TBL SET status = @p_done WHERE status = @p_pend
-                          AND (path IN (@p_path, @p_opath) OR opath IN (@p_path, @p_opath))",
+            string created = job.action == SCSActionType.DELETE_TOS ? "" : job.path;
+            string removed = job.action == SCSActionType.DELETE_TOS ? job.path : job.opath;
+            if (Execute(@"UPDATE SCS_QUEUE_TBL SET status = @p_done WHERE status = @p_pend AND (
+                            (path = @p_created AND action <> @p_delete) OR
+                            (path = @p_removed AND action = @p_delete) OR (opath = @p_removed AND action IN (@p_rename, @p_move)))",
                         "@p_done", (int)SCSQueueStatusType.DONE, "@p_pend", (int)SCSQueueStatusType.PEND,
-                        "@p_path", job.path, "@p_opath", opath) > 0)
+                        "@p_created", created, "@p_removed", removed ?? "", "@p_delete", (int)SCSActionType.DELETE_FROMS,
+                        "@p_rename", (int)SCSActionType.RENAME_FROMS, "@p_move", (int)SCSActionType.MOVE_FROMS) > 0)
             {
                 Logger.Debug(String.Format("{0} OWN CHANGE, path:{1}, opath:{2}, action:{3}", DEF_LOG_PREFIX, job.path, job.opath, job.action));
                 return true;
@@ -334,7 +331,13 @@ namespace MiteNia
             {
                 using (SQLiteCommand cmd = _dbConnection.CreateCommand())
                 {
-                    cmd.CommandText = "SELECT path FROM SCS_QUEUE_TBL WHERE status IN (" + String.Join(",", Array.ConvertAll(states, s => (int)s)) + ")" +
+                    string[] names = new string[states.Length];
+                    for (int i = 0; i < states.Length; i++)
+                    {
+                        names[i] = "@p_status" + i;
+                        cmd.Parameters.AddWithValue(names[i], (int)states[i]);
+                    }
+                    cmd.CommandText = "SELECT path FROM SCS_QUEUE_TBL WHERE status IN (" + String.Join(",", names) + ")" +
                         (isTransfer ? " AND action IN (@p_update_tos, @p_update_froms)" : "") +
                         (pathType == SCSPathType.FOLDER ? " AND (path = @p_path OR path LIKE @p_path_like)" : " AND path = @p_path");
                     cmd.Parameters.AddWithValue("@p_update_tos", (int)SCSActionType.UPDATE_TOS);
@@ -368,7 +371,7 @@ namespace MiteNia
                 for (int retry = 0; workingList.Count > 0 && retry < DEF_STOP_WAIT_TIMES &&
                      GetPaths(path, pathType, true, SCSQueueStatusType.WORKING).Count > 0; retry++)
                 {
-                    Thread.Sleep(1000);
+                    Thread.Sleep(SCSFileTransfer.DEF_ONE_SECOND);
                 }
                 SCSFileHashList.ClearStopFileList(SCSFileHashList.StopType.QUEUE);
                 return workingList.Count > 0;
@@ -424,7 +427,7 @@ namespace MiteNia
                 }
                 SCSApplicationContext.sCacheDB.Delete(servPath);
 
-                InsertQueue(new SCSQueueItem(servDuplPath, mtime, SCSActionType.UPDATE_TOS, localType, synctype));
+                InsertQueue(new SCSQueueItem(servDuplPath, "", mtime, SCSActionType.UPDATE_TOS, SCSQueueStatusType.RETRY, localType, synctype));
                 InsertQueue(new SCSQueueItem(servPath, mtime, SCSActionType.UPDATE_FROMS, remoteType, synctype));
             }
             catch (Exception ex)
