@@ -1,18 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("MiteNia.Tests.ClientLast", "MiteNia.Tests")]
 
 namespace MiteNia.Tests
 {
     // The client started through its own Main on a UI thread and signed in to the server stand-in
     // through the first-start wizard, so that sync runs. The client is static throughout, so there
-    // is one per test run: every test that drives it is in this collection. Under Mono every
-    // BackgroundWorker completion goes to the thread of the first WinForms control of the
-    // process, so no test may make a control on a thread of its own before this one starts.
+    // is one per test run: every test that drives it is in this collection, which runs last (the
+    // client keeps its pipes, with their fixed names, and its statics until the process ends).
     public class ClientApp : IDisposable
     {
         public const string Account = "alice@local", Password = "secret";
@@ -31,6 +34,10 @@ namespace MiteNia.Tests
                 // made decides where BackgroundWorker completions go).
                 ui = new Control();
                 ui.CreateControl();
+                // Mono posts every BackgroundWorker completion through one control, made on the
+                // thread of the first WinForms use, which may be an earlier test's thread.
+                FieldInfo post = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
+                if (post != null) post.SetValue(null, ui);
                 Properties.Settings.Default.Reset();
                 Properties.Settings.Default.SCSC_AUTO_CHECK_UPDATE = false;
                 Properties.Settings.Default.SCSC_RUN_STARTUP = false;
@@ -165,5 +172,13 @@ namespace MiteNia.Tests
     [CollectionDefinition("Client")]
     public class ClientCollection : ICollectionFixture<ClientApp>
     {
+    }
+
+    public class ClientLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName == "Client" ? 1 : 0);
+        }
     }
 }

@@ -132,7 +132,9 @@ namespace MiteNia.Tests
                 Press(settings, SCSFormSettings.TabPageIndex.GENERAL, "buttonGeneralApply");
                 Assert.Equal("ObbeTor 設定", app.Ui(() => settings.Text));
                 Assert.Contains("設定...", app.Ui(() => SCSStatus.sNotifyIcon.ContextMenu.MenuItems.Cast<MenuItem>().Select(m => m.Text).ToArray()));
-                Assert.Contains("公開リンクを取得", new SCSPipeClient(SCSPipeServer.GetMsgTable, SCSPipeServer.GetMsgTable).output);
+                // what the pipe GetMsgTable serves (not asked through the pipe: other tests run clients
+                // of their own on the same pipe names)
+                Assert.Contains("公開リンクを取得", (string)typeof(SCSPipeServer).GetField("msgString", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
                 Assert.Equal("jp", app.SavedSetting("SCSC_LANG"));
             }
             finally {
