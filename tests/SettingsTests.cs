@@ -338,6 +338,28 @@ namespace MiteNia.Tests
         }
 
         [Fact]
+        public void SigningInWithAnotherFolderFillsItFromTheServerAndDeletesNothingThere()
+        {
+            File.WriteAllText(Path.Combine(SCSApplicationContext.fPathSync, "kept.txt"), "on the server");
+            ClientApp.WaitFor(() => SCSUtilIO.IsServPathExists("/kept.txt", SCSSyncType.SYNC), 60000);
+            string root = Path.Combine(app.Home, "Fresh", SCSUtilIO.DEF_PATH_ROOT);
+
+            SCSFormSettings settings = app.OpenSettings();
+            app.Ui(() => settings.SetTabIndex(SCSFormSettings.TabPageIndex.ACCOUNT));
+            app.Click(app.Ui(() => F<Button>(settings, "buttonSwitch")));
+            SCSFormLogin wizard = app.Form<SCSFormLogin>();
+            app.Ui(() => {
+                F<TextBox>(wizard, "textBoxFolderPath").Text = root;
+                F<Button>(wizard, "button1Next").PerformClick();
+            });
+            app.SignIn(wizard, app.Server.Url, ClientApp.Account, ClientApp.Password);
+            app.Ui(() => F<Button>(wizard, "button4Sync").PerformClick());
+
+            ClientApp.WaitFor(() => File.Exists(Path.Combine(SCSSettingControl.GetSyncPath(root), "kept.txt")), 60000);
+            Assert.True(SCSUtilIO.IsServPathExists("/kept.txt", SCSSyncType.SYNC));
+        }
+
+        [Fact]
         public void ProxyPortThatIsNotANumberIsRefusedWithItsMessage()
         {
             string saved = app.SavedSetting("SCSC_PROXY");
