@@ -183,6 +183,28 @@ namespace MiteNia.Tests
         }
 
         [Fact]
+        public void WizardTellsAWrongPasswordAboveAllWindowsAndLetsTryAgain()
+        {
+            SCSFormSettings settings = app.OpenSettings();
+            app.Ui(() => settings.SetTabIndex(SCSFormSettings.TabPageIndex.ACCOUNT));
+            app.Click(app.Ui(() => F<Button>(settings, "buttonLogin")));
+            SCSFormLogin wizard = app.Form<SCSFormLogin>();
+            Assert.Equal(SCSFormLogin.WizardPage.LOGIN, app.Page(wizard));
+            app.Type(F<TextBox>(wizard, "textBoxPwd"), "wrong");
+            app.Ui(() => F<Button>(wizard, "button3Login").PerformClick());
+
+            Assert.Equal(Msg("MSG_SCSC_LOGIN_RES_ERROR") + ": " + Msg("MSG_SCSC_LOGIN_RES_PASSWD_ERROR"), app.AnswerMessageBox("OK"));
+            ClientApp.WaitFor(() => app.Ui(() => F<Button>(wizard, "button3Login").Enabled));
+            Assert.Equal(SCSFormLogin.WizardPage.LOGIN, app.Page(wizard));
+            app.Ui(() => F<Button>(wizard, "button3Cancel").PerformClick());
+            ClientApp.WaitFor(() => app.Ui(() => wizard.IsDisposed || !wizard.Visible));
+            Press(settings, SCSFormSettings.TabPageIndex.ACCOUNT, "buttonServerCancel");
+            // the login attempt paused sync
+            app.Ui(() => SCSApplicationContext.InitSync());
+            ClientApp.WaitFor(() => !SCSStatus.IsPaused());
+        }
+
+        [Fact]
         public void WizardProxyPageSavesTheProxyKeepingItsAuthenticationAndReturnsToTheServerPage()
         {
             app.Ui(() => {
