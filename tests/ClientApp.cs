@@ -30,12 +30,10 @@ namespace MiteNia.Tests
 
             ManualResetEvent created = new ManualResetEvent(false);
             Thread thread = new Thread(() => {
-                // Everything of WinForms belongs to this thread (under Mono the first control
-                // made decides where BackgroundWorker completions go).
+                // The client's UI thread. Mono posts every BackgroundWorker completion through one
+                // control, made on the thread of the first WinForms use (maybe an earlier test's).
                 ui = new Control();
                 ui.CreateControl();
-                // Mono posts every BackgroundWorker completion through one control, made on the
-                // thread of the first WinForms use, which may be an earlier test's thread.
                 FieldInfo post = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
                 if (post != null) post.SetValue(null, ui);
                 Properties.Settings.Default.Reset();
