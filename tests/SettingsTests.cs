@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using MiteNia.Properties;
 using Xunit;
@@ -478,6 +479,28 @@ namespace MiteNia.Tests
                 }
                 finally {
                     app.Ui(() => Settings.Default.SCSC_SERVURL = app.Server.Url);
+                }
+            }
+        }
+
+        [Fact]
+        public void UntrustedServerCertificateIsAskedAtLoginAndTrustLetsTheLoginThrough()
+        {
+            using (TlsFront front = new TlsFront(app.Server.Port)) {
+                try {
+                    app.Ui(() => {
+                        SCSStatus.isAskedTrustSSL = true;
+                        SCSStatus.isTrustedSSL = false;
+                        ServicePointManager.ServerCertificateValidationCallback = null;
+                    });
+                    Task<SCSUserAPI.UserAPIRetCode> login = Task.Run(() => SCSUserAPI.AuthLogin(front.Url, ClientApp.Account, ClientApp.Password));
+                    CustomMessageBox prompt = app.Form<CustomMessageBox>();
+                    prompt.Invoke(new Action(() => AllControls(prompt).OfType<Button>()
+                                                              .First(b => b.DialogResult == DialogResult.Yes).PerformClick()));
+                    Assert.Equal(SCSUserAPI.UserAPIRetCode.OK, login.Result);
+                }
+                finally {
+                    SCSUserAPI.AuthLogin(app.Server.Url, ClientApp.Account, ClientApp.Password);
                 }
             }
         }

@@ -65,6 +65,17 @@ namespace MiteNia
 
             SCSWebResponse webResp = SCSUtilities.SendWebRequest(servUrl + "/api/user/login", "POST", SCSUtilities.DEF_WEB_REQUEST_TIMEOUT,
                                                                  SCSUtilities.ConvertNVCToString(nvc), true, false);
+            if (webResp.retCode == SCSWebResponse.RetCode.ERR_SSL)
+            {
+                // the trust prompt and the trust rule name the server of SCSC_SERVURL
+                string oldUrl = Properties.Settings.Default.SCSC_SERVURL;
+                Properties.Settings.Default.SCSC_SERVURL = servUrl;
+                if (SCSUtilities.AskTrustForSSL(true))
+                    webResp = SCSUtilities.SendWebRequest(servUrl + "/api/user/login", "POST", SCSUtilities.DEF_WEB_REQUEST_TIMEOUT,
+                                                          SCSUtilities.ConvertNVCToString(nvc), true, false);
+                if (webResp.retCode != SCSWebResponse.RetCode.OK)
+                    Properties.Settings.Default.SCSC_SERVURL = oldUrl;
+            }
             if (webResp.retCode != SCSWebResponse.RetCode.OK)
             {
                 Logger.Error(String.Format("LOGIN - WEB REQUEST ERROR, url:{0}, retCode:{1}, resMsg:{2}", servUrl, webResp.retCode, webResp.retMsg));
