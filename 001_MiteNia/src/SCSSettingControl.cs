@@ -77,10 +77,7 @@ namespace MiteNia
 
                 SCSUtilIO.CreateDir(syncPath);
                 SCSUtilIO.CreateDir(sharedPath);
-                Settings.Default.SCSC_SYNC_PATH = syncPath;
-                Settings.Default.SCSC_SHARED_PATH = sharedPath;
-                Settings.Default.Save();
-                SCSApplicationContext.UpdateSyncFolder(true);
+                SavePaths(syncPath, sharedPath);
 
                 if (isChanged && SCSApplicationContext.sCacheDB != null) {
                     SCSApplicationContext.sCacheDB.Refresh();
@@ -92,6 +89,15 @@ namespace MiteNia
                 Logger.Error(string.Format("Failed to save sync path - {0}, sync:{1}, shared:{2}", ex.Message, syncPath, sharedPath));
                 return false;
             }
+        }
+
+        // Keeps the folder paths in the settings and moves the sync to them.
+        internal static void SavePaths(string syncPath, string sharedPath)
+        {
+            Settings.Default.SCSC_SYNC_PATH = syncPath;
+            Settings.Default.SCSC_SHARED_PATH = sharedPath;
+            Settings.Default.Save();
+            SCSApplicationContext.UpdateSyncFolder(true);
         }
 
         /// <summary>
@@ -408,10 +414,7 @@ namespace MiteNia
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             else {
-                Settings.Default.SCSC_SYNC_PATH = _syncPath;
-                Settings.Default.SCSC_SHARED_PATH = _sharedPath;
-                Settings.Default.Save();
-                SCSApplicationContext.UpdateSyncFolder(true);
+                SCSSettingControl.SavePaths(_syncPath, _sharedPath);
                 Logger.Info(string.Format("Folders copied - sync:{0}, shared:{1}", _syncPath, _sharedPath));
             }
 

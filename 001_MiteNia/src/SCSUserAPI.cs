@@ -63,16 +63,16 @@ namespace MiteNia
             nvc.Add("dtype", Properties.Settings.Default.SCSC_DEVICE_TYPE);
             nvc.Add("did", Properties.Settings.Default.SCSC_DEVICE_ID);
 
-            SCSWebResponse webResp = SCSUtilities.SendWebRequest(servUrl + "/api/user/login", "POST", SCSUtilities.DEF_WEB_REQUEST_TIMEOUT,
-                                                                 SCSUtilities.ConvertNVCToString(nvc), true, false);
+            string reqUrl = servUrl + "/api/user/login";
+            string postData = SCSUtilities.ConvertNVCToString(nvc);
+            SCSWebResponse webResp = SCSUtilities.SendWebRequest(reqUrl, "POST", SCSUtilities.DEF_WEB_REQUEST_TIMEOUT, postData, true, false);
             if (webResp.retCode == SCSWebResponse.RetCode.ERR_SSL)
             {
                 // the trust prompt and the trust rule name the server of SCSC_SERVURL
                 string oldUrl = Properties.Settings.Default.SCSC_SERVURL;
                 Properties.Settings.Default.SCSC_SERVURL = servUrl;
                 if (SCSUtilities.AskTrustForSSL(true))
-                    webResp = SCSUtilities.SendWebRequest(servUrl + "/api/user/login", "POST", SCSUtilities.DEF_WEB_REQUEST_TIMEOUT,
-                                                          SCSUtilities.ConvertNVCToString(nvc), true, false);
+                    webResp = SCSUtilities.SendWebRequest(reqUrl, "POST", SCSUtilities.DEF_WEB_REQUEST_TIMEOUT, postData, true, false);
                 if (webResp.retCode != SCSWebResponse.RetCode.OK)
                     Properties.Settings.Default.SCSC_SERVURL = oldUrl;
             }
