@@ -108,6 +108,7 @@ namespace IWshRuntimeLibrary
     /// </summary>
     [ComImport, TypeIdentifier, Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
     [DefaultMember("FullName")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IWshShortcut
     {
         /// <summary>
