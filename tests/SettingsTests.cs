@@ -117,6 +117,9 @@ namespace MiteNia.Tests
                 Assert.True(app.Ui(() => settings.Visible && !F<Button>(settings, "buttonGeneralApply").Enabled));
                 Assert.Equal("True", app.SavedSetting("SCSC_SSL_ALL_TRUST"));
                 Assert.True(SCSStatus.isTrustedSSL);
+                // the trust is for the server's host, not for a certificate of any other
+                using (TlsFront front = new TlsFront(app.Server.Port))
+                    Assert.Equal(SCSWebResponse.RetCode.ERR_SSL, SCSUtilities.SendWebRequest(front.Url.Replace("127.0.0.1", "localhost") + "/api/version").retCode);
             }
             finally {
                 app.Ui(() => F<CheckBox>(settings, "checkBoxTrustSSL").Checked = false);
@@ -197,6 +200,14 @@ namespace MiteNia.Tests
             Assert.Equal(Msg("MSG_SCSC_LOGIN_RES_ERROR") + ": " + Msg("MSG_SCSC_LOGIN_RES_PASSWD_ERROR"), app.AnswerMessageBox("OK"));
             ClientApp.WaitFor(() => app.Ui(() => F<Button>(wizard, "button3Login").Enabled));
             Assert.Equal(SCSFormLogin.WizardPage.LOGIN, app.Page(wizard));
+
+            // a sync folder that can't be made is told, and the login can be tried again
+            string file = Path.Combine(app.Home, "a-file");
+            File.WriteAllText(file, "");
+            app.Ui(() => F<TextBox>(wizard, "textBoxAdvSyncPath").Text = Path.Combine(file, "Sync"));
+            app.Click(F<Button>(wizard, "button3Login"));
+            Assert.StartsWith(Msg("MSG_SCSC_SETTINGS_ERR_SAVE"), app.AnswerMessageBox("OK"));
+            ClientApp.WaitFor(() => app.Ui(() => F<Button>(wizard, "button3Login").Enabled && !F<PictureBox>(wizard, "pictureBoxLoading").Visible));
             app.Ui(() => F<Button>(wizard, "button3Cancel").PerformClick());
             ClientApp.WaitFor(() => app.Ui(() => wizard.IsDisposed || !wizard.Visible));
             Press(settings, SCSFormSettings.TabPageIndex.ACCOUNT, "buttonServerCancel");

@@ -32,7 +32,11 @@ namespace MiteNia.Tests
             var values = new List<string> { "SCSC_SERVURL", server.Url, "SCSC_ACCOUNT", account, "SCSC_SESSION_NAME", "SCSSID",
                 "SCSC_SESSION", Crypto.DESEncrypt(Session(server, account)), "SCSC_SYNC_PATH", SyncDir, "SCSC_SHARED_PATH", SharedDir,
                 "SCSC_AUTO_CHECK_UPDATE", "False", "SCSC_RUN_STARTUP", "False", "SCSC_LANG", "en" };
-            values.AddRange(settings);
+            for (int i = 0; i < settings.Length; i += 2)
+            {
+                int at = values.IndexOf(settings[i]);
+                if (at >= 0) values[at + 1] = settings[i + 1]; else values.AddRange(new[] { settings[i], settings[i + 1] });
+            }
             // Mono keeps user.config under a hash of the program's URL
             string hash = BitConverter.ToString(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes("file://" + sExe))).Replace("-", "").ToLowerInvariant();
             string dir = Path.Combine(Home, ".local", "share", "Lanverio", "MiteNia.exe_Url_" + hash);

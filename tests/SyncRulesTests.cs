@@ -109,6 +109,32 @@ namespace MiteNia.Tests
         }
 
         [Fact]
+        public void SharedFolderIsADirectChildOfSharedOnly()
+        {
+            Assert.True(SCSUtilIO.IsPathSharedFolder("/Shared/Team"));
+            Assert.True(SCSUtilIO.IsPathSharedFolder("/Shared/Team/"));
+            Assert.False(SCSUtilIO.IsPathSharedFolder("/Shared/Team/docs"));
+            Assert.False(SCSUtilIO.IsPathSharedFolder("/Shared/"));
+        }
+
+        [Fact]
+        public void FilesHashedAtOnceOnSeveralThreadsEachGetTheirOwnHash()
+        {
+            Random random = new Random();
+            string[] files = new string[4], hashes = new string[4];
+            for (int i = 0; i < files.Length; i++)
+            {
+                byte[] data = new byte[3 * 1048576];
+                random.NextBytes(data);
+                files[i] = Path.Combine(SCSApplicationContext.fPathSync, i + ".bin");
+                File.WriteAllBytes(files[i], data);
+                hashes[i] = SCSUtilIO.GetMD5Hash(data);
+            }
+            System.Threading.Tasks.Parallel.For(0, 16, new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = 4 },
+                n => Assert.Equal(hashes[n % 4], SCSUtilIO.GetMD5Hash(files[n % 4])));
+        }
+
+        [Fact]
         public void ConflictCopyTakesTheFirstFreeNumber()
         {
             string local = Path.Combine(SCSApplicationContext.fPathSync, "c.bin");

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -117,6 +121,86 @@ namespace MiteNia.Tests
             string local = Path.Combine(two.SyncDir, "big.bin");
             Assert.True(SyncClient.WaitUntil(() => File.Exists(local) && SCSUtilIO.GetMD5Hash(local) == Md5(data)));
             Assert.Contains("DOWNLOAD BEGIN, path:/big.bin, point:" + part + ",", two.Log());
+        }
+
+        [Fact]
+        public void CutDownloadIsTriedAgainFromWhereItStopped()
+        {
+            using (CuttingRelay relay = new CuttingRelay(server.Port))
+            {
+                SyncClient one = Client(), two = Client("SCSC_SERVURL", relay.Url);
+                byte[] data = Bytes(3 * 1048576);
+                Assert.True(SyncClient.WaitUntil(() => Directory.Exists(one.SyncDir) && Directory.Exists(two.SyncDir)));
+                File.WriteAllBytes(Path.Combine(one.SyncDir, "big.bin"), data);
+
+                string local = Path.Combine(two.SyncDir, "big.bin");
+                Assert.True(SyncClient.WaitUntil(() => File.Exists(local) && SCSUtilIO.GetMD5Hash(local) == Md5(data)));
+                Assert.Contains("DOWNLOAD FAILED url:", two.Log());
+                Assert.Single(Regex.Matches(two.Log(), "DOWNLOAD BEGIN, path:/big.bin").Cast<Match>());
+            }
+        }
+
+        // Passes the bytes between a client and the server stand-in; the answer to the first
+        // download is cut after a megabyte by a reset, as a dropped connection does.
+        private class CuttingRelay : IDisposable
+        {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private int toCut = 1;
+            public readonly string Url;
+
+            public CuttingRelay(int port)
+            {
+                listener.Start();
+                Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+                new Thread(() => {
+                    try {
+                        while (true) {
+                            TcpClient client = listener.AcceptTcpClient();
+                            new Thread(() => Relay(client, port)) { IsBackground = true }.Start();
+                        }
+                    }
+                    catch (SocketException) { }  // stopped
+                }) { IsBackground = true }.Start();
+            }
+
+            private void Relay(TcpClient client, int port)
+            {
+                bool[] cut = { false };
+                try {
+                    using (client)
+                    using (TcpClient back = new TcpClient("127.0.0.1", port)) {
+                        NetworkStream front = client.GetStream(), server = back.GetStream();
+                        new Thread(() => {
+                            byte[] request = new byte[65536];
+                            int n;
+                            try {
+                                while ((n = front.Read(request, 0, request.Length)) > 0) {
+                                    if (Encoding.ASCII.GetString(request, 0, n).StartsWith("GET /api/sync/pool") && Interlocked.Exchange(ref toCut, 0) == 1)
+                                        cut[0] = true;
+                                    server.Write(request, 0, n);
+                                }
+                            }
+                            catch (Exception) { }
+                        }) { IsBackground = true }.Start();
+                        byte[] answer = new byte[65536];
+                        long sent = 0;
+                        int m;
+                        while ((m = server.Read(answer, 0, answer.Length)) > 0) {
+                            front.Write(answer, 0, m);
+                            if (cut[0] && (sent += m) > 1048576) {
+                                client.LingerState = new LingerOption(true, 0);
+                                return;
+                            }
+                        }
+                    }
+                }
+                catch (Exception) { }  // a side closed
+            }
+
+            public void Dispose()
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]

@@ -85,7 +85,7 @@ namespace MiteNia
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            Rectangle bounds = e.ClipRectangle;    
+            Rectangle bounds = this.ClientRectangle;
             // The recycle-bin width is a share of the whole control. For example, a width of 200
             // at 0.5 gives 100 px, cut from the end of the used bar.
             int recBinBarWidth = RecBinPercent > 0? (int)(bounds.Width * RecBinPercent) : 0;
@@ -95,10 +95,10 @@ namespace MiteNia
             bounds.Height -= BAR_PADDIND_SIZE_DOUBLE;
 
             //draw
-            if (ProgressBarRenderer.IsSupported) ProgressBarRenderer.DrawHorizontalBar(e.Graphics, e.ClipRectangle);            
+            if (ProgressBarRenderer.IsSupported) ProgressBarRenderer.DrawHorizontalBar(e.Graphics, this.ClientRectangle);            
             else e.Graphics.DrawRectangle(Pens.Gray, 0, 0, this.Width, this.Height);
 
-            using (LinearGradientBrush brush = new LinearGradientBrush(e.ClipRectangle, Color.Green, Color.Red, 0f))
+            using (LinearGradientBrush brush = new LinearGradientBrush(this.ClientRectangle, Color.Green, Color.Red, 0f))
             {
                 ColorBlend cb = new ColorBlend();
                 cb.Colors = new Color[3] { UsageColor, ControlPaint.Dark(UsageColor), UsageColor };
@@ -108,7 +108,7 @@ namespace MiteNia
             }
             if (RecBinPercent > 0)
             {
-                using (LinearGradientBrush brush = new LinearGradientBrush(e.ClipRectangle, Color.Green, Color.Red, 0f))
+                using (LinearGradientBrush brush = new LinearGradientBrush(this.ClientRectangle, Color.Green, Color.Red, 0f))
                 {
                     ColorBlend cb = new ColorBlend();
                     cb.Colors = new Color[3] { RecBinColor, ControlPaint.Dark(RecBinColor), RecBinColor };
@@ -118,7 +118,7 @@ namespace MiteNia
                 }
             }
 
-            using (LinearGradientBrush brush = new LinearGradientBrush(e.ClipRectangle, Color.FromArgb(147, 255, 255, 255), Color.FromArgb(0, 255, 255, 255), LinearGradientMode.Vertical))
+            using (LinearGradientBrush brush = new LinearGradientBrush(this.ClientRectangle, Color.FromArgb(147, 255, 255, 255), Color.FromArgb(0, 255, 255, 255), LinearGradientMode.Vertical))
             {
                 ColorBlend cb = new ColorBlend();
                 cb.Colors = new Color[4] { Color.FromArgb(40, 255, 255, 255), Color.FromArgb(147, 255, 255, 255), Color.FromArgb(40, 255, 255, 255), Color.FromArgb(0, 255, 255, 255) };

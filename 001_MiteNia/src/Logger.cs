@@ -25,6 +25,7 @@ namespace MiteNia
         private static string[]     LogLevelString      = { "OFF", "ERROR", "WARN", "INFO", "DEBUG" };
         private static LogLevelType LogLevel;
         private static StreamWriter LogWriter;
+        private static readonly object sLockWriter = new object();
         private static String       LogFile;
         private static string       LogFolderPath       = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ObbeTor", "log");
         private static DateTime     LogCreateDate;
@@ -113,9 +114,8 @@ namespace MiteNia
 
             try
             {
-                // Locks on the writer object, but rotation swaps LogWriter inside the lock, so
-                // later callers lock a different instance.
-                lock (LogWriter)
+                // One lock object for every writer, since rotation swaps LogWriter inside the lock.
+                lock (sLockWriter)
                 {                       
                     // Rotation is checked only when something is logged, so the file rolls over
                     // one day after it was created, not at midnight.

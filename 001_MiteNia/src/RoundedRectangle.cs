@@ -149,6 +149,7 @@ namespace MiteNia
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
             graphics.DrawPath(pen, path);
             graphics.SmoothingMode = old;
+            path.Dispose();
         }
 
         public static void DrawRoundedRectangle(this Graphics graphics, Pen pen, float x, float y, float width, float height, float radius)
@@ -198,6 +199,7 @@ namespace MiteNia
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
             graphics.FillPath(brush, path);
             graphics.SmoothingMode = old;
+            path.Dispose();
         }
 
         public static void FillRoundedRectangle(this Graphics graphics, Brush brush, float x, float y, float width, float height, float radius)

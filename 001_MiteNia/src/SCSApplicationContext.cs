@@ -57,12 +57,11 @@ namespace MiteNia
             // the default, would leave none for the other requests.
             ServicePointManager.DefaultConnectionLimit = 16;
 
-            // Ignore SSL Certificate
+            // Trust the server's SSL certificate
             if (Properties.Settings.Default.SCSC_SSL_ALL_TRUST == true)
             {
                 SCSStatus.isTrustedSSL = true;
-                ServicePointManager.ServerCertificateValidationCallback = (object s, System.Security.Cryptography.X509Certificates.X509Certificate cert, 
-                    System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors ssl) => true;
+                ServicePointManager.ServerCertificateValidationCallback = SCSUtilities._cbTrustServer;
             }
 
             // Init Context
@@ -150,6 +149,9 @@ namespace MiteNia
         {
             try
             {
+                // no result: the check failed, was told and paused sync in DoWork
+                if (e.Result == null)
+                    return;
                 InitCheckRetCode retCode = (InitCheckRetCode)(e.Result);
                 if (retCode == InitCheckRetCode.OK)
                 {

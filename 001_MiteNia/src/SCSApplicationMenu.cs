@@ -178,8 +178,8 @@ namespace MiteNia
         // 상세 로그 보기
         private void openFormEventLog(object sender, EventArgs e)
         {
-            SCSFormEventViewer eventViewer = new SCSFormEventViewer();
-            eventViewer.ShowDialog();
+            using (SCSFormEventViewer eventViewer = new SCSFormEventViewer())
+                eventViewer.ShowDialog();
         }
 
         // 최근파일 목록

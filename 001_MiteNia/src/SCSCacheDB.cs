@@ -386,7 +386,7 @@ namespace MiteNia
                                 @"UPDATE OR ABORT SCS_FLCACHE_TBL SET 
                                                         full_path = @p_new_folder || SUBSTR(full_path, LENGTH(@p_old_folder) + 1),
                                                         parent_path = @p_new_folder || SUBSTR(parent_path, LENGTH(@p_old_folder) + 1)
-                                                        WHERE parent_path LIKE @p_path_like";
+                                                        WHERE parent_path LIKE @p_path_like ESCAPE '\'";
 
                             // Both folder parameters carry a trailing slash. Without it, "/a"
                             // would also match siblings such as "/ab", and the SUBSTR offset would
@@ -395,8 +395,8 @@ namespace MiteNia
                             cmd.Parameters.AddWithValue("@p_new_folder", path + "/");
                             // The LIKE pattern "opath/%" matches only rows whose parent lies
                             // strictly below opath. Direct children, whose parent equals opath,
-                            // are left for the next statement.
-                            cmd.Parameters.AddWithValue("@p_path_like", opath + "/%");
+                            // are left for the next statement. A '_' or '%' in opath is escaped.
+                            cmd.Parameters.AddWithValue("@p_path_like", EscapeLike(opath) + "/%");
                             cmd.ExecuteNonQuery();
 
                             // Direct children are rebuilt from their own file_name, since their
@@ -452,6 +452,12 @@ namespace MiteNia
             return ret;
         }
 
+        // A path as a LIKE pattern's literal part, escaped with '\'.
+        internal static string EscapeLike(string path)
+        {
+            return path.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
+        }
+
         public RetCode Delete(String full_path)
         {
             RetCode ret = RetCode.FAILED;
@@ -466,9 +472,9 @@ namespace MiteNia
                     // Delete removes the row itself, its direct children (parent equals the path),
                     // and every deeper row (parent starts with "path/"). Deleting a folder
                     // therefore clears the whole subtree from the cache.
-                    cmd.CommandText = "DELETE FROM SCS_FLCACHE_TBL WHERE full_path = @p_full_path OR parent_path = @p_full_path OR parent_path LIKE @p_full_path_like";
+                    cmd.CommandText = "DELETE FROM SCS_FLCACHE_TBL WHERE full_path = @p_full_path OR parent_path = @p_full_path OR parent_path LIKE @p_full_path_like ESCAPE '\\'";
                     cmd.Parameters.AddWithValue("@p_full_path", full_path);
-                    cmd.Parameters.AddWithValue("@p_full_path_like", full_path + "/%");
+                    cmd.Parameters.AddWithValue("@p_full_path_like", EscapeLike(full_path) + "/%");
                     cmd.ExecuteNonQuery();
                 }
 
@@ -888,8 +894,8 @@ namespace MiteNia
                                 long cache_mtime = rdr.GetInt32(4);
                                 SCSPathType cache_type = ((SCSPathType)rdr.GetInt32(6));
                                 String local_path = SCSUtilIO.ConvertToLocalPath(cache_path, synctype);
-                                // Column 8 is remote_id in the table's column order.
-                                String remote_id = rdr.GetString(8);
+                                // Column 7 is remote_id in the table's column order.
+                                String remote_id = rdr.GetString(7);
 
                                 if (SCSNoSync.ByPassNoSync(cache_path, cache_type))
                                     continue;

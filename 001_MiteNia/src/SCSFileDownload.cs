@@ -150,10 +150,17 @@ namespace MiteNia
 
 					// retry 3 times, if failed
 					int retry = 0;
-					// Each attempt reuses the same request object and the same RequestState, so
-					// allDone and retCode carry over from the previous attempt.
+					// Each attempt starts as RETRY with allDone unset; a retry sends a request of its
+					// own that resumes after what the cache file already holds.
 					do
 					{
+						transItem.retCode = TransRetCode.RETRY;
+						if (retry > 0)
+						{
+							transItem.allDone.Reset();
+							transItem.request = httpRequest = (HttpWebRequest)SCSUtilities.SetRequest(downFile.reqUrl, "GET", fileStream.Length, true);
+						}
+
 						// get http response
 						IAsyncResult asyncResult = httpRequest.BeginGetResponse(new AsyncCallback(DownloadResponseCallback), transItem);
 
@@ -322,9 +329,10 @@ namespace MiteNia
 		/// </summary>
 		private static bool FileOverWrite(FileDownloadTpl downFile)
 		{
+			string tempPath = null;
 			try
 			{
-				string tempPath = SCSUtilIO.CreateTempPath(downFile.localPath);
+				tempPath = SCSUtilIO.CreateTempPath(downFile.localPath);
 
 				// insert to queuedb, add delete queue
 				SCSApplicationContext.sQueueDB.InsertQueue(new SCSQueueItem(downFile.servPath, SCSActionType.DELETE_FROMS, SCSQueueStatusType.PEND, SCSPathType.FILE, downFile.synctype));
@@ -348,6 +356,9 @@ namespace MiteNia
 				// remove queue by inserted item
 				SCSApplicationContext.sQueueDB.SetAsDone(downFile.servPath, SCSActionType.DELETE_FROMS);
 				SCSApplicationContext.sQueueDB.SetAsRetry(downFile.servPath, SCSActionType.UPDATE_FROMS);
+				// the local file goes back in place when the cache could not take its place
+				if (tempPath != null && File.Exists(tempPath) && !File.Exists(downFile.localPath))
+					File.Move(tempPath, downFile.localPath);
 				Logger.Error(string.Format("DOWNLOAD FILE OVERWRITE ERROR - {0}, path:{1}", e.Message, downFile.servPath));
 			}
 			return false;
@@ -424,7 +435,7 @@ namespace MiteNia
 			catch (WebException exception) 
 			{
 				// HTTP errors from the server, 404 included, are not retried; connection-level
-				// failures keep the prior retCode and may be retried.
+				// failures keep RETRY and are retried.
 				if (exception.Status == WebExceptionStatus.ProtocolError && exception.Response != null)
 				{
 					var response = (HttpWebResponse)exception.Response;
@@ -436,6 +447,7 @@ namespace MiteNia
 					{
 						Logger.Error(string.Format("DOWNLOAD ERROR - PROTOCOL {0}, path:{1}", exception.Message, transItem.path));
 					}
+					response.Close();
 					transItem.retCode = TransRetCode.ERR_NOT_RETRY; 
 					transItem.allDone.Set();
 				}

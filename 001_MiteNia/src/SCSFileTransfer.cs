@@ -154,16 +154,17 @@ namespace MiteNia
             UInt64 previousUploadBytes = nUploadAddBytes;
             List<UInt64> downloadbpsList = new List<UInt64>();
             List<UInt64> uploadbpsList = new List<UInt64>();
-            // Runs until both directions have no running thread; the counters are read here
-            // without taking sLockObject.
-            while (nDownloadThread > 0 || nUploadThread > 0) {
+            // Runs until both directions have no running thread, checked after each sample so the
+            // start that ran this loop has counted its thread; the counters are read here without
+            // taking sLockObject.
+            do {
                 Thread.Sleep(duration);
                 nDownloadBPS = this.CountBPS(downloadbpsList, CountDiff(previousDownloadBytes, nDownloadAddBytes), duration);
                 nUploadBPS = this.CountBPS(uploadbpsList, CountDiff(previousUploadBytes, nUploadAddBytes), duration);
                 this.UpdateString();
                 previousDownloadBytes = nDownloadAddBytes;
                 previousUploadBytes = nUploadAddBytes;
-            }
+            } while (nDownloadThread > 0 || nUploadThread > 0);
         }
 
         private void UpdateString()
@@ -242,14 +243,16 @@ namespace MiteNia
         {
             // Left bytes are cleared only for a direction with no running thread, since running
             // transfers still count their remaining bytes.
-            if (nUploadThread == 0) {
-                nUploadLeftBytes = 0;
+            lock (sLockObject) {
+                if (nUploadThread == 0) {
+                    nUploadLeftBytes = 0;
+                }
+                if (nDownloadThread == 0) {
+                    nDownloadLeftBytes = 0;    
+                }
+                nUploadWaitingThread = 0;
+                nDownloadWaitingThread = 0;
             }
-            if (nDownloadThread == 0) {
-                nDownloadLeftBytes = 0;    
-            }
-            nUploadWaitingThread = 0;
-            nDownloadWaitingThread = 0;
             // Cancels work still queued in both pools, matching the waiting counts cleared just
             // above.
             SCSApplicationContext.sFileTrans.uploadThreadPool.Cancel();

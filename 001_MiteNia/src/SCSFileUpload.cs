@@ -156,7 +156,8 @@ namespace MiteNia
                 System.IO.FileInfo localFile = new System.IO.FileInfo(upFile.localPath);
                 string checkSum = SCSUtilIO.GetMD5Hash(upFile.localPath);
 
-                if (upFile.size != localFile.Length || upFile.checkSum != checkSum)
+                // a file that can't be hashed now (locked) is not taken for changed
+                if (!string.IsNullOrEmpty(checkSum) && (upFile.size != localFile.Length || upFile.checkSum != checkSum))
                 {
                     upFile.size = localFile.Length;
                     upFile.checkSum = checkSum;
@@ -200,11 +201,12 @@ namespace MiteNia
                         retCode = FullUpload(upFile);
                     }
 
-                    // A file changed during upload is re-sent without using up the three-retry
-                    // budget. This loop has no limit of its own while the file keeps changing.
+                    // A file changed during upload is re-sent, and that uses up one of the three
+                    // retries too, so a file that keeps changing is not sent forever.
                     if (IsFileUploadOK(retCode) && IsFileUpdated(ref upFile))
                     {
                         retCode = TransRetCode.RETRY;
+                        retry += 1;
                         Logger.Debug(string.Format("UPLOAD FILE UPDATED RETRY, url:{0}, path:{1}", upFile.reqUrl, upFile.servPath));
                         continue;
                     }

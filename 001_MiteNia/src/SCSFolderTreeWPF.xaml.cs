@@ -68,12 +68,13 @@ namespace MiteNia
 
         private void buttonSave_Click(object sender, RoutedEventArgs e)
         {
+            SCSNoSync NoSync = null;
             try
             {
                 List<string> noSyncPaths = new List<string>();
                 CheckNodeIsChecked(this.tree.Items, noSyncPaths);
 
-                SCSNoSync NoSync = new SCSNoSync();
+                NoSync = new SCSNoSync();
                 NoSync.BeginTransaction();
                 // Clean runs before the adds, so the saved list replaces the previous one and
                 // folders checked again are no longer excluded.
@@ -91,12 +92,16 @@ namespace MiteNia
                 Logger.Debug("Rescan - Custom Sync Settings Saved");
 
                 // The rescan is requested only after a successful save. On failure it stays unset,
-                // and the window still closes.
+                // the user is told and the window stays open.
                 SCSStatus.isNeedRescan = true;
             }
             catch (Exception ex)
             {
                 Logger.Error(String.Format("Failed to Save No Sync Folder - {0}", ex.Message));
+                // closing the connection rolls back its open transaction
+                if (NoSync != null) NoSync.Close();
+                MessageBox.Show(MsgTable.MsgHash["MSG_SCSC_SETTINGS_ERR_SAVE"].ToString() + ex.Message);
+                return;
             }
 
             this.Close();

@@ -399,13 +399,13 @@ namespace MiteNia
         private void VerifyCheckState()
         {
             bool? state = this.IsChecked;
-            // Starts from this node's own value. Only a true first child replaces it, and any
-            // child that differs from the running value makes the result null. With the node
-            // false, children true,true give true; true,false give null; false,false stay false.
+            // The first child's value is taken, and any child that differs from it makes the
+            // result null: children true,true give true; true,false give null; false,false give
+            // false. A node without children keeps its own value.
             for (int i = 0; i < this.Children.Count; ++i)
             {
                 bool? current = this.Children[i].IsChecked;
-                if (i == 0 && current == true)
+                if (i == 0)
                 {
                     state = current;
                 }

@@ -188,7 +188,7 @@ namespace MiteNia
             this.updateButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.updateButton.BackColor = Color.Transparent;
             this.updateButton.DialogResult = DialogResult.Cancel;
-            this.updateButton.Location = new Point(205, 2);
+            this.updateButton.Location = new Point(114, 2);
             this.updateButton.Name = "updateButton";
             this.updateButton.Size = new Size(85, 27);
             this.updateButton.TabIndex = 3;

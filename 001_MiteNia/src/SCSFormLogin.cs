@@ -1102,6 +1102,12 @@ namespace MiteNia
         public SCSFormLogin()
         {
             InitializeComponent();
+            this.checkServerWorker = new BackgroundWorker();
+            this.checkServerWorker.DoWork += new DoWorkEventHandler(checkServerWorker_DoWork);
+            this.checkServerWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(checkServerWorker_RunWorkerCompleted);
+            this.loginWorker = new BackgroundWorker();
+            this.loginWorker.DoWork += new DoWorkEventHandler(loginWorker_DoWork);
+            this.loginWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(loginWorker_RunWorkerCompleted);
             // Any missing MsgTable key or settings failure is only logged, leaving the rest of the
             // form with its designer text.
             try
@@ -1192,12 +1198,6 @@ namespace MiteNia
                     SCSSettingControl.SetAutoCompleteTextBox(this.textBoxAccount, accounts.ToArray());
                 }
 
-                this.checkServerWorker = new BackgroundWorker();
-                this.checkServerWorker.DoWork += new DoWorkEventHandler(checkServerWorker_DoWork);
-                this.checkServerWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(checkServerWorker_RunWorkerCompleted);
-                this.loginWorker = new BackgroundWorker();
-                this.loginWorker.DoWork += new DoWorkEventHandler(loginWorker_DoWork);
-                this.loginWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(loginWorker_RunWorkerCompleted);
             }
             catch (Exception ex)
             {
@@ -1259,8 +1259,8 @@ namespace MiteNia
                     if (!this.loginWorker.IsBusy)
                     {
                         // Sync is paused before the folder paths are saved and the login starts.
-                        // If PauseSync returns false nothing further happens and the buttons and
-                        // spinner stay disabled, since no exception reaches the catch.
+                        // If PauseSync or the save fails, the exception takes it to the catch,
+                        // which gives back Back and Login and hides the spinner.
                         if (SCSApplicationContext.PauseSync())
                         {
                             // Paths come from the advanced-page boxes, which button1Next_Click and
@@ -1269,14 +1269,19 @@ namespace MiteNia
                             if (SCSSettingControl.SaveSyncFolderPath(this.textBoxAdvSyncPath.Text, this.textBoxAdvSharePath.Text, SCSApplicationContext.fPath))
                             {
                                 SCSSettingControl.SetTextBoxFolderPath(this.textBoxFolderPath);
-                                this.loginWorker.RunWorkerAsync();
+                                this.loginWorker.RunWorkerAsync(new string[] { this.textBoxURL.Text, this.textBoxAccount.Text, this.textBoxPwd.Text });
                             }
                             else
                             {
                                 string dialogText = String.Format("CANNOT SAVE SYNC PATH, path:{0}", this.textBoxFolderPath.Text);
                                 Logger.Error(dialogText);
                                 System.Windows.Forms.MessageBox.Show(MsgTable.MsgHash["MSG_SCSC_SETTINGS_ERR_SAVE"].ToString()+ dialogText);
+                                throw new Exception(dialogText);
                             }
+                        }
+                        else
+                        {
+                            throw new Exception("CANNOT PAUSE SYNC");
                         }
                     }
                 }
@@ -1295,10 +1300,10 @@ namespace MiteNia
         {
             try
             {
-                // Reads the text boxes from the worker thread. LoginClick disables Back and Login
-                // before starting, but the text boxes themselves stay editable while this runs.
+                // The URL, account and password as LoginClick read them on the UI thread.
+                string[] login = (string[])e.Argument;
                 SCSUserAPI.UserAPIRetCode ret =
-                SCSUserAPI.AuthLogin(this.textBoxURL.Text, this.textBoxAccount.Text, this.textBoxPwd.Text);
+                SCSUserAPI.AuthLogin(login[0], login[1], login[2]);
                 if (ret == SCSUserAPI.UserAPIRetCode.OK)
                 {
                     // This static flag is the only channel from DoWork to the completed handler,

@@ -211,13 +211,14 @@ namespace MiteNia
                 }
                 else {
                     SCSUtilities.SetControlPropertyThreadSafe(panelUsageInfo, "Visible", true);
-                    SCSUtilities.SetControlPropertyThreadSafe(labelUsage, "Text", SCSApplicationMenu.sUsageInfo.usageUsedString);
                     SCSUtilities.SetControlPropertyThreadSafe(labelSync, "Text", SCSApplicationMenu.sUsageInfo.usageSyncString);
                     SCSUtilities.SetControlPropertyThreadSafe(labelRecBin, "Text", SCSApplicationMenu.sUsageInfo.usageRecBinString);
-                    SCSUtilities.SetControlPropertyThreadSafe(labelTotal, "Text", SCSApplicationMenu.sUsageInfo.usageTotalString);
-                    SCSUtilities.SetControlPropertyThreadSafe(progressBarUsage, "Value", (float)SCSApplicationMenu.sUsageInfo.usagePercent * 100f);
-                    SCSUtilities.SetControlPropertyThreadSafe(progressBarUsage, "RecBinPercent", (float)SCSApplicationMenu.sUsageInfo.recbinPercent);
                 }
+                // used, total and the bar lie outside the panel
+                SCSUtilities.SetControlPropertyThreadSafe(labelUsage, "Text", SCSApplicationMenu.sUsageInfo.usageUsedString);
+                SCSUtilities.SetControlPropertyThreadSafe(labelTotal, "Text", SCSApplicationMenu.sUsageInfo.usageTotalString);
+                SCSUtilities.SetControlPropertyThreadSafe(progressBarUsage, "Value", (float)SCSApplicationMenu.sUsageInfo.usagePercent * 100f);
+                SCSUtilities.SetControlPropertyThreadSafe(progressBarUsage, "RecBinPercent", (float)SCSApplicationMenu.sUsageInfo.recbinPercent);
             }
         }
 
@@ -375,9 +376,7 @@ namespace MiteNia
 
             if (checkBoxTrustSSL.Checked) {
                 SCSStatus.isTrustedSSL = true;
-                ServicePointManager.ServerCertificateValidationCallback = 
-                    delegate(object s, System.Security.Cryptography.X509Certificates.X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors ssl)
-                    { return true; };
+                ServicePointManager.ServerCertificateValidationCallback = SCSUtilities._cbTrustServer;
             } else {
                 SCSStatus.isTrustedSSL = false;
                 ServicePointManager.ServerCertificateValidationCallback = null; // back original validation
@@ -779,6 +778,7 @@ namespace MiteNia
                 if (isReset) scsfl.ResetAccount();
                 scsfl.SetWizardPage(page);
                 scsfl.ShowDialog();
+                scsfl.Dispose();
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             }

@@ -19,7 +19,7 @@ namespace MiteNia
         /// Names are stored lower-case because IsNoSync lowers the file name before looking it up
         /// in noSyncFileNameTable.
         /// </summary>
-        private string[] DEF_NOSYNC_STATIC_FILES = { "desktop.ini", "thumbs.db", ".ds_store", "icon\\r" };
+        private string[] DEF_NOSYNC_STATIC_FILES = { "desktop.ini", "thumbs.db", ".ds_store", "icon\r" };
         
         /// <summary>
         /// Matches names starting with "~$" or ".~", or starting with "~" and ending in ".tmp",
@@ -52,11 +52,12 @@ namespace MiteNia
         }
 
         /// <summary>
-        /// Close is a no-op when init failed, so it may be called on any instance.
+        /// Close may be called on any instance; it also closes a connection whose init failed
+        /// after it was opened.
         /// </summary>
         public void Close()
         {
-            if (isInited)
+            if (_dbConnection != null)
             {
                 _dbConnection.Close();
                 isInited = false;
@@ -104,7 +105,7 @@ namespace MiteNia
                     tran.Commit();
                 }
 
-                // isInited stays false on any exception, and Close then skips the connection.
+                // isInited stays false on any exception; Close still closes the connection.
                 this.isInited = true;
             }
             catch (System.Data.SQLite.SQLiteException e)

@@ -339,11 +339,11 @@ namespace MiteNia
                     }
                     cmd.CommandText = "SELECT path FROM SCS_QUEUE_TBL WHERE status IN (" + String.Join(",", names) + ")" +
                         (isTransfer ? " AND action IN (@p_update_tos, @p_update_froms)" : "") +
-                        (pathType == SCSPathType.FOLDER ? " AND (path = @p_path OR path LIKE @p_path_like)" : " AND path = @p_path");
+                        (pathType == SCSPathType.FOLDER ? " AND (path = @p_path OR path LIKE @p_path_like ESCAPE '\\')" : " AND path = @p_path");
                     cmd.Parameters.AddWithValue("@p_update_tos", (int)SCSActionType.UPDATE_TOS);
                     cmd.Parameters.AddWithValue("@p_update_froms", (int)SCSActionType.UPDATE_FROMS);
                     cmd.Parameters.AddWithValue("@p_path", path);
-                    cmd.Parameters.AddWithValue("@p_path_like", path.TrimEnd('/') + "/%");
+                    cmd.Parameters.AddWithValue("@p_path_like", SCSCacheDB.EscapeLike(path.TrimEnd('/')) + "/%");
                     using (SQLiteDataReader rdr = cmd.ExecuteReader())
                     {
                         while (rdr.Read())

@@ -47,38 +47,47 @@ namespace MiteNia
                 {
                     /* diff master database */
                     SCSApplicationContext.sCacheDB.BeginTransaction();
-                    // Every cached row's remote id is reset before scanning; rows a scan or server
-                    // list never touches keep the reset value and are handled by CleanRemoteId.
-                    SCSApplicationContext.sCacheDB.ResetRemoteId();
-                    // just reset it, not need to clean out
-
-                    /* update sync */
-                    if (!needScanSync && IsStillSyncing())
+                    try
                     {
-                        Logger.Debug("Scan/Update Sync Folder begin");
-                        SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_SCANNING_SYNC"].ToString());
-                        ScanFolder(SCSApplicationContext.fPathSync, SCSSyncType.SYNC);
-                        SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_DIFFING_SYNC"].ToString());
-                        UpdateFileList();
-                        Logger.Debug("Scan/Update Sync Folder end");
-                    }
+                        // Every cached row's remote id is reset before scanning; rows a scan or server
+                        // list never touches keep the reset value and are handled by CleanRemoteId.
+                        SCSApplicationContext.sCacheDB.ResetRemoteId();
+                        // just reset it, not need to clean out
 
-                    /* update shared */
-                    if (!needScanShared && IsStillSyncing())
+                        /* update sync */
+                        if (!needScanSync && IsStillSyncing())
+                        {
+                            Logger.Debug("Scan/Update Sync Folder begin");
+                            SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_SCANNING_SYNC"].ToString());
+                            ScanFolder(SCSApplicationContext.fPathSync, SCSSyncType.SYNC);
+                            SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_DIFFING_SYNC"].ToString());
+                            UpdateFileList();
+                            Logger.Debug("Scan/Update Sync Folder end");
+                        }
+
+                        /* update shared */
+                        if (!needScanShared && IsStillSyncing())
+                        {
+                            Logger.Debug("Scan/Update Shared Folder begin");
+                            SCSSharedPath.Update();
+                            SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_SCANNING_SHARED"].ToString());
+                            ScanFolder(SCSApplicationContext.fPathShared, SCSSyncType.SHARED);
+                            SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_DIFFING_SHARED"].ToString());
+                            UpdateSubscribedFileList();
+                            Logger.Debug("Scan/Update Shared Folder end");
+                        }
+
+                        // Must run after both scans and diffs inside the same transaction, or entries
+                        // seen in this pass could be treated as unseen; an incomplete scan or diff
+                        // (rescan flagged, or paused) cleans nothing.
+                        if (!SCSStatus.isNeedRescan && IsStillSyncing())
+                            SCSApplicationContext.sCacheDB.CleanRemoteId();
+                    }
+                    finally
                     {
-                        Logger.Debug("Scan/Update Shared Folder begin");
-                        SCSSharedPath.Update();
-                        SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_SCANNING_SHARED"].ToString());
-                        ScanFolder(SCSApplicationContext.fPathShared, SCSSyncType.SHARED);
-                        SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_DIFFING_SHARED"].ToString());
-                        UpdateSubscribedFileList();
-                        Logger.Debug("Scan/Update Shared Folder end");
+                        // an exception closes the transaction too; the rescan it flags redoes the diff
+                        SCSApplicationContext.sCacheDB.CommitTransaction();
                     }
-
-                    // Must run after both scans and diffs inside the same transaction, or entries
-                    // seen in this pass could be treated as unseen.
-                    SCSApplicationContext.sCacheDB.CleanRemoteId();
-                    SCSApplicationContext.sCacheDB.CommitTransaction();
                 }
 
                 /* sync data base to file database */
@@ -91,8 +100,7 @@ namespace MiteNia
             }
             catch (System.Exception e)
             {
-                // Any failure only logs and flags a rescan; if it happens inside the lock, the
-                // transaction is left uncommitted.
+                // Any failure only logs and flags a rescan.
                 Logger.Error(string.Format("INIT SYNC ERROR - {0}", e.Message));
                 SCSStatus.isNeedRescan = true;
             }
@@ -287,6 +295,7 @@ namespace MiteNia
             catch (System.Exception e)
             {
                 Logger.Error(string.Format("Update File List Error - {0}", e.Message));
+                SCSStatus.isNeedRescan = true;
             }
         }
 
@@ -334,6 +343,7 @@ namespace MiteNia
             catch (System.Exception e)
             {
                 Logger.Error(string.Format("Update Subscribed File List Error - {0}", e.Message));
+                SCSStatus.isNeedRescan = true;
             }
         }
 

@@ -26,7 +26,8 @@ namespace MiteNia
         private const string DEF_ELLIPSIS_STRING = "...";
         private const string SERVER_PATH_SHARED = "/Shared";
 
-        private static byte[] sBUFFER_1M = new byte[1048576];
+        [ThreadStatic]
+        private static byte[] sBUFFER_1M;
 
         /// <summary>
         /// Local-path form of IsParentPath, using the platform directory separator.
@@ -76,12 +77,12 @@ namespace MiteNia
 
         public static bool IsPathSharedFolder(string path) {
             // True only for a direct child of /Shared. "/Shared/A" and "/Shared/A/" give true,
-            // while "/Shared/A/b" and "/Shared" itself give false.
+            // while "/Shared/A/b", "/Shared" and "/Shared/" give false.
             if (string.IsNullOrEmpty(path) || !IsParentPath(path, SERVER_PATH_SHARED)) return false;
             path = path.TrimEnd("/".ToCharArray());
-            // After "/Shared" is cut off, "/A" has no '/' past index 0, but "/A/b" does. So any
-            // later '/' means the path is deeper than one level.
-            return 0 < path.Substring(SERVER_PATH_SHARED.Length).IndexOf("/", 1) ? false : true;
+            // After "/Shared" is cut off, "/A" has its last '/' at index 0, "/A/b" has one later
+            // and the Shared root itself ("") has none.
+            return 0 == path.Substring(SERVER_PATH_SHARED.Length).LastIndexOf("/");
         }
         
         private static readonly char[] _delimiterChars = { '/', '\\' };
@@ -669,9 +670,10 @@ namespace MiteNia
         }
 
         public static string GetMD5Hash(byte[] buffer) {
-            MD5 hashAlgorithm = new MD5CryptoServiceProvider();
-            hashAlgorithm.ComputeHash(buffer);
-            return GetMD5HashString(hashAlgorithm.Hash);
+            using (MD5 hashAlgorithm = new MD5CryptoServiceProvider()) {
+                hashAlgorithm.ComputeHash(buffer);
+                return GetMD5HashString(hashAlgorithm.Hash);
+            }
         }
 
         /// <summary>
@@ -691,8 +693,8 @@ namespace MiteNia
 	                 		do
 	                 		{
 	                			if (SCSStatus.IsPaused()) return null;
-	                            // This buffer is a single static instance shared by every call.
-	                            byte[] buffer = sBUFFER_1M;
+	                            // One buffer for each thread: uploads, downloads and the scan hash at once.
+	                            byte[] buffer = sBUFFER_1M ?? (sBUFFER_1M = new byte[1048576]);
 	                            bytesRead = fs.Read(buffer, 0, buffer.Length);
 	                            if (bytesRead == 0)
 	                            {

@@ -57,7 +57,7 @@ namespace MiteNia
         public const int DEF_WEB_REQUEST_TIMEOUT = 300000;    // 5 min
         public const int DEF_PROXY_PORT = 3128;
 
-        private static RemoteCertificateValidationCallback _cbTrustServer = (s, cert, chain, ssl) => ssl == SslPolicyErrors.None || IsServerRequest(s as HttpWebRequest);
+        internal static RemoteCertificateValidationCallback _cbTrustServer = (s, cert, chain, ssl) => ssl == SslPolicyErrors.None || IsServerRequest(s as HttpWebRequest);
 
         private static bool IsServerRequest(HttpWebRequest request)
         {
@@ -75,7 +75,7 @@ namespace MiteNia
         public static bool IsValidAccount(string text)
         {
             Regex validateEmailRegex =
-                  new Regex("^[a-z0-9][-_.a-z0-9]+@(([-a-z0-9])+[.])*([-a-z0-9]+)$");
+                  new Regex("^[a-z0-9][-_.a-z0-9]*@(([-a-z0-9])+[.])*([-a-z0-9]+)$", RegexOptions.IgnoreCase);
             return validateEmailRegex.IsMatch(text);
         }
 
@@ -369,10 +369,13 @@ namespace MiteNia
 
                     retVal.retCode = HttpStatusCode.NotFound == res.StatusCode ? SCSWebResponse.RetCode.ERR_404 : SCSWebResponse.RetCode.ERR_PROTO;
                     retVal.retMsg = e.Message;
+                    res.Close();
                 }
                 else if (e.Status == WebExceptionStatus.TrustFailure)
                 {
-                    if (MiteNia.SCSStatus.isTrustedSSL || MiteNia.Properties.Settings.Default.SCSC_SSL_ALL_TRUST)
+                    // once: a certificate the server's trust rule refuses stays refused
+                    if ((MiteNia.SCSStatus.isTrustedSSL || MiteNia.Properties.Settings.Default.SCSC_SSL_ALL_TRUST) &&
+                        ServicePointManager.ServerCertificateValidationCallback != _cbTrustServer)
                     {
                         ServicePointManager.ServerCertificateValidationCallback = _cbTrustServer;
 
