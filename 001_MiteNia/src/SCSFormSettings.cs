@@ -836,6 +836,7 @@ namespace MiteNia
                     new SCSFormPathSetting(new SCSPathSelector(this.textBoxFolderPath, this.textBoxSharedPath));
                 scsfps.SetWizardPage(SCSFormPathSetting.WizardPage.ADV_SYNC_SETUP);
                 scsfps.ShowDialog();
+                scsfps.Dispose();
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             }
