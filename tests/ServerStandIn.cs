@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace MiteNia.Tests
 {
@@ -50,6 +51,23 @@ namespace MiteNia.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        // Starts listener and serves each connection on a thread of its own until it is stopped;
+        // returns its port. The fronts the tests put before the stand-in use it.
+        public static int Accept(TcpListener listener, Action<TcpClient> serve)
+        {
+            listener.Start();
+            new Thread(() => {
+                try {
+                    while (true) {
+                        TcpClient client = listener.AcceptTcpClient();
+                        new Thread(() => serve(client)) { IsBackground = true }.Start();
+                    }
+                }
+                catch (SocketException) { }  // stopped
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
         // Puts a text file into the folder dirId the way another device would (one-shot upload)

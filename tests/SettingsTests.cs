@@ -537,17 +537,7 @@ namespace MiteNia.Tests
                 // 3DES and SHA-1, which Mono's PKCS#12 reader knows
                 Run("pkcs12 -export -out cert.pfx -inkey key.pem -in cert.pem -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", dir);
                 cert = new X509Certificate2(Path.Combine(dir, "cert.pfx"), "");
-                listener.Start();
-                Url = "https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-                new Thread(() => {
-                    try {
-                        while (true) {
-                            TcpClient client = listener.AcceptTcpClient();
-                            new Thread(() => Serve(client, port)) { IsBackground = true }.Start();
-                        }
-                    }
-                    catch (SocketException) { }  // stopped
-                }) { IsBackground = true }.Start();
+                Url = "https://127.0.0.1:" + ServerStandIn.Accept(listener, client => Serve(client, port));
             }
 
             private static void Run(string args, string dir)

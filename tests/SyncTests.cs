@@ -150,17 +150,7 @@ namespace MiteNia.Tests
 
             public CuttingRelay(int port)
             {
-                listener.Start();
-                Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-                new Thread(() => {
-                    try {
-                        while (true) {
-                            TcpClient client = listener.AcceptTcpClient();
-                            new Thread(() => Relay(client, port)) { IsBackground = true }.Start();
-                        }
-                    }
-                    catch (SocketException) { }  // stopped
-                }) { IsBackground = true }.Start();
+                Url = "http://127.0.0.1:" + ServerStandIn.Accept(listener, client => Relay(client, port));
             }
 
             private void Relay(TcpClient client, int port)
