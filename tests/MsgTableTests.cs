@@ -34,9 +34,9 @@ namespace MiteNia.Tests
         public void EveryKeyTheCodeReadsIsInAllTables()
         {
             DirectoryInfo root = new FileInfo(typeof(MsgTableTests).Assembly.Location).Directory;
-            while (!Directory.Exists(Path.Combine(root.FullName, "001_MiteNia"))) root = root.Parent;
+            while (!Directory.Exists(Path.Combine(root.FullName, "MiteNia"))) root = root.Parent;
             Regex read = new Regex("MsgHash\\[[^\\]]*\"(MSG_[A-Z0-9_]+)\"");
-            string[] keys = new[] { "001_MiteNia", "002_ObbeTorUpdater" }
+            string[] keys = new[] { "MiteNia", "ObbeTorUpdater" }
                 .SelectMany(d => Directory.GetFiles(Path.Combine(root.FullName, d, "src"), "*.cs", SearchOption.AllDirectories))
                 .SelectMany(f => read.Matches(File.ReadAllText(f)).Cast<Match>().Select(m => m.Groups[1].Value))
                 .Distinct().ToArray();

@@ -29,7 +29,7 @@ namespace MiteNia.Tests
         private static string RepoRoot()
         {
             DirectoryInfo root = new FileInfo(typeof(StatusTests).Assembly.Location).Directory;
-            while (!Directory.Exists(Path.Combine(root.FullName, "001_MiteNia"))) root = root.Parent;
+            while (!Directory.Exists(Path.Combine(root.FullName, "MiteNia"))) root = root.Parent;
             return root.FullName;
         }
 

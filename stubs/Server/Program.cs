@@ -1,4 +1,4 @@
-// Stands in for the storage server of the sync client (001_MiteNia) and for its update server,
+// Stands in for the storage server of the sync client (MiteNia) and for its update server,
 // which can't be had. It serves on 127.0.0.1 the calls the client makes (see README.md beside
 // this file): accounts and sessions, the sync space of each account and the shared folders it is
 // a member of, metadata and listings, single and chunked upload, ranged download, folder create,
