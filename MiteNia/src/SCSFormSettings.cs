@@ -175,23 +175,23 @@ namespace MiteNia
         {
             if (!isLogined) {
                 if (string.IsNullOrEmpty(Settings.Default.SCSC_ACCOUNT)) {
-                    SCSUtilities.SetControlPropertyThreadSafe(labelAuth, "Text", MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_NOTLOGIN"].ToString());
-                    SCSUtilities.SetControlPropertyThreadSafe(buttonLogin, "Text", MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_LOGIN"].ToString());
+                    SCSUtilities.SetControlPropertyThreadSafe(labelAuth, "Text", MsgTable.MsgHash["MSG_SCSC_SETTINGS_NOTLOGIN"].ToString());
+                    SCSUtilities.SetControlPropertyThreadSafe(buttonLogin, "Text", MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_LOGIN"].ToString());
                     SCSUtilities.SetControlPropertyThreadSafe(buttonSwitch, "Visible", false);
                 }
                 else {
-                    SCSUtilities.SetControlPropertyThreadSafe(labelAuth, "Text", Settings.Default.SCSC_ACCOUNT + " " + MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_NOTLOGIN"].ToString());
-                    SCSUtilities.SetControlPropertyThreadSafe(buttonLogin, "Text", MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_RELOGIN"].ToString());
+                    SCSUtilities.SetControlPropertyThreadSafe(labelAuth, "Text", Settings.Default.SCSC_ACCOUNT + " " + MsgTable.MsgHash["MSG_SCSC_SETTINGS_NOTLOGIN"].ToString());
+                    SCSUtilities.SetControlPropertyThreadSafe(buttonLogin, "Text", MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_RELOGIN"].ToString());
                     SCSUtilities.SetControlPropertyThreadSafe(buttonSwitch, "Visible", true);
                 }
-                SCSUtilities.SetControlPropertyThreadSafe(labelAuth2, "Text", MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_NOTLOGIN_2"].ToString());
+                SCSUtilities.SetControlPropertyThreadSafe(labelAuth2, "Text", MsgTable.MsgHash["MSG_SCSC_SETTINGS_NOTLOGIN_2"].ToString());
                 SCSUtilities.SetControlPropertyThreadSafe(groupBoxUsage, "Visible", false);
                 SCSUtilities.SetControlPropertyThreadSafe(linkLabelURL, "Visible", false);
             }
             else {
-                SCSUtilities.SetControlPropertyThreadSafe(labelAuth, "Text", MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_SERVURL"].ToString());
-                SCSUtilities.SetControlPropertyThreadSafe(labelAuth2, "Text", string.Format(MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LOGGEDIN"].ToString(), Settings.Default.SCSC_ACCOUNT));
-                SCSUtilities.SetControlPropertyThreadSafe(buttonLogin, "Text", MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_RELOGIN"].ToString());
+                SCSUtilities.SetControlPropertyThreadSafe(labelAuth, "Text", MsgTable.MsgHash["MSG_SCSC_SETTINGS_SERVURL"].ToString());
+                SCSUtilities.SetControlPropertyThreadSafe(labelAuth2, "Text", string.Format(MsgTable.MsgHash["MSG_SCSC_SETTINGS_LOGGEDIN"].ToString(), Settings.Default.SCSC_ACCOUNT));
+                SCSUtilities.SetControlPropertyThreadSafe(buttonLogin, "Text", MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_RELOGIN"].ToString());
                 SCSUtilities.SetControlPropertyThreadSafe(buttonSwitch, "Visible", true);
                 SCSUtilities.SetControlPropertyThreadSafe(linkLabelURL, "Text", Settings.Default.SCSC_SERVURL);
                 SCSUtilities.SetControlPropertyThreadSafe(linkLabelURL, "Visible", true);
@@ -245,10 +245,10 @@ namespace MiteNia
 
             // Attributes
             string[] items = {
-                                 MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LANG_ZHTW"].ToString(),
-                                 MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LANG_ZHCN"].ToString(),
-                                 MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LANG_EN"].ToString(),
-                                 MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LANG_JP"].ToString()
+                                 MsgTable.MsgHash["MSG_SCSC_SETTINGS_LANG_ZHTW"].ToString(),
+                                 MsgTable.MsgHash["MSG_SCSC_SETTINGS_LANG_ZHCN"].ToString(),
+                                 MsgTable.MsgHash["MSG_SCSC_SETTINGS_LANG_EN"].ToString(),
+                                 MsgTable.MsgHash["MSG_SCSC_SETTINGS_LANG_JP"].ToString()
                              };
             comboBoxLang.Items.Clear();
             comboBoxLang.Items.AddRange(items);
@@ -263,7 +263,7 @@ namespace MiteNia
             textBoxUploadLimit.Text = Settings.Default.SCSC_BANDW_UP_LIMIT.ToString();
 
             // Auth Tab
-            buttonSwitch.Visible = string.IsNullOrEmpty(Settings.Default.SCSC_ACCOUNT) ? false : true;
+            buttonSwitch.Visible = !string.IsNullOrEmpty(Settings.Default.SCSC_ACCOUNT);
 
             switch ((SyncMode)Settings.Default.SCSC_SYNC_MODE) {
                 case SyncMode.ONLY:
@@ -296,63 +296,62 @@ namespace MiteNia
         public void SetMessages()
         {
             try {
-                tabPageGeneral.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_TAB_GENERAL"].ToString();
-                tabPageAccount.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_TAB_ACCOUNT"].ToString();
-                tabPageNetwork.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_TAB_NETWORK"].ToString();
-                tabPageSync.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_TAB_SYNC"].ToString();
+                tabPageGeneral.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_TAB_GENERAL"].ToString();
+                tabPageAccount.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_TAB_ACCOUNT"].ToString();
+                tabPageNetwork.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_TAB_NETWORK"].ToString();
+                tabPageSync.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_TAB_SYNC"].ToString();
 
-                checkBoxStartup.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_STARTUP"].ToString();
-                checkBoxShowNotify.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_NOTIFY"].ToString();
-                checkBoxAutoUpdate.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_AUTOUPDATE"].ToString();
-                checkBoxTrustSSL.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_TRUST_SSL"].ToString();
+                checkBoxStartup.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_STARTUP"].ToString();
+                checkBoxShowNotify.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_NOTIFY"].ToString();
+                checkBoxAutoUpdate.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_AUTOUPDATE"].ToString();
+                checkBoxTrustSSL.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_TRUST_SSL"].ToString();
 
-                this.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_TITLE"].ToString();
-                groupBoxFolder.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_GRP_FOLDER"].ToString();
-                groupBoxSyncMode.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_GRP_SYNC_MODE"].ToString();
-                radioButtonOnly.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_RADIOBTN_ONLY"].ToString();
-                radioButtonAll.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_RADIOBTN_ALL"].ToString();
-                radioButtonCustom.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_RADIOBTN_CUSTOM"].ToString();
-                buttonCustomSync.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_CUSTOMSYNC"].ToString();
+                this.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_TITLE"].ToString();
+                groupBoxFolder.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_GRP_FOLDER"].ToString();
+                groupBoxSyncMode.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_GRP_SYNC_MODE"].ToString();
+                radioButtonOnly.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_RADIOBTN_ONLY"].ToString();
+                radioButtonAll.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_RADIOBTN_ALL"].ToString();
+                radioButtonCustom.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_RADIOBTN_CUSTOM"].ToString();
+                buttonCustomSync.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_CUSTOMSYNC"].ToString();
 
-                buttonGeneralOK.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_SAVE"].ToString();
-                buttonGeneralCancel.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_CANCEL"].ToString();
-                buttonGeneralApply.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_APPLY"].ToString();
-                buttonLocalOK.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_SAVE"].ToString();
-                buttonLocalCancel.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_CANCEL"].ToString();
-                buttonLocalApply.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_APPLY"].ToString();
-                buttonNetworkOK.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_SAVE"].ToString();
-                buttonNetworkCancel.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_CANCEL"].ToString();
-                buttonNetworkApply.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_APPLY"].ToString();
-                buttonServerOK.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_SAVE"].ToString();
-                buttonServerCancel.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_CANCEL"].ToString();
-                buttonServerApply.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_APPLY"].ToString();
+                buttonGeneralOK.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_SAVE"].ToString();
+                buttonGeneralCancel.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_CANCEL"].ToString();
+                buttonGeneralApply.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_APPLY"].ToString();
+                buttonLocalOK.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_SAVE"].ToString();
+                buttonLocalCancel.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_CANCEL"].ToString();
+                buttonLocalApply.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_APPLY"].ToString();
+                buttonNetworkOK.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_SAVE"].ToString();
+                buttonNetworkCancel.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_CANCEL"].ToString();
+                buttonNetworkApply.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_APPLY"].ToString();
+                buttonServerOK.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_SAVE"].ToString();
+                buttonServerCancel.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_CANCEL"].ToString();
+                buttonServerApply.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_APPLY"].ToString();
 
-                groupBoxAuth.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LABEL_LOGIN"].ToString();
-                groupBoxOptions.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_GRP_OPTIONS"].ToString();
-                groupBoxLang.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_GRP_LANG"].ToString();
-                groupBoxBandwidth.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BANDLIMIT"].ToString();
-                checkBoxDownloadLimit.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_DOWNLOAD_LIMIT"].ToString();
-                checkBoxUploadLimit.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_UPLOAD_LIMIT"].ToString();
-                labelDownloadUnit.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_DOWNLOAD_UNIT"].ToString();
-                labelUploadUnit.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_UPLOAD_UNIT"].ToString();
+                groupBoxAuth.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_LABEL_LOGIN"].ToString();
+                groupBoxOptions.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_GRP_OPTIONS"].ToString();
+                groupBoxLang.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_GRP_LANG"].ToString();
+                groupBoxBandwidth.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BANDLIMIT"].ToString();
+                checkBoxDownloadLimit.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_DOWNLOAD_LIMIT"].ToString();
+                checkBoxUploadLimit.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_UPLOAD_LIMIT"].ToString();
+                labelDownloadUnit.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_DOWNLOAD_UNIT"].ToString();
+                labelUploadUnit.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_UPLOAD_UNIT"].ToString();
 
-                groupBoxProxy.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_PROXY"].ToString();
-                checkBoxProxyAuth.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_PROXY_AUTH"].ToString();
+                groupBoxProxy.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_PROXY"].ToString();
+                checkBoxProxyAuth.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_PROXY_AUTH"].ToString();
 
-                string s = string.IsNullOrEmpty(Settings.Default.SCSC_ACCOUNT) ? MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_NOTLOGIN"].ToString() : Settings.Default.SCSC_ACCOUNT + " " + MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_NOTLOGIN"].ToString();
-                labelAuth.Text = s;
-                labelAuth2.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_NOTLOGIN_2"].ToString();
+                labelAuth.Text = string.IsNullOrEmpty(Settings.Default.SCSC_ACCOUNT) ? MsgTable.MsgHash["MSG_SCSC_SETTINGS_NOTLOGIN"].ToString() : Settings.Default.SCSC_ACCOUNT + " " + MsgTable.MsgHash["MSG_SCSC_SETTINGS_NOTLOGIN"].ToString();
+                labelAuth2.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_NOTLOGIN_2"].ToString();
 
-                labelSyncFolder.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LABEL_SYNCPATH"].ToString();
-                labelSharedFolder.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LABEL_SHAREDPATH"].ToString();
-                buttonSetupPath.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_SETUPPATH"].ToString();
+                labelSyncFolder.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_LABEL_SYNCPATH"].ToString();
+                labelSharedFolder.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_LABEL_SHAREDPATH"].ToString();
+                buttonSetupPath.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_SETUPPATH"].ToString();
 
                 linkLabelURL.Text = Settings.Default.SCSC_SERVURL;
-                buttonLogin.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_LOGIN"].ToString();
-                buttonSwitch.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_SWITCH"].ToString();
+                buttonLogin.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_LOGIN"].ToString();
+                buttonSwitch.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_SWITCH"].ToString();
 
-                groupBoxUsage.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_GRP_USAGE"].ToString();
-                linkLabelCleanRecBin.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_CLEAN_RECBIN"].ToString();
+                groupBoxUsage.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_GRP_USAGE"].ToString();
+                linkLabelCleanRecBin.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_CLEAN_RECBIN"].ToString();
 
                 this.Font = SystemFonts.MessageBoxFont;
                 SCSUtilities.SetAllControlsFont(this);
@@ -444,7 +443,7 @@ namespace MiteNia
 
             if (SCSStatus.IsPaused() && isLogined) {
                 if (!SCSSettingControl.sCopyFolder.IsBusyCopyFolder()) {
-                    if (MessageBox.Show(MsgTable.MsgHash[(object)"MSG_SCSC_START_SYNC_YESNO"].ToString(), MsgTable.MsgHash[(object)"MSG_SCSC_TITLE"].ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) ==
+                    if (MessageBox.Show(MsgTable.MsgHash["MSG_SCSC_START_SYNC_YESNO"].ToString(), MsgTable.MsgHash["MSG_SCSC_TITLE"].ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) ==
                         DialogResult.Yes) {
                         SCSApplicationContext.InitSync();
                     }
@@ -465,7 +464,7 @@ namespace MiteNia
             }
             catch (Exception ex) {
                 Logger.Debug(string.Format("Save Settings Error - {0}", ex.Message));
-                MessageBox.Show(MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_ERR_SAVE"].ToString() + ex.Message);
+                MessageBox.Show(MsgTable.MsgHash["MSG_SCSC_SETTINGS_ERR_SAVE"].ToString() + ex.Message);
             }
         }
 
@@ -485,7 +484,7 @@ namespace MiteNia
             }
             catch (Exception ex) {
                 Logger.Debug(string.Format("Apply Settings Error - {0}", ex.Message));
-                MessageBox.Show(MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_ERR_SAVE"].ToString() + ex.Message);
+                MessageBox.Show(MsgTable.MsgHash["MSG_SCSC_SETTINGS_ERR_SAVE"].ToString() + ex.Message);
             }
         }
         #endregion
@@ -526,9 +525,9 @@ namespace MiteNia
         {
             if (!checkLoginWorker.IsBusy) {
                 if (!isLogined) {
-                    labelAuth.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_LOGGINGIN"].ToString();
+                    labelAuth.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_LOGGINGIN"].ToString();
                     labelAuth2.Text = "";
-                    buttonLogin.Text = MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_BTN_RELOGIN"].ToString();
+                    buttonLogin.Text = MsgTable.MsgHash["MSG_SCSC_SETTINGS_BTN_RELOGIN"].ToString();
                 }
                 checkLoginWorker.RunWorkerAsync();
             }
@@ -588,13 +587,13 @@ namespace MiteNia
 
         private void buttonSlctFolder_Click(object sender, EventArgs e)
         {
-            string oldFolderPath = SCSSettingControl.SelectFolder(textBoxFolderPath, folderBrowserDialogSync);
-            if (!string.IsNullOrEmpty(oldFolderPath)) {
-                oldFolderPath = textBoxFolderPath.Text = SCSSettingControl.GetFolderPath(oldFolderPath);
+            string selectedPath = SCSSettingControl.SelectFolder(textBoxFolderPath, folderBrowserDialogSync);
+            if (!string.IsNullOrEmpty(selectedPath)) {
+                selectedPath = textBoxFolderPath.Text = SCSSettingControl.GetFolderPath(selectedPath);
             }
 
             try {
-                SCSSettingControl.SetSlctFolderTextBox(textBoxFolderPath, folderBrowserDialogSync);
+                SCSSettingControl.SetDialogPathFromTextBox(textBoxFolderPath, folderBrowserDialogSync);
             }
             catch (Exception ex) {
                 Logger.Error(string.Format("Failed to open folder tree - {0}", ex.Message));
@@ -627,7 +626,7 @@ namespace MiteNia
 
         private void radioButton_CheckedChanged(object sender, EventArgs e)
         {
-            buttonCustomSync.Enabled = radioButtonCustom.Checked ? true : false;
+            buttonCustomSync.Enabled = radioButtonCustom.Checked;
             formChanged(sender, e);
         }
 
@@ -668,12 +667,12 @@ namespace MiteNia
         {
             try {
                 var wsh = new IWshRuntimeLibrary.WshShell();
-                string specialFromPath = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
+                string startupFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
                 IWshRuntimeLibrary.IWshShortcut shortcut = 
-                    (IWshRuntimeLibrary.IWshShortcut)wsh.CreateShortcut(System.IO.Path.Combine(specialFromPath, "ObbeTor.lnk"));
+                    (IWshRuntimeLibrary.IWshShortcut)wsh.CreateShortcut(System.IO.Path.Combine(startupFolderPath, "ObbeTor.lnk"));
                 shortcut.TargetPath = Application.ExecutablePath;
                 shortcut.WorkingDirectory = Application.StartupPath;
-                shortcut.Description = MsgTable.MsgHash[(object)"MSG_SCSC_SHOTRCUT_DESC"].ToString();
+                shortcut.Description = MsgTable.MsgHash["MSG_SCSC_SHOTRCUT_DESC"].ToString();
                 shortcut.Save();
             }
             catch (Exception ex) {
@@ -716,8 +715,8 @@ namespace MiteNia
         {
             try {
                 string targetPath = Application.ExecutablePath;
-                string specialFromPath = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
-                System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(specialFromPath);
+                string startupFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
+                System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(startupFolderPath);
                 System.IO.FileInfo[] files = dir.GetFiles("*.lnk");
                 foreach (System.IO.FileInfo file in files) {
                     string t = GetShortcutTargetFile(file.FullName);
@@ -751,10 +750,10 @@ namespace MiteNia
         private void cleanRecBin_click(object sender, LinkLabelLinkClickedEventArgs e)
         {
             try {
-                if (MessageBox.Show(MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_CLEAN_RECBIN_CONFIRM"].ToString(), MsgTable.MsgHash[(object)"MSG_SCSC_TITLE"].ToString(), 
+                if (MessageBox.Show(MsgTable.MsgHash["MSG_SCSC_SETTINGS_CLEAN_RECBIN_CONFIRM"].ToString(), MsgTable.MsgHash["MSG_SCSC_TITLE"].ToString(), 
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) {
                     Int32 retCode = SCSWebAPI.CleanRecycleBin();
-                    if (retCode != 0) {
+                    if (retCode != (int)SCSWebAPI.RetCode.OK) {
                         throw new Exception(string.Format("retCode: {0}", retCode));
                     }
                     SCSApplicationMenu.sUsageInfo.UpdateUsageInfo();
@@ -801,12 +800,12 @@ namespace MiteNia
 
         public void SyncFolderAlert()
         {
-            MessageBox.Show(MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_ERR_FPATH"].ToString());
+            MessageBox.Show(MsgTable.MsgHash["MSG_SCSC_SETTINGS_ERR_FPATH"].ToString());
         }
 
         public void LoginAlert()
         {
-            MessageBox.Show(MsgTable.MsgHash[(object)"MSG_SCSC_SETTINGS_ERR_AUTH"].ToString());
+            MessageBox.Show(MsgTable.MsgHash["MSG_SCSC_SETTINGS_ERR_AUTH"].ToString());
             this.Invoke(new System.Action(() => {
                 buttonLogin.PerformClick();
             }));

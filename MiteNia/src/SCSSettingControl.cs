@@ -152,7 +152,7 @@ namespace MiteNia
             return null;
         }
 
-        public static void SetSlctFolderTextBox(TextBox textBox, FolderBrowserDialog dialog)
+        public static void SetDialogPathFromTextBox(TextBox textBox, FolderBrowserDialog dialog)
         {
             dialog.SelectedPath = textBox.Text;
         }
