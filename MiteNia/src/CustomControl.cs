@@ -11,8 +11,8 @@ namespace MiteNia
     /// </summary>
     public class CustomProgressBar : ProgressBar
     {
-        private const int BAR_PADDIND_SIZE = 2;
-        private const int BAR_PADDIND_SIZE_DOUBLE = 2 * BAR_PADDIND_SIZE;
+        private const int BAR_PADDING_SIZE = 2;
+        private const int BAR_PADDING_SIZE_DOUBLE = 2 * BAR_PADDING_SIZE;
         private const int TIMER_INTERVAL = 10;
 
         public float Percentage { get; set; }
@@ -47,7 +47,7 @@ namespace MiteNia
         private Timer _timer = new Timer();
         private float _pos = 0.0f;
         private float _rWidth = 71.0f;
-        private int _c = 0;
+        private int _delayCount = 0;
         private float _posAdd = 1.5f;
         private float _posDelay = 50.0f;
 
@@ -75,7 +75,7 @@ namespace MiteNia
         {
             this.SetStyle(ControlStyles.UserPaint, true);
             this.DoubleBuffered = true;
-            _timer.Tick += new EventHandler(timer1_Tick);
+            _timer.Tick += new EventHandler(timer_Tick);
 
             UsageColor = ColorTranslator.FromHtml("#0089A9");
             RecBinColor = Color.LightGray;
@@ -91,8 +91,8 @@ namespace MiteNia
             int recBinBarWidth = RecBinPercent > 0? (int)(bounds.Width * RecBinPercent) : 0;
 
             //bound
-            bounds.Width = (int)(bounds.Width * ((double)Value / Maximum)) - BAR_PADDIND_SIZE_DOUBLE;
-            bounds.Height -= BAR_PADDIND_SIZE_DOUBLE;
+            bounds.Width = (int)(bounds.Width * ((double)Value / Maximum)) - BAR_PADDING_SIZE_DOUBLE;
+            bounds.Height -= BAR_PADDING_SIZE_DOUBLE;
 
             //draw
             if (ProgressBarRenderer.IsSupported) ProgressBarRenderer.DrawHorizontalBar(e.Graphics, this.ClientRectangle);            
@@ -104,7 +104,7 @@ namespace MiteNia
                 cb.Colors = new Color[3] { UsageColor, ControlPaint.Dark(UsageColor), UsageColor };
                 cb.Positions = new float[3] { 0, 0.5F, 1 };
                 brush.InterpolationColors = cb;
-                e.Graphics.FillRectangle(brush, 2, 2, bounds.Width - recBinBarWidth, bounds.Height);
+                e.Graphics.FillRectangle(brush, BAR_PADDING_SIZE, BAR_PADDING_SIZE, bounds.Width - recBinBarWidth, bounds.Height);
             }
             if (RecBinPercent > 0)
             {
@@ -114,7 +114,7 @@ namespace MiteNia
                     cb.Colors = new Color[3] { RecBinColor, ControlPaint.Dark(RecBinColor), RecBinColor };
                     cb.Positions = new float[3] { 0, 0.5F, 1 };
                     brush.InterpolationColors = cb;
-                    e.Graphics.FillRectangle(brush, bounds.Width - recBinBarWidth + 2, 2, recBinBarWidth, bounds.Height);
+                    e.Graphics.FillRectangle(brush, bounds.Width - recBinBarWidth + BAR_PADDING_SIZE, BAR_PADDING_SIZE, recBinBarWidth, bounds.Height);
                 }
             }
 
@@ -125,7 +125,7 @@ namespace MiteNia
                 cb.Positions = new float[4] { 0, 0.12f, 0.39f, 1 };
                 brush.InterpolationColors = cb;
                 brush.WrapMode = WrapMode.Tile;
-                e.Graphics.FillRectangle(brush, 2, 2, bounds.Width, bounds.Height);
+                e.Graphics.FillRectangle(brush, BAR_PADDING_SIZE, BAR_PADDING_SIZE, bounds.Width, bounds.Height);
             }
 
             //Text
@@ -150,29 +150,29 @@ namespace MiteNia
                 // Clips the highlight so it never draws past the end of the used bar.
                 if (lw + _pos > bounds.Width) lw = bounds.Width - _pos;
 
-                using (LinearGradientBrush brush = new LinearGradientBrush(new RectangleF(_pos + 2, 2, _rWidth, bounds.Height), Color.FromArgb(127, 255, 255, 255), Color.FromArgb(0, 255, 255, 255), LinearGradientMode.Horizontal))
+                using (LinearGradientBrush brush = new LinearGradientBrush(new RectangleF(_pos + BAR_PADDING_SIZE, BAR_PADDING_SIZE, _rWidth, bounds.Height), Color.FromArgb(127, 255, 255, 255), Color.FromArgb(0, 255, 255, 255), LinearGradientMode.Horizontal))
                 {
                     Blend blend = new Blend();
                     blend.Factors = new float[] { 1, 0, 1};
                     blend.Positions = new float[] { 0, 0.5f, 1f};
                     brush.Blend = blend;
                     brush.WrapMode = WrapMode.TileFlipXY;
-                    e.Graphics.FillRectangle(brush, (_pos + 2), 2, lw, bounds.Height);
+                    e.Graphics.FillRectangle(brush, (_pos + BAR_PADDING_SIZE), BAR_PADDING_SIZE, lw, bounds.Height);
                     _pos += _posAdd;
                     // At the end of the bar the highlight stays in place for _posDelay frames. It
                     // then restarts off to the left by its width plus the delay, which adds a
                     // pause before it reappears.
                     if (_pos >= bounds.Width)
                     {
-                        if (_c < _posDelay)
+                        if (_delayCount < _posDelay)
                         {
                             _pos -= _posAdd;
-                            _c++;
+                            _delayCount++;
                         }
                         else
                         {
                             _pos = -_rWidth - _posDelay;
-                            _c = 0;
+                            _delayCount = 0;
                         }
                     }
                 }
@@ -195,7 +195,7 @@ namespace MiteNia
         /// Stopping and restarting around Invalidate resets the interval, so ticks do not pile up
         /// while a paint is pending.
         /// </summary>
-        private void timer1_Tick(object sender, EventArgs e)
+        private void timer_Tick(object sender, EventArgs e)
         {
             _timer.Stop();
             this.Invalidate();

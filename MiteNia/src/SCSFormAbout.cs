@@ -366,7 +366,7 @@ namespace MiteNia
         /// </summary>
         private void SCSAboutBox_VisibleChanged(object sender, EventArgs e)
         {
-            if (this.Visible == true)
+            if (this.Visible)
             {
                 SetMessages();
                 SCSUpdater su = new SCSUpdater();

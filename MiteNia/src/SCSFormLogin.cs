@@ -262,7 +262,7 @@ namespace MiteNia
             this.advanceSettingButton.TabIndex = 21;
             this.advanceSettingButton.Text = "button1";
             this.advanceSettingButton.UseVisualStyleBackColor = true;
-            this.advanceSettingButton.Click += new System.EventHandler(this.button1_Click);
+            this.advanceSettingButton.Click += new System.EventHandler(this.advanceSettingButton_Click);
             // 
             // groupBoxFolder
             // 
@@ -506,7 +506,7 @@ namespace MiteNia
             this.linkLabelURL.TabIndex = 10;
             this.linkLabelURL.TabStop = true;
             this.linkLabelURL.Text = "http://server.long.long.long.long.long.long";
-            this.linkLabelURL.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            this.linkLabelURL.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabelURL_LinkClicked);
             this.linkLabelURL.MouseHover += new System.EventHandler(this.linkLabelURL_MouseHover);
             // 
             // labelServer
@@ -671,7 +671,7 @@ namespace MiteNia
             this.button4End.TabIndex = 1;
             this.button4End.Text = "End";
             this.button4End.UseVisualStyleBackColor = true;
-            this.button4End.Click += new System.EventHandler(this.button4Pause_Click);
+            this.button4End.Click += new System.EventHandler(this.button4End_Click);
             // 
             // button4Sync
             // 
@@ -1508,7 +1508,7 @@ namespace MiteNia
             CloseLogin();
         }
 
-        private void button4Pause_Click(object sender, EventArgs e)
+        private void button4End_Click(object sender, EventArgs e)
         {
             CloseLogin();
         }
@@ -1648,7 +1648,7 @@ namespace MiteNia
             SCSUtilities.OpenWebHelp();
         }
 
-        private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void linkLabelURL_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // Opens the text box URL, which is the same as linkLabelURL while on the login page,
             // since it is copied on Next.
@@ -1697,7 +1697,7 @@ namespace MiteNia
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void advanceSettingButton_Click(object sender, EventArgs e)
         {
             SetWizardPage(WizardPage.ADV_PATH);
         }
