@@ -99,7 +99,7 @@ namespace MiteNia
             {
                 // DefaultTimeout makes commands wait on a busy database instead of failing at
                 // once.
-                _dbConnection = new SQLiteConnection("Data Source=" + _dbPath + ";New=True;DefaultTimeout=60000;Version=3;PRAGMA locking_mode = NORMAL;");
+                _dbConnection = new SQLiteConnection("Data Source=" + _dbPath + ";" + SCSUtilities.DEF_SQLITE_DB_CONN);
                 _dbConnection.Open();
 
                 // force remove old cache.db version
@@ -281,7 +281,7 @@ namespace MiteNia
                 // REPLACE on the full_path primary key inserts or overwrites a single row, so a
                 // change count of 1 means written. Because the path column is COLLATE NOCASE,
                 // "/A.txt" overwrites "/a.txt".
-                ret = _dbConnection.Changes.Equals(1) ? RetCode.UPDATED : RetCode.NOUPDATE;
+                ret = _dbConnection.Changes == 1 ? RetCode.UPDATED : RetCode.NOUPDATE;
             }
             catch (SQLiteException ex)
             {
@@ -344,7 +344,7 @@ namespace MiteNia
                 }
 
                 // A change count of 1 means the row existed and was updated.
-                ret = _dbConnection.Changes.Equals(1) ? RetCode.UPDATED : RetCode.NOUPDATE;
+                ret = _dbConnection.Changes == 1 ? RetCode.UPDATED : RetCode.NOUPDATE;
             }
             catch (SQLiteException ex)
             {
@@ -436,7 +436,7 @@ namespace MiteNia
 
                 // Changes reports only the last statement, the one on the item itself. UPDATED
                 // therefore means the item row was found, regardless of how many children moved.
-                ret = _dbConnection.Changes.Equals(1) ? RetCode.UPDATED : RetCode.NOUPDATE;
+                ret = _dbConnection.Changes == 1 ? RetCode.UPDATED : RetCode.NOUPDATE;
             }
             catch (SQLiteException ex)
             {
@@ -480,7 +480,7 @@ namespace MiteNia
 
                 // Several rows can go at once, so any positive change count means UPDATED, unlike
                 // the single-row checks elsewhere.
-                ret = _dbConnection.Changes.CompareTo(0) > 0 ? RetCode.UPDATED : RetCode.NOUPDATE;
+                ret = _dbConnection.Changes > 0 ? RetCode.UPDATED : RetCode.NOUPDATE;
             }
             catch (SQLiteException ex)
             {
@@ -504,7 +504,7 @@ namespace MiteNia
                     // a real id through UpdateRemoteData. CleanRemoteId then removes whatever
                     // still carries the marker.
                     cmd.CommandText = "UPDATE OR ABORT SCS_FLCACHE_TBL SET remote_id = @p_remote_id";
-                    cmd.Parameters.AddWithValue("@p_remote_id", "DEFAULT");
+                    cmd.Parameters.AddWithValue("@p_remote_id", SCSSyncDiff.DEF_REMOTE_ID);
                     cmd.ExecuteNonQuery();
                 }
             }
@@ -527,7 +527,7 @@ namespace MiteNia
                     // Deletes the rows never re-confirmed since ResetRemoteId. Calling this
                     // without a prior reset removes only rows that already held the marker.
                     cmd.CommandText = "DELETE FROM SCS_FLCACHE_TBL WHERE remote_id = @p_remote_id";
-                    cmd.Parameters.AddWithValue("@p_remote_id", "DEFAULT");
+                    cmd.Parameters.AddWithValue("@p_remote_id", SCSSyncDiff.DEF_REMOTE_ID);
                     cmd.ExecuteNonQuery();
                 }
             }
@@ -661,7 +661,7 @@ namespace MiteNia
 
         public String GetRemoteId(String full_path, SCSSyncType synctype)
         {
-            String ret = "DEFAULT";
+            String ret = SCSSyncDiff.DEF_REMOTE_ID;
 
             try
             {
@@ -685,7 +685,7 @@ namespace MiteNia
                 // "DEFAULT" and "LOCAL" are marker values, not real remote ids. When the cache
                 // holds one of them, or holds no row at all, the id is taken from server metadata
                 // instead.
-                if (ret == "DEFAULT" || ret == "LOCAL")
+                if (ret == SCSSyncDiff.DEF_REMOTE_ID || ret == SCSSyncDiff.DEF_REMOTE_ID_LOCAL)
                 {
                     FileMeta meta = SCSFileMeta.GetFileMeta(full_path, synctype);
 
@@ -697,7 +697,7 @@ namespace MiteNia
 
                 // Only a real id leaves this method normally. Every failure path returns
                 // "DEFAULT", so callers must treat "DEFAULT" as "unknown".
-                if (String.IsNullOrEmpty(ret) || ret == "DEFAULT" || ret == "LOCAL")
+                if (String.IsNullOrEmpty(ret) || ret == SCSSyncDiff.DEF_REMOTE_ID || ret == SCSSyncDiff.DEF_REMOTE_ID_LOCAL)
                     throw (new Exception("INVALID REMOTE ID"));
 
                 return ret;
@@ -705,12 +705,12 @@ namespace MiteNia
             catch (SQLiteException ex)
             {
                 Logger.Error(String.Format("{0} GET REMOTE ID ERROR - {1}, path:{2}, errCode:{3}", DEF_LOG_PREFIX, ex.Message, full_path, ex.ResultCode));
-                return "DEFAULT";
+                return SCSSyncDiff.DEF_REMOTE_ID;
             }
             catch (Exception ex)
             {
                 Logger.Error(String.Format("{0} GET REMOTE ID ERROR - {1}, path:{2}", DEF_LOG_PREFIX, ex.Message, full_path));
-                return "DEFAULT";
+                return SCSSyncDiff.DEF_REMOTE_ID;
             }
         }
 
@@ -875,7 +875,7 @@ namespace MiteNia
                     // Only rows whose remote_id is "LOCAL" are examined. These are entries the
                     // cache recorded locally and the server has not yet confirmed.
                     cmd.CommandText = "SELECT * FROM SCS_FLCACHE_TBL WHERE remote_id = @p_remote_id AND synctype = @p_synctype";
-                    cmd.Parameters.AddWithValue("@p_remote_id", "LOCAL");
+                    cmd.Parameters.AddWithValue("@p_remote_id", SCSSyncDiff.DEF_REMOTE_ID_LOCAL);
                     cmd.Parameters.AddWithValue("@p_synctype", synctype);
                     using (SQLiteDataReader rdr = cmd.ExecuteReader())
                     {
@@ -981,7 +981,7 @@ namespace MiteNia
                                 }
 
                                 // local update
-                                if (cache_remote_id != "LOCAL")
+                                if (cache_remote_id != SCSSyncDiff.DEF_REMOTE_ID_LOCAL)
                                 {
                                     // file or folder exists in sync folder -> just delete file on cloud
                                     if (Directory.Exists(SCSUtilIO.ConvertToLocalPath(SCSUtilIO.GetDirOfPath(path), synctype)))
@@ -1135,7 +1135,7 @@ namespace MiteNia
                 // remote time is newer than the incoming meta, or when the cached remote time is
                 // -1. When no row exists, both cached values stay 0. Any positive fileMtime then
                 // counts as a conflict; for example, fileMtime 5 compared with 0 gives true.
-                if ((fileMtime > cacheFileMtime) || (cacheRemoteMtime > metaMtime) || (cacheRemoteMtime == -1))
+                if ((fileMtime > cacheFileMtime) || (cacheRemoteMtime > metaMtime) || (cacheRemoteMtime == SCSSyncDiff.DEF_REMOTE_MTIME))
                 {
                     Logger.Debug(String.Format("DOWNLOAD FILE CONFLICT - fileMtime:{0}, cacheFileMtime:{1}, cacheRemoteMtime:{2}, metaMtime:{3}",
                                                 fileMtime, cacheFileMtime, cacheRemoteMtime, metaMtime));
@@ -1218,13 +1218,13 @@ namespace MiteNia
             {
                 if (String.IsNullOrEmpty(id))
                 {
-                    Logger.Debug(String.Format("NULL ID - NO BEGIN CHUNK"));
+                    Logger.Debug("NULL ID - NO BEGIN CHUNK");
                     return ret;
                 }
 
                 if(String.IsNullOrEmpty(token))
                 {
-                    throw (new Exception(String.Format("INVALID NULL TOKEN")));
+                    throw (new Exception("INVALID NULL TOKEN"));
                 }
 
                 using (SQLiteCommand cmd = _dbConnection.CreateCommand())
@@ -1250,7 +1250,7 @@ namespace MiteNia
                     cmd.ExecuteNonQuery();
                 }
 
-                ret = _dbConnection.Changes.Equals(1) ? RetCode.UPDATED : RetCode.NOUPDATE;
+                ret = _dbConnection.Changes == 1 ? RetCode.UPDATED : RetCode.NOUPDATE;
             }
             catch (SQLiteException ex)
             {
@@ -1272,7 +1272,7 @@ namespace MiteNia
             {
                 if (String.IsNullOrEmpty(id))
                 {
-                    Logger.Debug(String.Format("NULL ID - NO UPDATE CHUNK"));
+                    Logger.Debug("NULL ID - NO UPDATE CHUNK");
                     return ret;
                 }
 
@@ -1297,7 +1297,7 @@ namespace MiteNia
                     cmd.ExecuteNonQuery();
                 }
 
-                ret = _dbConnection.Changes.Equals(1) ? RetCode.UPDATED : RetCode.NOUPDATE;
+                ret = _dbConnection.Changes == 1 ? RetCode.UPDATED : RetCode.NOUPDATE;
             }
             catch (SQLiteException ex)
             {
@@ -1319,7 +1319,7 @@ namespace MiteNia
             {
                 if (String.IsNullOrEmpty(id))
                 {
-                    Logger.Debug(String.Format("NULL ID - NO DELETE CHUNK"));
+                    Logger.Debug("NULL ID - NO DELETE CHUNK");
                     return ret;
                 }
 
@@ -1331,7 +1331,7 @@ namespace MiteNia
                 }
 
                 // A change count of 1 means the chunk row existed and was deleted.
-                ret = _dbConnection.Changes.Equals(1) ? RetCode.UPDATED : RetCode.NOUPDATE;
+                ret = _dbConnection.Changes == 1 ? RetCode.UPDATED : RetCode.NOUPDATE;
             }
             catch (SQLiteException ex)
             {
@@ -1363,7 +1363,7 @@ namespace MiteNia
                     // cannot be resumed and starts over. For example, a row stamped at now-1201 is
                     // deleted, while one at now-1199 survives.
                     cmd.CommandText = "DELETE FROM SCS_FLCHUNK_TBL WHERE mtime < @p_mtime";
-                    cmd.Parameters.AddWithValue("@p_mtime", SCSUtilities.ConvertToTimestamp(DateTime.UtcNow) - 1200);
+                    cmd.Parameters.AddWithValue("@p_mtime", SCSUtilities.ConvertToTimestamp(DateTime.UtcNow) - SCSFileUpload.DEF_EXPIRED_SECOND);
                     cmd.ExecuteNonQuery();
                 }
 

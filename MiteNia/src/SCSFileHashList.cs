@@ -105,7 +105,7 @@ namespace MiteNia
             if (sShowErrorList.Contains(path) == false)
             {
                 // Added with a value of 0; a path already present keeps its value.
-                sShowErrorList.Add(path, (int)0);
+                sShowErrorList.Add(path, 0);
             }
         }
         public static void AddToErrorList(string path, SCSEventItem.RetCode retCode)
@@ -178,8 +178,7 @@ namespace MiteNia
                 return Comparer<DateTime>.Default.Compare(kvp2.Value, kvp1.Value);
             });
 
-            List<KeyValuePair<string, DateTime>> sorted_ht = hashList;
-            return sorted_ht;
+            return hashList;
         }
         public static bool IsErrorOverRetry(string path)
         {
@@ -188,7 +187,7 @@ namespace MiteNia
                 SCSEventItem item = (SCSEventItem)sErrorFileList[path];
                 // A path counts as over retry once it has failed three times, e.g. errCount 3 or
                 // more.
-                if (item.errCount >= 3)
+                if (item.errCount >= SCSFileTransfer.DEF_MAX_RETRY)
                 {
                     return true;
                 }

@@ -68,7 +68,7 @@ namespace MiteNia
         {
             try
             {
-                _dbConnection = new System.Data.SQLite.SQLiteConnection("Data Source=" + _dbPath + ";New=True;DefaultTimeout=60000;Version=3;PRAGMA locking_mode = NORMAL;");
+                _dbConnection = new System.Data.SQLite.SQLiteConnection("Data Source=" + _dbPath + ";" + SCSUtilities.DEF_SQLITE_DB_CONN);
                 _dbConnection.Open();
 
                 using (System.Data.SQLite.SQLiteCommand cmd = _dbConnection.CreateCommand())
@@ -433,7 +433,7 @@ namespace MiteNia
         public static bool ByPassNoSync(string path, SCSPathType pathType, SCSFileStatusType status)
         {
             // Any status other than NORMAL is always bypassed, before any path check.
-            if (!(status == SCSFileStatusType.NORMAL))
+            if (status != SCSFileStatusType.NORMAL)
                 return true;
 
             // Files lying directly in "/Shared" are always bypassed; files in its subfolders go
@@ -441,10 +441,7 @@ namespace MiteNia
             if (pathType == SCSPathType.FILE && SCSUtilIO.GetDirOfPath(path) == "/Shared")
                 return true;
 
-            if (IsNoSync(path, pathType))
-                return true;
-
-            return false;
+            return IsNoSync(path, pathType);
         }
     }
 }

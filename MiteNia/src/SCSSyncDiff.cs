@@ -18,9 +18,8 @@ namespace MiteNia
 
         public static void InitSyncWork()
         {
-            // A true value from IsFolderNoSync means the root is excluded, so that tree is skipped
-            // below despite the variable names.
-            bool needScanSync = false, needScanShared = false; ;
+            // A true value from IsFolderNoSync means the root is excluded, so that tree is skipped below.
+            bool skipSync = false, skipShared = false;
 
             try
             {
@@ -30,15 +29,15 @@ namespace MiteNia
 
                 // Each flag is computed once up front and applies to both the update-list pass and
                 // the scan/diff pass.
-                needScanSync = SCSNoSync.IsFolderNoSync("/");
-                needScanShared = SCSNoSync.IsFolderNoSync("/Shared");
+                skipSync = SCSNoSync.IsFolderNoSync("/");
+                skipShared = SCSNoSync.IsFolderNoSync("/Shared");
 
                 /* process update list */
                 if (IsStillSyncing())
                 {
                     Logger.Debug("Process Update List begin");
-                    if (!needScanSync) SCSPolling.UpdateByList(Properties.Settings.Default.SCSC_SYNC_MTIME, SCSSyncType.SYNC, false);
-                    if (!needScanShared) SCSPolling.UpdateByList(Properties.Settings.Default.SCSC_SHARED_MTIME, SCSSyncType.SHARED, false);
+                    if (!skipSync) SCSPolling.UpdateByList(Properties.Settings.Default.SCSC_SYNC_MTIME, SCSSyncType.SYNC, false);
+                    if (!skipShared) SCSPolling.UpdateByList(Properties.Settings.Default.SCSC_SHARED_MTIME, SCSSyncType.SHARED, false);
                     Logger.Debug("Process Update List end");
                 }
 
@@ -55,7 +54,7 @@ namespace MiteNia
                         // just reset it, not need to clean out
 
                         /* update sync */
-                        if (!needScanSync && IsStillSyncing())
+                        if (!skipSync && IsStillSyncing())
                         {
                             Logger.Debug("Scan/Update Sync Folder begin");
                             SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_SCANNING_SYNC"].ToString());
@@ -66,7 +65,7 @@ namespace MiteNia
                         }
 
                         /* update shared */
-                        if (!needScanShared && IsStillSyncing())
+                        if (!skipShared && IsStillSyncing())
                         {
                             Logger.Debug("Scan/Update Shared Folder begin");
                             SCSSharedPath.Update();
@@ -169,7 +168,7 @@ namespace MiteNia
                 if(string.IsNullOrEmpty(checksum))
                 {
                     Logger.Warn(string.Format("CANNOT GET CHECKSUM, path: {0}", file.FullName));
-                    checksum = "";
+                    checksum = DEF_CHECKSUM;
                 }
                 SCSApplicationContext.sCacheDB.Update(fileFullPath, fileParent, file.Name, file.Length,
                     mtime, ctime, SCSPathType.FILE,
@@ -196,9 +195,9 @@ namespace MiteNia
                     throw new Exception("FOLDER NOT EXISTS");
                 }
 
-                /* be carefull that folder_exist controls the scan flow */
-                bool folderExist = true;
-                bool shouldScan = true;
+                /* be carefull that scanChildren controls the scan flow */
+                bool scanChildren = true;
+                bool recordFolder = true;
 
                 DirectoryInfo dir = new DirectoryInfo(localPath);
                 string curFullPath = SCSUtilIO.ConvertToServerPath(dir.FullName, synctype);
@@ -215,17 +214,17 @@ namespace MiteNia
                 {
                     if (SCSSharedPath.IsNoSync(curFullPath))
                     {
-                        folderExist = false;
-                        shouldScan = false;
+                        scanChildren = false;
+                        recordFolder = false;
                     }
                     else if (localPath == SCSApplicationContext.fPathShared)
                     {
-                        folderExist = true;
-                        shouldScan = false;
+                        scanChildren = true;
+                        recordFolder = false;
                     }
                 }
 
-                if (shouldScan)
+                if (recordFolder)
                 {
                     SCSCacheDB.RetCode retcode = SCSApplicationContext.sCacheDB.Update(
                         curFullPath, fileParent, folderName, 0,
@@ -233,13 +232,13 @@ namespace MiteNia
                         SCSUtilities.ConvertToTimestamp(dir.CreationTimeUtc),
                         SCSPathType.FOLDER,
                         DEF_REMOTE_ID_LOCAL, DEF_REMOTE_ID,
-                        DEF_REMOTE_MTIME, DEF_REVISION, "", synctype);
+                        DEF_REMOTE_MTIME, DEF_REVISION, DEF_CHECKSUM, synctype);
 
                     // Other return codes stop recursion into this folder.
-                    folderExist = (retcode == SCSCacheDB.RetCode.UPDATED);
+                    scanChildren = (retcode == SCSCacheDB.RetCode.UPDATED);
                 }
 
-                if (folderExist)
+                if (scanChildren)
                 {
                     ScanSubEntry(dir, synctype);
                 }
@@ -273,7 +272,7 @@ namespace MiteNia
                 FileList list = SCSFileMeta.GetFileList<FileList>(synctype);
                 if (list == null || list.fileList == null)
                 {
-                    Logger.Debug(string.Format("File List is null."));
+                    Logger.Debug("File List is null.");
                     // A null list still refreshes the local rows for this sync type, then returns.
                     SCSApplicationContext.sCacheDB.UpdateLocal(synctype);
                     return;
@@ -325,7 +324,7 @@ namespace MiteNia
 
                 if (list == null || list.subscribedFileList == null)
                 {
-                    Logger.Debug(string.Format("Subscribed File List is null."));
+                    Logger.Debug("Subscribed File List is null.");
                     SCSApplicationContext.sCacheDB.UpdateLocal(synctype);
                     return;
                 }
@@ -367,9 +366,7 @@ namespace MiteNia
             string curFullPath = file.name == "/" ? "/" : Path.Combine(file.path, file.name); 
             // Entries for which ByPassNoSync returns true are ignored; all others update the
             // remote side of the cache row.
-            if (SCSNoSync.ByPassNoSync(curFullPath, (SCSPathType)file.type, (SCSFileStatusType)file.status))
-                ;
-            else
+            if (!SCSNoSync.ByPassNoSync(curFullPath, (SCSPathType)file.type, (SCSFileStatusType)file.status))
                 SCSApplicationContext.sCacheDB.UpdateRemote(curFullPath, synctype, file);
         }
 
