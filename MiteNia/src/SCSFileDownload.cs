@@ -23,7 +23,7 @@ namespace MiteNia
 		/// </summary>
 		public static bool InitFileDownload(string localPath, string servPath, SCSSyncType synctype)
 		{
-			bool isMoved = false;
+			bool isCacheComplete = false;
 			long startPoint = 0;
 
 			try
@@ -81,7 +81,7 @@ namespace MiteNia
 					}
 					else if (cacheInfo.Length == fileMeta.file.size && fileMeta.file.checkSum == SCSUtilIO.GetMD5Hash(cachePath))
 					{
-						isMoved = true;
+						isCacheComplete = true;
 					}
 				}
 
@@ -98,7 +98,7 @@ namespace MiteNia
 
 				// A complete, verified cache file skips the network and goes straight to the move
 				// into the local folder.
-				if (isMoved)
+				if (isCacheComplete)
 				{
 					FinishDownload(downFile);
 					return false;
@@ -107,7 +107,7 @@ namespace MiteNia
 				// Only the bytes still missing are reported to the transfer counter, e.g. size
 				// 1000 with 400 cached queues 600.
 				SCSFileTransfer.QueueThread(TransType.DOWNLOAD, (ulong)(fileMeta.file.size - startPoint));
-				var wItem = SCSApplicationContext.sFileTrans.downloadThreadPool.QueueWorkItem(new Action<FileDownloadTpl>(Download), downFile);
+				SCSApplicationContext.sFileTrans.downloadThreadPool.QueueWorkItem(new Action<FileDownloadTpl>(Download), downFile);
 
 			}
 			catch (Exception e)
@@ -162,7 +162,7 @@ namespace MiteNia
 						}
 
 						// get http response
-						IAsyncResult asyncResult = httpRequest.BeginGetResponse(new AsyncCallback(DownloadResponseCallback), transItem);
+						httpRequest.BeginGetResponse(new AsyncCallback(DownloadResponseCallback), transItem);
 
 						// wait finish read
 						transItem.allDone.WaitOne();
@@ -189,12 +189,12 @@ namespace MiteNia
 						}
 
 						Logger.Warn(string.Format("DOWNLOAD FAILED url:{0}, path:{1}, RETRY {2}", downFile.reqUrl, downFile.servPath, retry));
-					} while (++retry < 3);
+					} while (++retry < SCSFileTransfer.DEF_MAX_RETRY);
 
 					// Reached only when all three attempts ended in RETRY; OK breaks out earlier
 					// with retry below 3.
-					if (retry >= 3)
-						throw new Exception(string.Format("DOWNLOAD FAILED after RETRY {0} times", 3));
+					if (retry >= SCSFileTransfer.DEF_MAX_RETRY)
+						throw new Exception(string.Format("DOWNLOAD FAILED after RETRY {0} times", SCSFileTransfer.DEF_MAX_RETRY));
 					Logger.Debug(string.Format("DOWNLOAD CACHE END, path:{0}, size:{1}", downFile.servPath, fileStream.Length));
 
 					fileStream.Close();
@@ -424,13 +424,13 @@ namespace MiteNia
 				transItem.response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
 				// Reads pass through ThrottledStream in 1024-byte chunks; each completed chunk
 				// schedules the next read until the stream returns 0.
-				Stream throttleStream = new ThrottledStream(transItem.response.GetResponseStream(), 1);
+				Stream throttleStream = new ThrottledStream(transItem.response.GetResponseStream(), (int)TransType.DOWNLOAD);
 				transItem.resStream = throttleStream;
 
 				// RETRY is set before reading starts, so a read error that only sets allDone makes
 				// the waiting thread retry.
 				transItem.retCode = TransRetCode.RETRY;
-				IAsyncResult asyncResult = throttleStream.BeginRead(transItem.BufferRead, 0, 1024, new AsyncCallback(DownlaodReadCallBack), transItem);
+				throttleStream.BeginRead(transItem.BufferRead, 0, SCSFileTransfer.DEF_BUFFER_SIZE, new AsyncCallback(DownloadReadCallback), transItem);
 			}
 			catch (WebException exception) 
 			{
@@ -465,7 +465,7 @@ namespace MiteNia
 			}
 		}
 
-		private static void DownlaodReadCallBack(IAsyncResult asyncResult)
+		private static void DownloadReadCallback(IAsyncResult asyncResult)
 		{
 			RequestState transItem = (RequestState)asyncResult.AsyncState;
 			Stream resStream = transItem.resStream;
@@ -495,7 +495,7 @@ namespace MiteNia
 					}
 
 					// continue read
-					IAsyncResult asynchronousResult = resStream.BeginRead(transItem.BufferRead, 0, 1024, new AsyncCallback(DownlaodReadCallBack), transItem);
+					resStream.BeginRead(transItem.BufferRead, 0, SCSFileTransfer.DEF_BUFFER_SIZE, new AsyncCallback(DownloadReadCallback), transItem);
 				}
 				else
 				{

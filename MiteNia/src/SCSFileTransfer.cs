@@ -187,7 +187,7 @@ namespace MiteNia
 
             // Scales bytes per duration ms up to per second, e.g. 262144 bytes over 1000 ms gives
             // 262144 B/s; being unsigned, the result is never below zero.
-            UInt64 currBPS = tranedBytes * 1000 / (UInt64)duration;    
+            UInt64 currBPS = tranedBytes * DEF_ONE_SECOND / (UInt64)duration;    
             if (currBPS < 0) currBPS = 0;
             // Zero samples are left out of the average, so idle seconds do not drag the shown
             // speed down; with no samples at all the current value (0) is returned.
@@ -263,7 +263,7 @@ namespace MiteNia
         {
             // A transfer stops when the whole client is paused or when this particular path is in
             // the stop list.
-            return (SCSStatus.IsPaused() || SCSFileHashList.sStopFileList.Contains(path)) ? true : false;
+            return SCSStatus.IsPaused() || SCSFileHashList.sStopFileList.Contains(path);
         }
 
         public static TransRetCode ConvertWebAPIRetCode(int retCode)

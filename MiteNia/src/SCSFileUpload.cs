@@ -31,8 +31,8 @@ namespace MiteNia
                 }
 
                 bool isSameFile = false;
-                long lastMtime = -1;
-                long lastRevision = -1;
+                long lastMtime = SCSSyncDiff.DEF_REMOTE_MTIME;
+                long lastRevision = SCSSyncDiff.DEF_REVISION;
 
                 FileUploadTpl upFile = new FileUploadTpl();
                 System.IO.FileInfo localFile = new System.IO.FileInfo(localPath);
@@ -47,8 +47,8 @@ namespace MiteNia
                 upFile.cmd = DEF_STR_UPLOAD;
 
                 upFile.checkSum = SCSUtilIO.GetMD5Hash(localPath);
-                upFile.fileId = "LOCAL";
-                upFile.dirId = "DEFAULT";
+                upFile.fileId = SCSSyncDiff.DEF_REMOTE_ID_LOCAL;
+                upFile.dirId = SCSSyncDiff.DEF_REMOTE_ID;
                 upFile.status = 1;
                 upFile.synctype = synctype;
 
@@ -87,8 +87,7 @@ namespace MiteNia
                     else
                     {
                         upFile.action = DEF_STR_ACTION_UPDATE;
-                        string str = string.Format("INIT UPLOAD - UPDATE, path:{0}, fileId:{1}, dirId:{2} ", servPath, upFile.fileId, upFile.dirId);
-                        Logger.Debug(str);
+                        Logger.Debug(string.Format("INIT UPLOAD - UPDATE, path:{0}, fileId:{1}, dirId:{2} ", servPath, upFile.fileId, upFile.dirId));
                     }
                 }
 
@@ -96,10 +95,10 @@ namespace MiteNia
                 // The dirId is only resolved from the local cache when the server metadata did not
                 // supply one. Every upload request sends it as "dir", so if it cannot be resolved
                 // the code throws and a rescan is triggered.
-                if (upFile.dirId == "DEFAULT")
+                if (upFile.dirId == SCSSyncDiff.DEF_REMOTE_ID)
                 {
                     upFile.dirId = SCSApplicationContext.sCacheDB.GetRemoteId(dir, synctype);
-                    if (upFile.dirId == "DEFAULT")
+                    if (upFile.dirId == SCSSyncDiff.DEF_REMOTE_ID)
                     {
                         throw new System.Exception("CANNOT GET DIRID");
                     }
@@ -121,14 +120,14 @@ namespace MiteNia
 
                 // Files larger than 1 MB (1,048,576 bytes) use the chunked, resumable path. Files
                 // of exactly 1 MB or smaller are sent in a single multipart request.
-                upFile.uploadType = upFile.size > 1048576L ? 1 : 0;
+                upFile.uploadType = upFile.size > SCSFileTransfer.DEF_CHUNK_SIZE ? (int)UploadType.CHUNK : (int)UploadType.FULL;
 
                 Logger.Debug(string.Format("INIT UPLOAD BEGIN, servPath:{0}, localPath:{1}", servPath, localPath));
                 // The transfer is counted as queued before the work item is handed to the upload
                 // pool. The upload itself runs on the pool, and this method still returns false
                 // after queuing.
                 SCSFileTransfer.QueueThread(TransType.UPLOAD, (ulong)upFile.size);
-                Amib.Threading.IWorkItemResult result = SCSApplicationContext.sFileTrans.uploadThreadPool.QueueWorkItem<FileUploadTpl>(Upload, upFile);
+                SCSApplicationContext.sFileTrans.uploadThreadPool.QueueWorkItem<FileUploadTpl>(Upload, upFile);
             }
             catch (System.Exception e)
             {
@@ -192,11 +191,11 @@ namespace MiteNia
                 int retry = 0;
                 do
                 {
-                    if (upFile.uploadType == 1)
+                    if (upFile.uploadType == (int)UploadType.CHUNK)
                     {
                         retCode = ChunkUpload(upFile);
                     }
-                    else if (upFile.uploadType == 0)
+                    else if (upFile.uploadType == (int)UploadType.FULL)
                     {
                         retCode = FullUpload(upFile);
                     }
@@ -216,7 +215,7 @@ namespace MiteNia
                         Logger.Warn(string.Format("UPLOAD RETRY, url:{0}, path:{1}, RETRY {2}", upFile.reqUrl, upFile.servPath, retry));
                     }
                 }
-                while (retCode == TransRetCode.RETRY && retry < 3);
+                while (retCode == TransRetCode.RETRY && retry < SCSFileTransfer.DEF_MAX_RETRY);
 
                 // handle errors
                 if (retCode == TransRetCode.STOP)
@@ -244,17 +243,17 @@ namespace MiteNia
                     if (retCode == TransRetCode.ERR_QUOTA_EXCEED)
                     {
                         SCSStatus.isQuotaExceeded = true;
-                        SCSFileHashList.AddToErrorList(upFile.servPath, SCSEventItem.RetCode.ERR_QUOTA_EXCEED, 3);
+                        SCSFileHashList.AddToErrorList(upFile.servPath, SCSEventItem.RetCode.ERR_QUOTA_EXCEED, SCSFileTransfer.DEF_MAX_RETRY);
                     }
                     else if (retCode == TransRetCode.ERR_PERM)
                     {
                         SCSFileHashList.AddToShowErrorList(upFile.servPath);
-                        SCSFileHashList.AddToErrorList(upFile.servPath, SCSEventItem.RetCode.ERR_PERM, 3);
+                        SCSFileHashList.AddToErrorList(upFile.servPath, SCSEventItem.RetCode.ERR_PERM, SCSFileTransfer.DEF_MAX_RETRY);
                     }
                     else if (retCode == TransRetCode.ERR_FILESIZE_EXCEED)
                     {
                         SCSFileHashList.AddToShowErrorList(upFile.servPath);
-                        SCSFileHashList.AddToErrorList(upFile.servPath, SCSEventItem.RetCode.ERR_FILESIZE_EXCEED, 3);
+                        SCSFileHashList.AddToErrorList(upFile.servPath, SCSEventItem.RetCode.ERR_FILESIZE_EXCEED, SCSFileTransfer.DEF_MAX_RETRY);
                     }
                     else
                     {
@@ -315,7 +314,7 @@ namespace MiteNia
                 System.Collections.Specialized.NameValueCollection nvc = GetNameValueCollection(upFile.cmd, upFile.action, upFile.fileName, upFile.fileId, upFile.dirId, upFile.size, upFile.checkSum, "all");
 
                 // upload file
-                TransRetCode retHttpVal = HttpUploadFile(upFile.reqUrl, upFile.localPath, upFile.servPath, DEF_STR_FILE_PARAM, DEF_STR_CONTYPE, 0, 0, nvc, upFile.synctype);
+                TransRetCode retHttpVal = HttpUploadFile(upFile.reqUrl, upFile.localPath, upFile.servPath, DEF_STR_FILE_PARAM, DEF_STR_CONTYPE, (int)UploadType.FULL, 0, nvc, upFile.synctype);
                 if (IsFileUploadOK(retHttpVal))
                 {
                     Logger.Debug(string.Format("FULL UPLOAD DONE, path:{0}", upFile.servPath));
@@ -364,7 +363,7 @@ namespace MiteNia
 
         private static bool IsRemoteFileId(string fileId)
         {
-            return (!string.IsNullOrEmpty(fileId) && fileId != "LOCAL");
+            return (!string.IsNullOrEmpty(fileId) && fileId != SCSSyncDiff.DEF_REMOTE_ID_LOCAL);
         }
 
         private static TransRetCode ChunkUpload(FileUploadTpl upFile)
@@ -383,7 +382,7 @@ namespace MiteNia
                 // Example: 2,621,440 bytes / 1,048,576 = 2.5, giving 3 parts (ids 0, 1, 2). This
                 // is only reached when uploadType is 1, so size is above 1 MB and nParts is at
                 // least 2.
-                long nParts = (long)System.Math.Ceiling((double)upFile.size / 1048576L);
+                long nParts = (long)System.Math.Ceiling((double)upFile.size / SCSFileTransfer.DEF_CHUNK_SIZE);
 
                 // get upload resume from local cache
                 if (IsRemoteFileId(upFile.fileId))
@@ -414,8 +413,7 @@ namespace MiteNia
                         throw new System.Exception(string.Format("BEGIN WEB REQUEST ERROR, retCode:{0}, resMsg:{1}", wr.retCode, wr.retMsg));
                     }
 
-                    BeginChunkResponse apiVal = new BeginChunkResponse();
-                    apiVal = SCSUtilities.SerializeData<BeginChunkResponse>(wr.resData);
+                    BeginChunkResponse apiVal = SCSUtilities.SerializeData<BeginChunkResponse>(wr.resData);
                     if (apiVal.retCode != (int)SCSWebAPI.RetCode.OK)
                     {
                         if (apiVal.retCode == (int)SCSWebAPI.RetCode.EXCEEDED_QUOTA)
@@ -463,8 +461,8 @@ namespace MiteNia
                         return TransRetCode.STOP;
                     }
 
-                    long chunkBegin = chunkId * 1048576L;
-                    string checkSum = SCSUtilIO.GetChunkMD5Hash(upFile.localPath, chunkBegin, 1048576L);
+                    long chunkBegin = chunkId * SCSFileTransfer.DEF_CHUNK_SIZE;
+                    string checkSum = SCSUtilIO.GetChunkMD5Hash(upFile.localPath, chunkBegin, SCSFileTransfer.DEF_CHUNK_SIZE);
 
                     System.Collections.Specialized.NameValueCollection nvc = new System.Collections.Specialized.NameValueCollection();
                     nvc.Add("cmd", DEF_STR_EXEC);
@@ -477,7 +475,7 @@ namespace MiteNia
                     int tryCount = 0;
                     do
                     {
-                        TransRetCode retInnerCode = HttpUploadFile(upFile.reqUrl, upFile.localPath, upFile.servPath, DEF_STR_FILE_PARAM, DEF_STR_CONTYPE, 1, chunkBegin, nvc, upFile.synctype);
+                        TransRetCode retInnerCode = HttpUploadFile(upFile.reqUrl, upFile.localPath, upFile.servPath, DEF_STR_FILE_PARAM, DEF_STR_CONTYPE, (int)UploadType.CHUNK, chunkBegin, nvc, upFile.synctype);
                         if (retInnerCode == TransRetCode.OK)
                         {
                             break;
@@ -502,13 +500,13 @@ namespace MiteNia
                         ++tryCount;
                         Logger.Warn(string.Format("CHUNK UPLOAD EXEC ({0}) FAILED, url:{1}, path:{2}, RETRY {3}", chunkId, upFile.reqUrl, upFile.servPath, tryCount));
                     }
-                    while (tryCount < 3);
+                    while (tryCount < SCSFileTransfer.DEF_MAX_RETRY);
 
                     // This is only true when all three tries ended in a retryable failure. A
                     // successful try leaves the loop through break with tryCount below 3.
-                    if (tryCount >= 3)
+                    if (tryCount >= SCSFileTransfer.DEF_MAX_RETRY)
                     {
-                        throw new System.Exception(string.Format("EXEC ({0}) FAILED AFTER RETRY {1} TIMES", chunkId, 3));
+                        throw new System.Exception(string.Format("EXEC ({0}) FAILED AFTER RETRY {1} TIMES", chunkId, SCSFileTransfer.DEF_MAX_RETRY));
                     }
 
                     // update upload resume chunk id to local cache
@@ -618,7 +616,7 @@ namespace MiteNia
                     }
 
                     // ONESHOT - read the whole file, CHUNK - read specific length
-                    if (uType == 0)
+                    if (uType == (int)UploadType.FULL)
                     {
                         outputStream = new System.IO.MemoryStream();
                         outputStream.SetLength(inputStream.Length);
@@ -626,13 +624,13 @@ namespace MiteNia
                         // This path only handles files of 1 MB or smaller.
                         inputStream.Read(outputStream.GetBuffer(), 0, (int)outputStream.Length);
                     }
-                    else if (uType == 1)
+                    else if (uType == (int)UploadType.CHUNK)
                     {
                         long compressedSize = 0;
                         // The last chunk reads only the remaining bytes. Example: with a
                         // 2,621,440-byte file and begin at 2,097,152, readLen is 524,288.
-                        long readLen = (begin + 1048576L >= inputStream.Length) ?
-                                inputStream.Length - begin : 1048576L;
+                        long readLen = (begin + SCSFileTransfer.DEF_CHUNK_SIZE >= inputStream.Length) ?
+                                inputStream.Length - begin : SCSFileTransfer.DEF_CHUNK_SIZE;
                         using (System.IO.MemoryStream readStream = new System.IO.MemoryStream())
                         {
                             readStream.SetLength(readLen);
@@ -675,8 +673,7 @@ namespace MiteNia
                 foreach (string key in nvc.Keys)
                 {
                     sbHeader.Append(formdataTemplate);
-                    string formitem = string.Format(headerTemplate, key, nvc[key]);
-                    sbHeader.Append(formitem);
+                    sbHeader.Append(string.Format(headerTemplate, key, nvc[key]));
                 }
                 sbHeader.Append(formdataTemplate);
                 sbHeader.Append(string.Format(fileHeaderTemplate, paramName, localPath, contentType));
@@ -721,13 +718,13 @@ namespace MiteNia
             System.Net.HttpWebRequest request = state.request;
             try
             {
-                // Every write goes through a ThrottledStream wrapper created with the argument 2.
-                using (System.IO.Stream stream = new ThrottledStream(request.EndGetRequestStream(asyncResult), 2))
+                // Every write goes through a ThrottledStream wrapper created for the upload direction.
+                using (System.IO.Stream stream = new ThrottledStream(request.EndGetRequestStream(asyncResult), (int)TransType.UPLOAD))
                 {
                     stream.Write(state.header, 0, state.header.Length);
 
                     int bytesRead;
-                    byte[] buffer = new byte[1024];
+                    byte[] buffer = new byte[SCSFileTransfer.DEF_BUFFER_SIZE];
                     while ((bytesRead = state.outputStream.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         // When a stop is requested part-way through the body, STOP is signalled
@@ -779,7 +776,7 @@ namespace MiteNia
                 }
 
                 // analyze response upload data
-                if (state.uploadType == 0)
+                if (state.uploadType == (int)UploadType.FULL)
                 {
                     FileMeta apiVal = SCSFileMeta.GetFileMeta(resData);
 
@@ -804,10 +801,9 @@ namespace MiteNia
                         state.retCode = SCSFileTransfer.ConvertWebAPIRetCode(apiVal.retCode);
                     }
                 }
-                else if (state.uploadType == 1)
+                else if (state.uploadType == (int)UploadType.CHUNK)
                 {
-                    APIResponse apiVal = new APIResponse();
-                    apiVal = SCSUtilities.SerializeData<APIResponse>(resData);
+                    APIResponse apiVal = SCSUtilities.SerializeData<APIResponse>(resData);
 
                     if (apiVal.retCode == (int)SCSWebAPI.RetCode.OK)
                     {

@@ -104,7 +104,7 @@ namespace MiteNia
 							if (SCSStatus.isNeedRescan)
 							{
 								// rescan
-								Logger.Debug(string.Format("Restart sync..."));
+								Logger.Debug("Restart sync...");
 								// The flag is cleared before InitSync, so a failure raised during
 								// the rescan can set it again for the next round.
 								SCSStatus.isNeedRescan = false;
@@ -364,8 +364,8 @@ namespace MiteNia
 				SCSCacheDB.RetCode rc = SCSApplicationContext.sCacheDB.Update(path, SCSUtilIO.GetDirOfPath(path),
 					SCSUtilIO.GetNameOfPath(path), 0, SCSUtilities.ConvertToTimestamp(dirInfo.LastWriteTimeUtc),
 					SCSUtilities.ConvertToTimestamp(dirInfo.CreationTimeUtc),
-					SCSPathType.FOLDER, "LOCAL", "DEFAULT",
-					-1L, -1L, "", synctype);
+					SCSPathType.FOLDER, SCSSyncDiff.DEF_REMOTE_ID_LOCAL, SCSSyncDiff.DEF_REMOTE_ID,
+					SCSSyncDiff.DEF_REMOTE_MTIME, SCSSyncDiff.DEF_REVISION, SCSSyncDiff.DEF_CHECKSUM, synctype);
 
 				Logger.Debug(string.Format("CREATE LOCAL DIR NEW CACHE, path:{0}, rc:{1}", path, rc));
 
@@ -428,8 +428,8 @@ namespace MiteNia
 				SCSCacheDB.RetCode rc = SCSApplicationContext.sCacheDB.Update(path, SCSUtilIO.GetDirOfPath(path),
 					SCSUtilIO.GetNameOfPath(path), 0, SCSUtilities.ConvertToTimestamp(dirInfo.LastWriteTimeUtc),
 					SCSUtilities.ConvertToTimestamp(dirInfo.CreationTimeUtc),
-					SCSPathType.FOLDER, "LOCAL", "DEFAULT",
-					-1L, -1L, "", synctype);
+					SCSPathType.FOLDER, SCSSyncDiff.DEF_REMOTE_ID_LOCAL, SCSSyncDiff.DEF_REMOTE_ID,
+					SCSSyncDiff.DEF_REMOTE_MTIME, SCSSyncDiff.DEF_REVISION, SCSSyncDiff.DEF_CHECKSUM, synctype);
 
 				Logger.Debug(string.Format("CREATE REMOTE DIR - NEW CACHE, path:{0}, rc:{1}", path, rc));
 
@@ -467,7 +467,7 @@ namespace MiteNia
 				string dirId = SCSApplicationContext.sCacheDB.GetRemoteId(dirPath, synctype);
 				// The cache stores DEFAULT when there is no remote id. The parent must have been
 				// created on the server first, so this case fails and a rescan is requested.
-				if (dirId == "DEFAULT")
+				if (dirId == SCSSyncDiff.DEF_REMOTE_ID)
 				{
 					throw new InvalidOperationException(string.Format("CANNOT GET DIRID, dirPath:{0}", dirPath));
 				}
@@ -498,13 +498,13 @@ namespace MiteNia
 					{
 						// Permission errors are also added to the shown-error list, so the tray
 						// reports them.
-						SCSFileHashList.AddToErrorList(path, SCSEventItem.RetCode.ERR_PERM, 3);
+						SCSFileHashList.AddToErrorList(path, SCSEventItem.RetCode.ERR_PERM, SCSFileTransfer.DEF_MAX_RETRY);
 						SCSFileHashList.AddToShowErrorList(path);
 						canReSync = false;
 					}
 					else
 					{
-						SCSFileHashList.AddToErrorList(path, SCSEventItem.RetCode.ERR_CREATE_DIR, 3);
+						SCSFileHashList.AddToErrorList(path, SCSEventItem.RetCode.ERR_CREATE_DIR, SCSFileTransfer.DEF_MAX_RETRY);
 					}
 
 					throw new Exception(string.Format("API RET ERROR, retCode:{0}, retMsg:{1}",
@@ -554,7 +554,7 @@ namespace MiteNia
 				}
 
 				// Stop Working (now just this option applies to next case).
-				bool isWorking = SCSApplicationContext.sQueueDB.StopWorking(servOPath, pathType);
+				SCSApplicationContext.sQueueDB.StopWorking(servOPath, pathType);
 
 				// check if case insensitive map conflict local file system
 				string tempPath;
@@ -671,14 +671,14 @@ namespace MiteNia
 				}
 
 				// Stop Working - queue downloading on target folder
-				bool isWorking = SCSApplicationContext.sQueueDB.StopWorking(opath, (SCSPathType)fileMeta.file.type);
+				SCSApplicationContext.sQueueDB.StopWorking(opath, (SCSPathType)fileMeta.file.type);
 
 				// Get Parent Folder Id (Command Param)
 				string dirPath = SCSUtilIO.GetDirOfPath(path);
 				string dirId = SCSApplicationContext.sCacheDB.GetRemoteId(dirPath, synctype);
 				// The parent folder has no cached remote id, so the request cannot name its target
 				// directory.
-				if (dirId == "DEFAULT")
+				if (dirId == SCSSyncDiff.DEF_REMOTE_ID)
 				{
 					throw new Exception(string.Format("CANNOT GET DIRID, dirPath:{0}", dirPath));
 				}
@@ -713,7 +713,7 @@ namespace MiteNia
 						Logger.Error(string.Format("RENAME REMOTE ERROR - NO PERMISSION, path:{0}, opath:{1}",
 							path, opath));
 
-						SCSFileHashList.AddToErrorList(path, SCSEventItem.RetCode.ERR_PERM, 3);
+						SCSFileHashList.AddToErrorList(path, SCSEventItem.RetCode.ERR_PERM, SCSFileTransfer.DEF_MAX_RETRY);
 						SCSFileHashList.AddToShowErrorList(path);
 
 						// no need to retry
@@ -721,7 +721,7 @@ namespace MiteNia
 					}
 
 					// retry
-					SCSFileHashList.AddToErrorList(path, SCSEventItem.RetCode.ERR_RENAME, opath, 3);
+					SCSFileHashList.AddToErrorList(path, SCSEventItem.RetCode.ERR_RENAME, opath, SCSFileTransfer.DEF_MAX_RETRY);
 
 					throw new Exception(string.Format("retCode:{0}, retMsg:{1}",
 						retMeta.retCode, retMeta.retMsg));
@@ -847,7 +847,7 @@ namespace MiteNia
 				}
 
 				// Stop Working (queue downloading on target folder)
-				bool isWorking = SCSApplicationContext.sQueueDB.StopWorking(path, (SCSPathType)fileMeta.file.type);
+				SCSApplicationContext.sQueueDB.StopWorking(path, (SCSPathType)fileMeta.file.type);
 
 				// Request Delete (DELETE)
 				string reqUrl = SCSWebAPI.GetWebAPIUrl(synctype) + "/pool" + Uri.EscapeDataString(path);
@@ -1043,7 +1043,7 @@ namespace MiteNia
 			}
 			catch (Exception e)
 			{
-				Logger.Error((string.Format("Show Error Messages ERROR: {0}", e.Message)));
+				Logger.Error(string.Format("Show Error Messages ERROR: {0}", e.Message));
 			}
 		}
 	}
