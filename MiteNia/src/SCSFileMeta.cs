@@ -186,7 +186,7 @@ namespace MiteNia
         {
             // Only successful replies lacking a file entry are repaired; error replies pass
             // through untouched.
-            if (meta.retCode == 0 && meta.file == null) { //doc:root's file tag is null      
+            if (meta.retCode == (int)SCSWebAPI.RetCode.OK && meta.file == null) { //doc:root's file tag is null      
                 if (meta.subscribedFile  != null) {
                     // Copies field by field into a plain FileTpl, so perm from SubscribedFileTpl
                     // is not carried over.

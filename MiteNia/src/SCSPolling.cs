@@ -188,7 +188,7 @@ namespace MiteNia
                     // revision and the no-sync flag, so a change to either is picked up.
                     if (SCSStatus.IsNotSyncing() || isNosync)
                     {
-                        System.Threading.Thread.Sleep(1000);
+                        System.Threading.Thread.Sleep(SCSFileTransfer.DEF_ONE_SECOND);
                         Logger.Debug(String.Format("[{0}] POLL PAUSED", synctype));
                         SCSApplicationContext.eventPausePolling.WaitOne();
                         // The continue message is logged only when the pause came from sync status
@@ -223,7 +223,7 @@ namespace MiteNia
                     }
                     SCSStatus.isNetworkError = false;
 
-                    APIResponse apires = new APIResponse();
+                    APIResponse apires;
                     // The response is parsed in the way that matches the URL chosen above.
                     if (SCSStatus.mkType == SCSStatus.MKType.WAITING)
                         apires = SCSUtilities.SerializeData<APIResponse>(webRes.resData);
@@ -241,7 +241,7 @@ namespace MiteNia
                     {
                         UpdateByList(curRevision, synctype, true);
                     }
-                    else if (apires.retCode != 0)
+                    else if (apires.retCode != (int)SCSWebAPI.RetCode.OK)
                     {
                         Logger.Error(String.Format("[{0}] POLL API ERROR, reqUrl:{1}, retCode:{2}, retMsg:{3}", synctype, reqUrl, apires.retCode, apires.retMsg));
                         // -14 flags a rescan and -24 pauses sync. Every nonzero code except 3
@@ -291,11 +291,10 @@ namespace MiteNia
                     return;
                 }
 
-                UpdateList updlst = new UpdateList();
-                updlst = SCSUtilities.SerializeData<UpdateList>(webRes.resData);
+                UpdateList updlst = SCSUtilities.SerializeData<UpdateList>(webRes.resData);
                 // On an error or a missing list, the stored revision is left unchanged and a
                 // rescan is flagged.
-                if (updlst.retCode != 0 || updlst.updList == null)
+                if (updlst.retCode != (int)SCSWebAPI.RetCode.OK || updlst.updList == null)
                 {
                     Logger.Error(String.Format("UPDLIST - WEB API ERROR, reqUrl:{0}, retCode:{1}, retMsg:{2}", reqUrl, updlst.retCode, updlst.retMsg));
                     SCSStatus.isNeedRescan = true;
@@ -304,7 +303,7 @@ namespace MiteNia
 
                 // An empty list still advances the stored revision when isUpdate is set. It then
                 // sleeps the poll interval before going back to the poll loop.
-                if (!(updlst.updList.Length > 0))
+                if (updlst.updList.Length == 0)
                 {
                     Logger.Debug(String.Format("UPDLIST - NONE RESULT, reqUrl:{0}", reqUrl));
                     if (!isUpdate)
@@ -322,7 +321,7 @@ namespace MiteNia
                     // later, including entries already applied.
                     if (SCSStatus.IsPaused())
                     {
-                        Logger.Debug(String.Format("UPDLIST - PAUSED TO STOP"));
+                        Logger.Debug("UPDLIST - PAUSED TO STOP");
                         isMTimeUp = false;
                         break;
                     }
@@ -578,7 +577,7 @@ namespace MiteNia
                                 Logger.Warn(String.Format("UPDLIST - STOP DOWNLOAD OVER RETRY, path:{0}, fileId:{1}", path, fileId));
                                 break;
                             }
-                            Thread.Sleep(1000);
+                            Thread.Sleep(SCSFileTransfer.DEF_ONE_SECOND);
                         }
                         SCSFileHashList.RemoveFromStopList(path, SCSFileHashList.StopType.POLLING);
                         return true;

@@ -24,7 +24,7 @@ namespace MiteNia
             set
             {
                 // Percentages are clamped to the range 0 to 100 on assignment.
-                _usagePercent = SetValue(value, DEF_PERCENT_MAX, DEF_PERCENT_MIN);
+                _usagePercent = Clamp(value, DEF_PERCENT_MAX, DEF_PERCENT_MIN);
             }
         }
 
@@ -37,7 +37,7 @@ namespace MiteNia
             }
             set
             {
-                _recbinPercent = SetValue(value, DEF_PERCENT_MAX, DEF_PERCENT_MIN);
+                _recbinPercent = Clamp(value, DEF_PERCENT_MAX, DEF_PERCENT_MIN);
             }
         }        
         public String usageString { get; set; }
@@ -59,7 +59,7 @@ namespace MiteNia
         /// Clamps value into [min, max]; e.g. with max 100 and min 0, 150 becomes 100 and -5
         /// becomes 0.
         /// </summary>
-        private double SetValue(double value, double max, double min)
+        private double Clamp(double value, double max, double min)
         {
             double ret = value;
             if (value > max)
@@ -115,9 +115,9 @@ namespace MiteNia
                 // detail strings.
                 SetUsageString(MsgTable.MsgHash["MSG_SCSC_USAGE_GETTING"].ToString());
 
-                if (SCSFormSettings.isLogined == false)
+                if (!SCSFormSettings.isLogined)
                 {
-                    Logger.Debug(String.Format("UPDATE USAGE PASS - NOT LOGGED IN"));
+                    Logger.Debug("UPDATE USAGE PASS - NOT LOGGED IN");
                     SetUsageString(MsgTable.MsgHash["MSG_SCSC_USAGE_GET_FAILED"].ToString());
 
                     return;
@@ -138,34 +138,34 @@ namespace MiteNia
                     throw new Exception(String.Format("INVALID QUOTA: {0}", usageStat.quota));
                 }
 
-                String syncUsage = ExtensionMethods.ToFileSize(usageStat.fileUsage, 1024);
-                String recbinUsage = ExtensionMethods.ToFileSize(usageStat.recycleBinUsage, 1024);
+                String syncUsage = ExtensionMethods.ToFileSize(usageStat.fileUsage, SCSFileTransfer.DEF_ONE_K);
+                String recbinUsage = ExtensionMethods.ToFileSize(usageStat.recycleBinUsage, SCSFileTransfer.DEF_ONE_K);
 
                 // The sync figure excludes the recycle bin; e.g. 5 GB used with 1 GB in the bin
                 // shows 4 GB.
                 double exactUsage = usageStat.fileUsage - usageStat.recycleBinUsage;
-                String syncUsageExact = ExtensionMethods.ToFileSize(exactUsage, 1024);
+                String syncUsageExact = ExtensionMethods.ToFileSize(exactUsage, SCSFileTransfer.DEF_ONE_K);
 
-                String quota = ExtensionMethods.ToFileSize(usageStat.quota, 1024);
+                String quota = ExtensionMethods.ToFileSize(usageStat.quota, SCSFileTransfer.DEF_ONE_K);
                 // These are ratios of 0 to 1, e.g. 2 GB of 10 GB gives 0.2; the percent setter's 0
                 // to 100 clamp therefore never lowers them.
-                double usagePercent = (usageStat.quota <= 0) ? 0 : (usageStat.fileUsage / usageStat.quota);
+                double usageRatio = (usageStat.quota <= 0) ? 0 : (usageStat.fileUsage / usageStat.quota);
                 double exactUsed = (usageStat.quota <= 0) ? 0 : exactUsage / usageStat.quota;
                 double recycleUsed = (usageStat.quota <= 0) ? 0 : usageStat.recycleBinUsage / usageStat.quota;
 
                 // When usage exceeds the quota, the recycle ratio becomes the remainder after the
                 // exact share, e.g. an exact share of 0.9 leaves 0.1.
-                if (usagePercent > 1)
+                if (usageRatio > 1)
                 {
                     recycleUsed = 1 - exactUsed;
                 }
 
-                SetUsageData(String.Format(MsgTable.MsgHash["MSG_SCSC_USAGE_STATUS"].ToString(), syncUsage, usagePercent, quota),
-                             String.Format(MsgTable.MsgHash["MSG_SCSC_USAGE_STATUS_USED"].ToString(), syncUsage, usagePercent),
+                SetUsageData(String.Format(MsgTable.MsgHash["MSG_SCSC_USAGE_STATUS"].ToString(), syncUsage, usageRatio, quota),
+                             String.Format(MsgTable.MsgHash["MSG_SCSC_USAGE_STATUS_USED"].ToString(), syncUsage, usageRatio),
                              String.Format(MsgTable.MsgHash["MSG_SCSC_USAGE_STATUS_SYNC"].ToString(), syncUsageExact),
                              String.Format(MsgTable.MsgHash["MSG_SCSC_USAGE_STATUS_RECBIN"].ToString(), recbinUsage),
                              String.Format(MsgTable.MsgHash["MSG_SCSC_USAGE_STATUS_TOTAL"].ToString(), quota),
-                             usagePercent,
+                             usageRatio,
                              recycleUsed);                
             }
             catch (Exception ex)

@@ -65,10 +65,7 @@ namespace MiteNia
             if (string.IsNullOrEmpty(path)) return false;
 
             FileMeta fm = SCSFileMeta.GetFileMeta(path, synctype);
-            if (fm.retCode == 0 && !string.IsNullOrEmpty(fm.file.path)) {
-                return true;
-            }
-            return false;
+            return fm.retCode == (int)SCSWebAPI.RetCode.OK && !string.IsNullOrEmpty(fm.file.path);
         }
 
         public static bool IsSymbolicLink(string localPath) {
@@ -242,11 +239,10 @@ namespace MiteNia
         }
 
         public static string ConvertToLocalPath(string path, string basePath) {
-            string left = basePath;
             // The leading '/' is removed because Path.Combine returns the right-hand side alone
             // when it is rooted. Without this, the base folder would be dropped.
             string right = path.TrimStart(new char[] { '/' });
-            return Path.Combine(left,
+            return Path.Combine(basePath,
                 right.Replace("/", Path.DirectorySeparatorChar.ToString())
                 );
         }
@@ -280,15 +276,15 @@ namespace MiteNia
                 return null;
 
             int num = 1;
-            string str = null;
+            string tempPath = null;
             string fileName = Path.GetFileNameWithoutExtension(localPath);
             string extensioName = Path.GetExtension(localPath);
 
             do {
-                str = Path.Combine(SCSApplicationContext.fPathCache, string.Format("{0} ({1}){2}", fileName, num++, extensioName));
-            } while (File.Exists(str) || Directory.Exists(str));
+                tempPath = Path.Combine(SCSApplicationContext.fPathCache, string.Format("{0} ({1}){2}", fileName, num++, extensioName));
+            } while (File.Exists(tempPath) || Directory.Exists(tempPath));
 
-            return str;
+            return tempPath;
         }
 
 
@@ -391,7 +387,7 @@ namespace MiteNia
         	if (total <= 0)
 	        	return;
         	
-        	byte[] buffer = new byte[1048576];
+        	byte[] buffer = new byte[SCSFileTransfer.DEF_ONE_M];
             using (FileStream sourceStream = new FileStream(sourcePath, FileMode.Open, FileAccess.Read))
             {
                 long fileLength = sourceStream.Length;
@@ -604,7 +600,7 @@ namespace MiteNia
                 shfcs.pszInfoTip = tip;
                 shfcs.pszIconFile = Application.ExecutablePath;
                 shfcs.iIconIndex = index;
-                uint hr = ShellInterop.SHGetSetFolderCustomSettings(ref shfcs, folderPath, SHFOLDERCUSTOMSETTINGS_READWRITE.FCS_WRITE);
+                ShellInterop.SHGetSetFolderCustomSettings(ref shfcs, folderPath, SHFOLDERCUSTOMSETTINGS_READWRITE.FCS_WRITE);
 
                 DirectoryInfo dir = new DirectoryInfo(folderPath);
                 dir.Attributes = dir.Attributes | FileAttributes.System;
@@ -694,7 +690,7 @@ namespace MiteNia
 	                 		{
 	                			if (SCSStatus.IsPaused()) return null;
 	                            // One buffer for each thread: uploads, downloads and the scan hash at once.
-	                            byte[] buffer = sBUFFER_1M ?? (sBUFFER_1M = new byte[1048576]);
+	                            byte[] buffer = sBUFFER_1M ?? (sBUFFER_1M = new byte[SCSFileTransfer.DEF_ONE_M]);
 	                            bytesRead = fs.Read(buffer, 0, buffer.Length);
 	                            if (bytesRead == 0)
 	                            {

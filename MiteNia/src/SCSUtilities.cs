@@ -96,10 +96,7 @@ namespace MiteNia
 
             Uri endpoint = null;
 
-            if (!Uri.TryCreate(url, UriKind.Absolute, out endpoint) || (null == endpoint))
-                return false;
-
-            return true;
+            return Uri.TryCreate(url, UriKind.Absolute, out endpoint) && endpoint != null;
         }
 
         public static long ConvertToTimestamp(DateTime time)
@@ -158,7 +155,7 @@ namespace MiteNia
         /// <returns type="string"> 인코딩된 쿼리 문자열 </returns>
         public static string UriEscapeLongDataString(string dataString)
         {
-            int LimitLength = 1024 * 10; // 10KB
+            int LimitLength = SCSFileTransfer.DEF_ONE_K * 10; // 10KB
             StringBuilder builder = new StringBuilder();
 
             int loopLength = dataString.Length / LimitLength;
@@ -323,7 +320,7 @@ namespace MiteNia
             string contentType = "application/x-www-form-urlencoded";
 
             // check network connection. if error, do not keep-alive
-            bool _isKeepAlive = (false == MiteNia.SCSStatus.isNetworkError && isKeepAlive);
+            bool _isKeepAlive = (!MiteNia.SCSStatus.isNetworkError && isKeepAlive);
 
             try
             {
@@ -406,7 +403,7 @@ namespace MiteNia
         {
             lock (SCSApplicationContext._LockObject)
             {
-                if (true != MiteNia.SCSStatus.isAskedTrustSSL || isLogin)  // only ask once or login
+                if (!MiteNia.SCSStatus.isAskedTrustSSL || isLogin)  // only ask once or login
                 {
                     SCSStatus.isAskedTrustSSL = true;   // save asking flag
 
@@ -470,7 +467,7 @@ namespace MiteNia
                 // centralized result checker
                 if (deserialized is MiteNia.APIResponse)
                 {
-                    MiteNia.APIResponse apiRes = (MiteNia.APIResponse)(Object)deserialized;
+                    MiteNia.APIResponse apiRes = deserialized as MiteNia.APIResponse;
 
                     if (isCheckRet)
                     {
@@ -544,7 +541,7 @@ namespace MiteNia
         {
             // check Language Type - client always has precedence
             // lang: [eng|kor|..], lang_type: [LANG_TYPE_SRV|LANG_TYPE_CLT]
-            string sysLang = MiteNia.Properties.Settings.Default.SCSC_LANG_USRDEF;
+            string userLang = MiteNia.Properties.Settings.Default.SCSC_LANG_USRDEF;
 
             if (MiteNia.Properties.Settings.Default.SCSC_LANG_TYPE != (int)SCSEnums.LangType.LANG_TYPE_SRV)
             {
@@ -554,7 +551,7 @@ namespace MiteNia
             else
             {
                 // Server LANG_TYPE - set system language if user-defined value is empty
-                if (string.IsNullOrEmpty(sysLang))
+                if (string.IsNullOrEmpty(userLang))
                 {
                     MiteNia.Properties.Settings.Default.SCSC_LANG = MsgTable.GetSystemDefaultLang().ToString();
                 }
@@ -573,7 +570,7 @@ namespace MiteNia
         {
             try
             {
-                System.Diagnostics.Process sysproc = System.Diagnostics.Process.Start(MiteNia.Properties.Settings.Default.SCSC_SERVURL +
+                System.Diagnostics.Process.Start(MiteNia.Properties.Settings.Default.SCSC_SERVURL +
                                                         MiteNia.Properties.Settings.Default.SCSC_WEB_PATH + MiteNia.Properties.Settings.Default.SCSC_WEB_HELP);
             }
             catch (Exception e)
@@ -612,7 +609,7 @@ namespace MiteNia
                               Crypto.DESDecrypt(MiteNia.Properties.Settings.Default.SCSC_SESSION);
                 }
 
-                System.Diagnostics.Process sysproc = System.Diagnostics.Process.Start(logUrl);
+                System.Diagnostics.Process.Start(logUrl);
             }
             catch (Exception e)
             {
