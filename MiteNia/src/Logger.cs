@@ -27,7 +27,7 @@ namespace MiteNia
         private static StreamWriter LogWriter;
         private static readonly object sLockWriter = new object();
         private static String       LogFile;
-        private static string       LogFolderPath       = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ObbeTor", "log");
+        private static string       LogFolderPath       = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), SCSUtilIO.DEF_APP_NAME, SCSUtilIO.DEF_PATH_LOG);
         private static DateTime     LogCreateDate;
 
         public static void Debug(string message) { Write(message, LogLevelType.DEBUG); }
@@ -68,7 +68,7 @@ namespace MiteNia
             if (!File.Exists(LogFile))
             {
                 StreamWriter sw = new StreamWriter(LogFile, false, Encoding.UTF8);
-                sw.WriteLine("{0}\tVersion:{1}\tLogLevel:{2}\tOS:{3}\tName:{4}", Assembly.GetExecutingAssembly().GetName().Name.ToString(), 
+                sw.WriteLine("{0}\tVersion:{1}\tLogLevel:{2}\tOS:{3}\tName:{4}", Assembly.GetExecutingAssembly().GetName().Name, 
                                                                                  Assembly.GetExecutingAssembly().GetName().Version.ToString(), 
                                                                                  LogLevelString[(int)LogLevel], 
                                                                                  Environment.OSVersion, 

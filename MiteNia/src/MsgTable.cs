@@ -88,8 +88,7 @@ namespace MiteNia
             String[] lines = Regex.Split(file, @"[\r\n]+");
             foreach (String line in lines) {
                 if (line != "") {
-                    String pattern = "=";
-                    char[] charSeparator = pattern.ToCharArray();
+                    char[] charSeparator = "=".ToCharArray();
                     // The limit of 2 splits only at the first '=', so message text may itself
                     // contain '='; lines without '=' are skipped.
                     String[] s = line.Split(charSeparator, 2);

@@ -58,7 +58,7 @@ namespace MiteNia
             ServicePointManager.DefaultConnectionLimit = 16;
 
             // Trust the server's SSL certificate
-            if (Properties.Settings.Default.SCSC_SSL_ALL_TRUST == true)
+            if (Properties.Settings.Default.SCSC_SSL_ALL_TRUST)
             {
                 SCSStatus.isTrustedSSL = true;
                 ServicePointManager.ServerCertificateValidationCallback = SCSUtilities._cbTrustServer;
@@ -68,7 +68,7 @@ namespace MiteNia
             InitContext();
 
             // Check update
-            if (Properties.Settings.Default.SCSC_AUTO_CHECK_UPDATE == true)
+            if (Properties.Settings.Default.SCSC_AUTO_CHECK_UPDATE)
             {
                 SCSUpdater updater = new SCSUpdater();
                 updater.RunUpdater(
@@ -113,7 +113,7 @@ namespace MiteNia
             sSCSMenu = new SCSApplicationMenu();
             sSCSMenu.InitContextMenu();
 
-            SCSPipeServer pipeServer = new SCSPipeServer();
+            new SCSPipeServer();
 
             sFileTrans = new SCSFileTransfer();
 
@@ -158,7 +158,7 @@ namespace MiteNia
                     SCSApplicationMenu.sUsageInfo.UpdateUsageInfo();
 
                     SCSStatus.SetDiffStatus(MsgTable.MsgHash["MSG_SCSC_STATUS_SYNC_ING"].ToString());
-                    if (sWorkerSync.IsBusy != true)
+                    if (!sWorkerSync.IsBusy)
                     {
                         sWorkerSync.RunWorkerAsync();
                     }
@@ -233,7 +233,7 @@ namespace MiteNia
 
                         if (isUpdateStatus)
                         {
-                            Logger.Info($"INIT SYNC...");
+                            Logger.Info("INIT SYNC...");
                             SCSStatus.SetStatus(SCSStatus.StatusType.INIT, SCSStatus.IconType.SYNCING, MsgTable.MsgHash["MSG_SCSC_STATUS_CHECKING"].ToString());
                         }
                         if (isCleanErrorList)
@@ -363,12 +363,12 @@ namespace MiteNia
 
             try
             {
-                fPath = Path.Combine(sUserProfile, "ObbeTor Folder");
+                fPath = Path.Combine(sUserProfile, SCSUtilIO.DEF_PATH_ROOT);
                 fPathSync = Properties.Settings.Default.SCSC_SYNC_PATH;
                 if (String.IsNullOrEmpty(fPathSync))
                 {
-                    fPathSync = Path.Combine(fPath, "Sync");
-                    fPathPublic = Path.Combine(fPath, "Sync", "Public");
+                    fPathSync = Path.Combine(fPath, SCSUtilIO.DEF_PATH_SYNC);
+                    fPathPublic = Path.Combine(fPath, SCSUtilIO.DEF_PATH_SYNC, "Public");
                 }
                 else
                 {
@@ -379,10 +379,10 @@ namespace MiteNia
                 fPathShared = Properties.Settings.Default.SCSC_SHARED_PATH;
                 if (String.IsNullOrEmpty(fPathShared))
                 {
-                    fPathShared = Path.Combine(fPath, "Shared");
+                    fPathShared = Path.Combine(fPath, SCSUtilIO.DEF_PATH_SHARED);
                 }
 
-                fPathCache = Path.Combine(sApplicationData, "Lanverio", "ObbeTor", ".cache");
+                fPathCache = Path.Combine(sApplicationData, SCSUtilIO.DEF_COMPANY_NAME, SCSUtilIO.DEF_APP_NAME, SCSUtilIO.DEF_PATH_CACHE);
 
                 if (isUpdate)
                 {
@@ -398,7 +398,7 @@ namespace MiteNia
         public static InitCheckRetCode CheckSyncFolder()
         {
             InitCheckRetCode retCode = InitCheckRetCode.OK;
-            String sMyDocuments = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            String sUserProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
             if (String.IsNullOrEmpty(Properties.Settings.Default.SCSC_SYNC_PATH) ||
                 String.IsNullOrEmpty(Properties.Settings.Default.SCSC_SHARED_PATH))
@@ -414,7 +414,7 @@ namespace MiteNia
             // Check sync folder
             try
             {
-                SCSUtilIO.CreateDir(sMyDocuments);
+                SCSUtilIO.CreateDir(sUserProfile);
                 // Setup "ObbeTor Folder" JUNCTION
                 SCSUtilIO.CreateDir(fPath);
                 SCSUtilIO.CreateDesktopIni(fPath, 1, MsgTable.MsgHash["MSG_SCSC_DESKTOPINI_TIP_ROOT"].ToString());
@@ -448,7 +448,7 @@ namespace MiteNia
                 if (SCSNoSync.IsFolderNoSync("/"))
                 {
                     sSyncWatcher.PauseWatcher();
-                    Logger.Debug($"Sync Folder Watcher has been Paused");
+                    Logger.Debug("Sync Folder Watcher has been Paused");
                 }
             }
             else
@@ -463,7 +463,7 @@ namespace MiteNia
                 if (SCSNoSync.IsFolderNoSync("/Shared"))
                 {
                     sSharedWatcher.PauseWatcher();
-                    Logger.Debug($"Shared Folder Watcher has been Paused");
+                    Logger.Debug("Shared Folder Watcher has been Paused");
                 }
             }
             else

@@ -92,7 +92,7 @@ namespace MiteNia
             sContextMenu.MenuItems.Add(SCSStatus.IsPaused() ? MsgTable.MsgHash["MSG_SCSC_MENU_RESUME"].ToString() : MsgTable.MsgHash["MSG_SCSC_MENU_PAUSE"].ToString(), new EventHandler(pauseItem_Click));
             // Pause stays disabled during initialisation; the popup handler also disables it once
             // the device has been wiped.
-            sContextMenu.MenuItems[(int)MenuItems.PAUSE].Enabled = SCSStatus.IsIniting() ? false : true;
+            sContextMenu.MenuItems[(int)MenuItems.PAUSE].Enabled = !SCSStatus.IsIniting();
 
             sContextMenu.MenuItems.Add("-");
 
@@ -168,8 +168,8 @@ namespace MiteNia
             ShowRecentFilesList();
 
             sContextMenu.MenuItems[(int)MenuItems.PAUSE].Text = SCSStatus.IsPaused() ? MsgTable.MsgHash["MSG_SCSC_MENU_RESUME"].ToString() : MsgTable.MsgHash["MSG_SCSC_MENU_PAUSE"].ToString();
-            sContextMenu.MenuItems[(int)MenuItems.PAUSE].Enabled = (SCSStatus.IsIniting() || SCSStatus.isDeviceWiped) ? false : true;
-            sContextMenu.MenuItems[(int)MenuItems.WEBSITE].Enabled = SCSStatus.isDeviceWiped ? false : true; 
+            sContextMenu.MenuItems[(int)MenuItems.PAUSE].Enabled = !(SCSStatus.IsIniting() || SCSStatus.isDeviceWiped);
+            sContextMenu.MenuItems[(int)MenuItems.WEBSITE].Enabled = !SCSStatus.isDeviceWiped; 
 
             // 사용량 정보 업데이트
             sUsageInfo.UpdateUsageInfo();

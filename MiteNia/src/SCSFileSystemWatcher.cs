@@ -41,7 +41,7 @@ namespace MiteNia {
                 // range the framework default buffer size stays in place. For example 16 gives
                 // 16384 bytes.
                 if (Properties.Settings.Default.SCSC_WATCHER_BUFFER >= 4 && Properties.Settings.Default.SCSC_WATCHER_BUFFER <= 64) {
-                    FSWatcher.InternalBufferSize = Properties.Settings.Default.SCSC_WATCHER_BUFFER * 1024;
+                    FSWatcher.InternalBufferSize = Properties.Settings.Default.SCSC_WATCHER_BUFFER * SCSFileTransfer.DEF_ONE_K;
                 }
                 FSWatcher.Changed += new FileSystemEventHandler(OnChanged);
                 // Created and Deleted share the Changed handler, which tells them apart by
@@ -131,9 +131,9 @@ namespace MiteNia {
                     }
                 }
 
-                string patentPath = Directory.GetParent(e.FullPath).ToString();
+                string parentPath = Directory.GetParent(e.FullPath).ToString();
                 // Events under a folder that has already gone are skipped.
-                if (!Directory.Exists(patentPath)) {
+                if (!Directory.Exists(parentPath)) {
                     Logger.Debug(string.Format("BYPASS - PARENT NOT EXISTS, path:{0}", e.FullPath));
                     return;
                 }
@@ -171,10 +171,10 @@ namespace MiteNia {
             // A buffer overflow means events were lost, so a full rescan is flagged instead of
             // stopping sync.
             if (e.GetException().GetType() == typeof(InternalBufferOverflowException)) {
-                Logger.Warn(string.Format("File System Watcher internal buffer overflow."));
+                Logger.Warn("File System Watcher internal buffer overflow.");
                 SCSStatus.isNeedRescan = true;
             } else {
-                Logger.Error(string.Format("Watched directory not accessible."));
+                Logger.Error("Watched directory not accessible.");
                 MessageBox.Show(MsgTable.MsgHash["MSG_SCSC_ERR_SYNCFOLDER"].ToString());
                 // Any other watcher error is treated as the sync folder being unreachable, so the
                 // user is told and sync is paused.
@@ -194,12 +194,12 @@ namespace MiteNia {
             // The folder itself is queued before its contents.
             AddToQueue(localPath, "", mtime, SCSActionType.UPDATE_TOS, SCSPathType.FOLDER);
 
-            DirectoryInfo worksheet = new DirectoryInfo(localPath);
+            DirectoryInfo directory = new DirectoryInfo(localPath);
             // Every file and subfolder gets the parent's mtime, not its own.
-            foreach (FileInfo file in worksheet.GetFiles()) {
+            foreach (FileInfo file in directory.GetFiles()) {
                 AddToQueue(file.FullName, "", mtime, SCSActionType.UPDATE_TOS, SCSPathType.FILE);
             }
-            foreach (DirectoryInfo subDirectory in worksheet.GetDirectories()) {
+            foreach (DirectoryInfo subDirectory in directory.GetDirectories()) {
                 // Symbolic link folders are skipped, which also keeps the recursion from following
                 // link loops.
                 if (SCSUtilIO.IsSymbolicLink(subDirectory.FullName)) continue;

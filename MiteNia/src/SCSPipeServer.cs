@@ -95,7 +95,7 @@ namespace MiteNia {
                 return;
             }
 
-            Logger.Debug(string.Format("INIT NAMED PIPE SERVER OK"));
+            Logger.Debug("INIT NAMED PIPE SERVER OK");
             while (true) {
                 Thread.Sleep(DEF_PIPE_WAIT_TIMEOUT);
                 for (int i = 0; i < numPipeThreads; i++) {
@@ -119,7 +119,6 @@ namespace MiteNia {
         // Pipe 서버 쓰레드
         private static void ServerThread(object data) {
             string pipeName = (string)data;
-            int numThread = Thread.CurrentThread.ManagedThreadId;
             NamedPipeServerStream pipeServer = null;
             try {
                 pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, DEF_MAX_THREAD_NUM);
@@ -137,9 +136,9 @@ namespace MiteNia {
                             // 메시지 확인
                             StreamString ss = new StreamString(pipeServer);
                             ss.WriteString(ConnectCheckString);
-                            string clientChk = ss.ReadString();
+                            string clientMsg = ss.ReadString();
                             // 경로 검사
-                            TestPath testPath = new TestPath(ss, clientChk);
+                            TestPath testPath = new TestPath(ss, clientMsg);
                             pipeServer.RunAsClient(testPath.Start);
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
@@ -156,10 +155,10 @@ namespace MiteNia {
                             // 메시지 확인
                             StreamString ss = new StreamString(pipeServer);
                             ss.WriteString(ConnectCheckString);
-                            string clientChk = ss.ReadString();
+                            string clientMsg = ss.ReadString();
                             // Sync 상태 확인
-                            SyncStatus testPath = new SyncStatus(ss, clientChk);
-                            pipeServer.RunAsClient(testPath.Start);
+                            SyncStatus syncStatus = new SyncStatus(ss, clientMsg);
+                            pipeServer.RunAsClient(syncStatus.Start);
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
@@ -175,9 +174,9 @@ namespace MiteNia {
                             // 메시지 확인
                             StreamString ss = new StreamString(pipeServer);
                             ss.WriteString(ConnectCheckString);
-                            string clientChk = ss.ReadString();
+                            string clientMsg = ss.ReadString();
                             // 공유링크 URL 작성
-                            PublicLink publicLink = new PublicLink(ss, clientChk);
+                            PublicLink publicLink = new PublicLink(ss, clientMsg);
                             pipeServer.RunAsClient(publicLink.Start);
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
@@ -194,9 +193,9 @@ namespace MiteNia {
                             // 메시지 확인
                             StreamString ss = new StreamString(pipeServer);
                             ss.WriteString(ConnectCheckString);
-                            string clientChk = ss.ReadString();
+                            string clientMsg = ss.ReadString();
                             // 서버위치 링크 URL 작성
-                            ServerPath serverPath = new ServerPath(ss, clientChk);
+                            ServerPath serverPath = new ServerPath(ss, clientMsg);
                             pipeServer.RunAsClient(serverPath.Start);
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
@@ -213,7 +212,7 @@ namespace MiteNia {
                             // 메시지 확인
                             StreamString ss = new StreamString(pipeServer);
                             ss.WriteString(ConnectCheckString);
-                            string clientChk = ss.ReadString();
+                            string clientMsg = ss.ReadString();
                             // Msg Table 출력
                             ss.WriteString(msgString);
                         } catch (Exception e) {
@@ -231,10 +230,10 @@ namespace MiteNia {
                             // 메시지 확인
                             StreamString ss = new StreamString(pipeServer);
                             ss.WriteString(ConnectCheckString);
-                            string clientChk = ss.ReadString();
+                            string clientMsg = ss.ReadString();
                             // Updater 실행
-                            PipeUpdater serverPath = new PipeUpdater(ss, clientChk);
-                            pipeServer.RunAsClient(serverPath.Start);
+                            PipeUpdater pipeUpdater = new PipeUpdater(ss, clientMsg);
+                            pipeServer.RunAsClient(pipeUpdater.Start);
                         } catch (Exception e) {
                             Logger.Error(string.Format("Named Pipe Server ERROR: {0}, pipeName:{1}", e.Message, pipeName));
                         } finally {
@@ -249,15 +248,13 @@ namespace MiteNia {
         }
 
         private static string GetMsgTableToString() {
-            char   split = (char)0x09;
-            string retMsg;
-            retMsg = MsgTable.MsgHash["MSG_SCSC_SHELLEXT_CMENU_MENUTEXT"].ToString() + split
+            char   split = '\t';
+            return MsgTable.MsgHash["MSG_SCSC_SHELLEXT_CMENU_MENUTEXT"].ToString() + split
                        + MsgTable.MsgHash["MSG_SCSC_SHELLEXT_CMENU_ONWEB"].ToString()   + split
                        + MsgTable.MsgHash["MSG_SCSC_SHELLEXT_CMENU_ONWEB_TEXT"].ToString() + split
                        + MsgTable.MsgHash["MSG_SCSC_SHELLEXT_CMENU_LINK"].ToString() + split
                        + MsgTable.MsgHash["MSG_SCSC_SHELLEXT_CMENU_LINK_TEXT"].ToString() + split
                        + MsgTable.MsgHash["MSG_SCSC_SHELLEXT_CMENU_LINK_MSG"].ToString();
-            return retMsg;
         }
 
         public static void RefreshMsgString() {
@@ -302,9 +299,9 @@ namespace MiteNia {
             // 1. null check
             string syncRoot   = SCSApplicationContext.fPathSync;
             string sharedRoot = SCSApplicationContext.fPathShared;
-            string pulicRoot  = Path.Combine(SCSApplicationContext.fPathSync, "Public") + Path.DirectorySeparatorChar;
+            string publicRoot = Path.Combine(SCSApplicationContext.fPathSync, "Public") + Path.DirectorySeparatorChar;
             if (string.IsNullOrEmpty(localPath) ||
-                    string.IsNullOrEmpty(syncRoot) || string.IsNullOrEmpty(sharedRoot) || string.IsNullOrEmpty(pulicRoot)) {
+                    string.IsNullOrEmpty(syncRoot) || string.IsNullOrEmpty(sharedRoot) || string.IsNullOrEmpty(publicRoot)) {
                 outputStream.WriteString(SyncPathType.NONE.ToString());
                 return;
             }
@@ -315,7 +312,7 @@ namespace MiteNia {
             SCSPathType theType = SCSUtilIO.GetLocalPathType(localPath);
             if (SCSNoSync.IsNoSync(pathToFind, theType)) {
                 retType = SyncPathType.NONE.ToString();
-            } else if (SCSUtilIO.IsParentLocalPath(localPath, pulicRoot) && theType == SCSPathType.FILE) {
+            } else if (SCSUtilIO.IsParentLocalPath(localPath, publicRoot) && theType == SCSPathType.FILE) {
                 retType = SyncPathType.PUBLIC.ToString();
             } else if (localPath == syncRoot || localPath == sharedRoot) {
                 retType = SyncPathType.ROOT.ToString();
@@ -329,7 +326,6 @@ namespace MiteNia {
 
             // 3. path type 값 반환
             outputStream.WriteString(retType);
-            return;
         }
     }
 
