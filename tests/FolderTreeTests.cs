@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MiteNia.Tests
 {
-    // Custom sync (job 27). The tree window is WPF and can't load under Mono, so these follow
+    // Custom sync. The tree window is WPF and can't load under Mono, so these follow
     // SCSFolderTreeWPF.buttonSave_Click through the code it calls: a node's local path (the
     // roots, or SCSUtilIO.ConvertToLocalPath of a server folder as SCSFolderViewModel.AddNode
     // builds it) -> SCSUtilIO.ConvertToServerPath -> SCSNoSync -> SCSNoSync.IsNoSync.

@@ -17,7 +17,7 @@ using Xunit;
 namespace MiteNia.Tests
 {
     // The settings dialog, the login wizard and the path dialog, driven through their controls in
-    // the running client (jobs 12, 14-26; the first-start wizard is walked by ClientApp).
+    // the running client (the first-start wizard is walked by ClientApp).
     [Collection("Client")]
     public class SettingsTests
     {

@@ -11,7 +11,7 @@ namespace MiteNia
         /// </summary>
         public static string ToFileSize(this UInt64 bytes)
         {
-            return ToFileSize((double)bytes, SCSFileTransfer.DEF_ONE_K);
+            return ToFileSize(bytes, SCSFileTransfer.DEF_ONE_K);
         }
 
         public static string ToFileSize(this double value, int unit)

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices.ComTypes;
 
 namespace MiteNia
 {
-	unsafe partial class GetFileId
+	class GetFileId
 	{
 		public enum FILE_INFORMATION_CLASS
 		{
@@ -64,11 +64,10 @@ namespace MiteNia
 				FileInfo fInfo = new FileInfo(path);
 				// The wide sharing flags let the file be opened while other processes write to it
 				// or delete it.
-				using (var FileStream = fInfo.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, 
+				using (var stream = fInfo.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, 
 					System.IO.FileShare.Read | System.IO.FileShare.Write | System.IO.FileShare.Delete))
 				{
-					GetFileInformationByHandle(FileStream.SafeFileHandle.DangerousGetHandle(), out byHandleFileInfo);
-					FileStream.Close();
+					GetFileInformationByHandle(stream.SafeFileHandle.DangerousGetHandle(), out byHandleFileInfo);
 				}
 
 				// For example, high 1 and low 5 give 1 * 2^32 + 5 = 4294967301.

@@ -45,7 +45,7 @@ namespace MiteNia
             this.tree.Focus();
         }
 
-        private void CheckNodeIsChecked(IEnumerable items, List<string> noSyncPaths)
+        private void CollectUncheckedPaths(IEnumerable items, List<string> noSyncPaths)
         {
             if (items == null)
                 return;
@@ -61,7 +61,7 @@ namespace MiteNia
                 else
                 {
                     // The model's children are walked, so branches never expanded are kept too.
-                    CheckNodeIsChecked(folder.Children, noSyncPaths);
+                    CollectUncheckedPaths(folder.Children, noSyncPaths);
                 }
             }
         }
@@ -72,7 +72,7 @@ namespace MiteNia
             try
             {
                 List<string> noSyncPaths = new List<string>();
-                CheckNodeIsChecked(this.tree.Items, noSyncPaths);
+                CollectUncheckedPaths(this.tree.Items, noSyncPaths);
 
                 NoSync = new SCSNoSync();
                 NoSync.BeginTransaction();

@@ -44,7 +44,7 @@ namespace MiteNia
         {
             try
             {
-                SCSFolderTreeWPF fTree = new SCSFolderTreeWPF();
+                new SCSFolderTreeWPF();
                 // Set only after construction succeeds, so a failed attempt is retried on the next
                 // call.
                 _isInited = true;
@@ -107,8 +107,7 @@ namespace MiteNia
                 dirSync.Initialize();
                 sharedDir.Initialize();
 
-                List<SCSFolderViewModel> rtnList = new List<SCSFolderViewModel> { root, dirSync, sharedDir };
-                return rtnList;
+                return new List<SCSFolderViewModel> { root, dirSync, sharedDir };
             }
             catch (Exception e)
             {
@@ -132,7 +131,7 @@ namespace MiteNia
                 FileList fileList = SCSFileMeta.GetFullDirList<FileList>(synctype);
                 if (fileList.fileList == null)
                 {
-                    Logger.Debug(string.Format("File List is NULL."));
+                    Logger.Debug("File List is NULL.");
                     return;
                 }
 
@@ -173,9 +172,9 @@ namespace MiteNia
                 nodeList.Add(rootPath + "/", rootNode);
                 SubscribedFileList fileList = SCSFileMeta.GetFullDirList<SubscribedFileList>(synctype);
                 // An empty array is treated the same as null.
-                if (fileList.subscribedFileList == null || 0 >= fileList.subscribedFileList.Length)
+                if (fileList.subscribedFileList == null || fileList.subscribedFileList.Length == 0)
                 {
-                    Logger.Debug(string.Format("Shared File List is NULL."));
+                    Logger.Debug("Shared File List is NULL.");
                     return;
                 }
 
@@ -205,13 +204,11 @@ namespace MiteNia
             // Callers check ContainsKey first, since a missing key would return null here.
             SCSFolderViewModel parentNode = (SCSFolderViewModel)nodeList[dirPath];
 
-            string path = localPath;
-            string name = fileName;
             // A child starts unchecked when its own path is in the no-sync table or its parent is
-            // unchecked. A null parent leaves it checked.
-            bool isChecked = ((SCSNoSync.noSyncDirTable.Contains(filePath) || (parentNode.IsChecked == false)) ? false : true);
+            // unchecked. A parent whose IsChecked is null (mixed) leaves it checked.
+            bool isChecked = !(SCSNoSync.noSyncDirTable.Contains(filePath) || parentNode.IsChecked == false);
 
-            SCSFolderViewModel child = InitFolderViewModel(path, name, isChecked, false, false);
+            SCSFolderViewModel child = InitFolderViewModel(localPath, fileName, isChecked, false, false);
             if (child == null)
                 return false;
 
@@ -222,11 +219,9 @@ namespace MiteNia
             return true;
         }
 
-        private static bool InsertItem(Hashtable nodeList, object obj, string rootPath)
+        private static bool InsertItem(Hashtable nodeList, FileTpl item, string rootPath)
         {
-            // SubscribedFileTpl items also come through here, so they must be FileTpl instances or
-            // the cast throws.
-            FileTpl item = (FileTpl)obj;
+            // SubscribedFileTpl items (a FileTpl subclass) come through here too.
             if (string.IsNullOrEmpty(item.name) || string.IsNullOrEmpty(item.path) || (item.name == rootPath))
                 return false;
 
@@ -243,7 +238,7 @@ namespace MiteNia
                         return false;
                 }
             }
-            return ((nodeList.ContainsKey(item.path)) ? AddNode(nodeList, item.path, item.name) : false);
+            return nodeList.ContainsKey(item.path) && AddNode(nodeList, item.path, item.name);
         }
 
         private static SCSFolderViewModel InitFolderViewModel(string dirPath, bool? isChecked, bool isRoot, bool isExpanded)
@@ -256,17 +251,15 @@ namespace MiteNia
             // Returns null on failure, so AddNode reports false and the item is skipped.
             try
             {
-                SCSFolderViewModel model = new SCSFolderViewModel(
+                return new SCSFolderViewModel(
                     name,
                     dirPath,
                     GetIcon.GetIconBitmapSource(dirPath),
                     isChecked,
-                    (isRoot ? false : true),
+                    !isRoot,
                     (isRoot ? Visibility.Collapsed : Visibility.Visible),
                     (isRoot ? _defRootMargin : _defFolderMargin),
                     isExpanded);
-
-                return model;
             }
             catch (Exception e)
             {

@@ -25,7 +25,7 @@ namespace ObbeTorUpdater
 				if (!String.IsNullOrEmpty(pipeinfo))
 				{
 					string[] scsinfo = pipeinfo.Split('\t');
-					if (scsinfo.Length >= 3)
+					if (scsinfo.Length >= PipeUpdater.DEF_INFO_NUM)
 					{
 						lang = scsinfo[0];
 						url = scsinfo[1];
@@ -62,8 +62,7 @@ namespace ObbeTorUpdater
 		{
 			try
 			{
-				SCSPipeClient pipeclient = new SCSPipeClient("getinfo", "Updater");
-				return pipeclient.output;
+				return new SCSPipeClient(PipeUpdater.DEF_ACT_GETINFO, SCSPipeServer.Updater).output;
 			}
 			catch (Exception e)
 			{
