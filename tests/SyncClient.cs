@@ -117,8 +117,8 @@ namespace MiteNia.Tests
                 wc.Headers["Cookie"] = "SCSSID=" + Session(server, account);
                 string space = synctype == SCSSyncType.SYNC ? "/api/sync" : "/api/shared";
                 FileTpl[] list = synctype == SCSSyncType.SYNC
-                    ? SCSUtilities.SerializeData<FileList>(wc.DownloadString(server.Url + space + "/full/?rspMode=all&limit=-1"), false).fileList
-                    : SCSUtilities.SerializeData<SubscribedFileList>(wc.DownloadString(server.Url + space + "/full/?rspMode=all&limit=-1"), false).subscribedFileList;
+                    ? SCSUtilities.DeserializeData<FileList>(wc.DownloadString(server.Url + space + "/full/?rspMode=all&limit=-1"), false).fileList
+                    : SCSUtilities.DeserializeData<SubscribedFileList>(wc.DownloadString(server.Url + space + "/full/?rspMode=all&limit=-1"), false).subscribedFileList;
                 return new SortedSet<string>(list.Where(f => f.name != "/").Select(f => f.path + f.name + (f.type == (int)SCSPathType.FILE ? " " + f.checkSum : "")));
             }
         }

@@ -96,7 +96,7 @@ namespace MiteNia
             try {
                 // Passes the result by ref because ArrangeFileMeta may replace its file member or
                 // overwrite its retCode.
-                FileMeta fileMeta = SCSUtilities.SerializeData<FileMeta>(resData);               
+                FileMeta fileMeta = SCSUtilities.DeserializeData<FileMeta>(resData);               
                 ArrangeFileMeta(ref fileMeta);
                 return fileMeta;
             } catch (Exception e) {
@@ -141,7 +141,7 @@ namespace MiteNia
                     Logger.Error(String.Format("FILE LIST - WEB REQUEST ERROR, reqUrl:{0}, retCode:{1}, resMsg:{2}", reqUrl, webResp.retCode, webResp.retMsg));
                     return default(T);
                 }
-                return SCSUtilities.SerializeData<T>(webResp.resData);
+                return SCSUtilities.DeserializeData<T>(webResp.resData);
             } catch (Exception e) {
                 Logger.Error(String.Format("FILE LIST - {0}, synctype:{1}", e.Message, synctype));
                 return default(T);
@@ -159,7 +159,7 @@ namespace MiteNia
                     Logger.Error(String.Format("DIR LIST - WEB REQUEST ERROR, reqUrl:{0}, retCode:{1}, resMsg:{2}", reqUrl, webResp.retCode, webResp.retMsg));
                     return default(T);
                 }
-                return SCSUtilities.SerializeData<T>(webResp.resData);
+                return SCSUtilities.DeserializeData<T>(webResp.resData);
             } catch (Exception e) {
                 Logger.Error(String.Format("DIR LIST - {0}, path:{1}, syntype:{2}", e.Message, path, synctype));
                 return default(T);
@@ -175,7 +175,7 @@ namespace MiteNia
                     Logger.Error(String.Format("FULL DIR LIST - WEB REQUEST ERROR, reqUrl:{0}, retCode:{1}, resMsg:{2}", reqUrl, webResp.retCode, webResp.retMsg));
                     return default(T);
                 }
-                return SCSUtilities.SerializeData<T>(webResp.resData);
+                return SCSUtilities.DeserializeData<T>(webResp.resData);
             } catch (Exception e) {
                 Logger.Error(String.Format("FULL DIR LIST - {0}, syntype:{1}", e.Message, synctype));
                 return default(T);

@@ -413,7 +413,7 @@ namespace MiteNia
                         throw new System.Exception(string.Format("BEGIN WEB REQUEST ERROR, retCode:{0}, resMsg:{1}", wr.retCode, wr.retMsg));
                     }
 
-                    BeginChunkResponse apiVal = SCSUtilities.SerializeData<BeginChunkResponse>(wr.resData);
+                    BeginChunkResponse apiVal = SCSUtilities.DeserializeData<BeginChunkResponse>(wr.resData);
                     if (apiVal.retCode != (int)SCSWebAPI.RetCode.OK)
                     {
                         if (apiVal.retCode == (int)SCSWebAPI.RetCode.EXCEEDED_QUOTA)
@@ -803,7 +803,7 @@ namespace MiteNia
                 }
                 else if (state.uploadType == (int)UploadType.CHUNK)
                 {
-                    APIResponse apiVal = SCSUtilities.SerializeData<APIResponse>(resData);
+                    APIResponse apiVal = SCSUtilities.DeserializeData<APIResponse>(resData);
 
                     if (apiVal.retCode == (int)SCSWebAPI.RetCode.OK)
                     {

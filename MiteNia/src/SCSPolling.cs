@@ -226,9 +226,9 @@ namespace MiteNia
                     APIResponse apires;
                     // The response is parsed in the way that matches the URL chosen above.
                     if (SCSStatus.mkType == SCSStatus.MKType.WAITING)
-                        apires = SCSUtilities.SerializeData<APIResponse>(webRes.resData);
+                        apires = SCSUtilities.DeserializeData<APIResponse>(webRes.resData);
                     else
-                        apires = SCSUtilities.SerializeData<APIResponse>(webRes.resData, false);
+                        apires = SCSUtilities.DeserializeData<APIResponse>(webRes.resData, false);
 
                     // A pause that arrives during the request drops this result. The revision is
                     // unchanged, so the same range is asked for again later.
@@ -291,7 +291,7 @@ namespace MiteNia
                     return;
                 }
 
-                UpdateList updlst = SCSUtilities.SerializeData<UpdateList>(webRes.resData);
+                UpdateList updlst = SCSUtilities.DeserializeData<UpdateList>(webRes.resData);
                 // On an error or a missing list, the stored revision is left unchanged and a
                 // rescan is flagged.
                 if (updlst.retCode != (int)SCSWebAPI.RetCode.OK || updlst.updList == null)

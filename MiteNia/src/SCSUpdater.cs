@@ -77,7 +77,7 @@ namespace MiteNia
                                                                                   Uri.EscapeDataString(info.productVersion)), false);
                 if (webRes.retCode != SCSWebResponse.RetCode.OK)
                     throw new WebException(webRes.retMsg);
-                UpdateCheckResponse checkRes = SCSUtilities.SerializeData<UpdateCheckResponse>(webRes.resData, false);
+                UpdateCheckResponse checkRes = SCSUtilities.DeserializeData<UpdateCheckResponse>(webRes.resData, false);
                 if (checkRes.retCode != (int)SCSWebAPI.RetCode.OK)
                     throw new InvalidDataException(String.Format("check retCode:{0}", checkRes.retCode));
                 ret = (new Version(checkRes.version) > new Version(info.productVersion)) ? SCSUpdaterRetCode.NEW : SCSUpdaterRetCode.NONE;

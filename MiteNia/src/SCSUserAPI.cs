@@ -82,7 +82,7 @@ namespace MiteNia
                 return ConvertRetCode(webResp.retCode);
             }
 
-            LoginTpl login = SCSUtilities.SerializeData<LoginTpl>(webResp.resData);
+            LoginTpl login = SCSUtilities.DeserializeData<LoginTpl>(webResp.resData);
             if (login.retCode != (int)SCSWebAPI.RetCode.OK)
             {
                 Logger.Warn(String.Format("LOGIN - API ERROR, url:{0}, account:{1}, retCode:{2}, retMsg:{3}", servUrl, account, login.retCode, login.retMsg));
@@ -127,7 +127,7 @@ namespace MiteNia
                 Logger.Warn(String.Format("SESSION CHECK - WEB REQUEST ERROR, reqUrl:{0}, retCode:{1}, resMsg:{2}", reqUrl, webResp.retCode, webResp.retMsg));
                 return ConvertRetCode(webResp.retCode);
             }
-            return ConvertRetCode(SCSUtilities.SerializeData<APIResponse>(webResp.resData, isCheckRet).retCode);
+            return ConvertRetCode(SCSUtilities.DeserializeData<APIResponse>(webResp.resData, isCheckRet).retCode);
         }
 
         public static UserAPIRetCode GetUsageStatus(ref UsageStatTpl usageStat)
@@ -139,7 +139,7 @@ namespace MiteNia
                 Logger.Error(String.Format("USAGE - WEB REQUEST ERROR, reqUrl:{0}, retCode:{1}, resMsg:{2}", reqUrl, webResp.retCode, webResp.retMsg));
                 return ConvertRetCode(webResp.retCode);
             }
-            usageStat = SCSUtilities.SerializeData<UsageStatTpl>(webResp.resData);
+            usageStat = SCSUtilities.DeserializeData<UsageStatTpl>(webResp.resData);
             return ConvertRetCode(usageStat.retCode);
         }
     }

@@ -445,12 +445,12 @@ namespace MiteNia
             return false;
         }
 
-        public static T SerializeData<T>(string json)
+        public static T DeserializeData<T>(string json)
         {
-            return SerializeData<T>(json, true);
+            return DeserializeData<T>(json, true);
         }
 
-        public static T SerializeData<T>(string json, bool isCheckRet)
+        public static T DeserializeData<T>(string json, bool isCheckRet)
         {
             // json can be NULL. Ex: asyncId(empty, null)
 
@@ -477,7 +477,7 @@ namespace MiteNia
             }
             catch (Exception e)
             {
-                Logger.Error(String.Format("SerializeData error - {0}. json:{1}", e.Message, json));
+                Logger.Error(String.Format("DeserializeData error - {0}. json:{1}", e.Message, json));
             }
 
             return deserialized;

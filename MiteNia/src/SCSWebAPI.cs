@@ -70,7 +70,7 @@ namespace MiteNia
                 Logger.Error(String.Format("SERVER TIME - WEB REQUEST ERROR, reqUrl:{0}, retCode:{1}, resMsg:{2}", reqUrl, webResp.retCode, webResp.retMsg));
                 return 0;
             }
-            return SCSUtilities.SerializeData<ServerTimeStamp>(webResp.resData).timestamp;
+            return SCSUtilities.DeserializeData<ServerTimeStamp>(webResp.resData).timestamp;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace MiteNia
                 Logger.Warn(String.Format("SERVER VERSION - WEB REQUEST ERROR, reqUrl:{0}, retCode:{1}, resMsg:{2}", reqUrl, webResp.retCode, webResp.retMsg));
                 return null;
             }
-            return SCSUtilities.SerializeData<APIResponse>(webResp.resData).version;
+            return SCSUtilities.DeserializeData<APIResponse>(webResp.resData).version;
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace MiteNia
                 Logger.Error(String.Format("CLEAN RECYCLE BIN - WEB REQUEST ERROR, reqUrl:{0}, retCode:{1}, resMsg:{2}", reqUrl, webResp.retCode, webResp.retMsg));
                 return APIResponse.retCodeDefault;
             }
-            return SCSUtilities.SerializeData<APIResponse>(webResp.resData).retCode;
+            return SCSUtilities.DeserializeData<APIResponse>(webResp.resData).retCode;
         }
 
         /// <summary>
